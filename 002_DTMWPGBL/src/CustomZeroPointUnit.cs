@@ -1,0 +1,75 @@
+using DPI.Backup;
+using DPI.Client;
+using DPI.Common;
+using DPI.Data;
+using DPI.DTM;
+using DPI.Report;
+using DPI.Util;
+
+namespace DTMWPGBL
+{
+    /// <summary>
+    /// Report item for the live device's zero calibration point (custom_point_0_y), with the
+    /// custom-scale unit.
+    /// </summary>
+    class CustomZeroPointUnit : PrintItem
+    {
+        public CustomZeroPointUnit(string name, DeviceDTMBase dtm, ILogger logger) : base(name, dtm, logger)
+        {
+        }
+        private string customScaleUnitString = string.Empty;
+        private string customscalevalue = string.Empty;
+        /// <summary>
+        /// Online read of the zero-point value and unit. Any null or empty result returns without
+        /// invoking the callback.
+        /// </summary>
+        public override void Read(PrintItemReadDelegate callback)
+        {
+            ItemCollection items = new ItemCollection();
+            items.Add(new DPI.Data.Item("custom_point_0_y"));
+            items.Add(new DPI.Data.Item("custom_scale_unit_string_with_star"));
+
+            OperationContext operationContext = new OperationContext();
+            operationContext.OperationMode = OperationMode.Online;
+            _Dtm.ReadAsync(operationContext, items, (readResponse) =>
+            {
+                if (readResponse == null || readResponse.ResultCollection == null)
+                {
+                    _Log.Error("CustomZeroPointUnit :: Read :  readResponse or readResponse.ResultCollection is Null", LogType.Log);
+                    return;
+                }
+                if (readResponse.ResultCollection["custom_scale_unit_string_with_star"].Value == null)
+                {
+                    _Log.Error("CustomZeroPointUnit :: Read : custom_scale_unit_string_with_star value is Null", LogType.Log);
+                    return;
+                }
+                // The unit must be present and non-empty before the point value is examined. A
+                // missing unit therefore skips this item entirely.
+                customScaleUnitString = readResponse.ResultCollection["custom_scale_unit_string_with_star"].Value.ToString();
+                if (string.IsNullOrEmpty(customScaleUnitString))
+                {
+                    _Log.Error("CustomZeroPointUnit :: Read : custom_scale_unit_string_with_star value is Null", LogType.Log);
+                    return;
+                }
+                if (readResponse.ResultCollection["custom_point_0_y"].Value == null)
+                {
+                    _Log.Error("CustomZeroPointUnit :: Read : custom_point_0_y value is Null", LogType.Log);
+                    return;
+                }
+                customscalevalue = readResponse.ResultCollection["custom_point_0_y"].Value.ToString();
+                if (string.IsNullOrEmpty(customscalevalue))
+                {
+                    _Log.Error("CustomZeroPointUnit :: Read : custom_point_0_y  is Null", LogType.Log);
+                    return;
+                }
+                // Value, unit and status are assigned only after both strings pass validation, so
+                // a partial read never leaves a new value with an old unit.
+                base.SetValue(customscalevalue);
+                this._Unit = customScaleUnitString;
+                this._Status = readResponse.Status;
+                callback(readResponse.Status);
+            });
+
+        }
+    }
+}

@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+
+using DPI.Common;
+using SOLRELIO.Controls;
+using DPI.Data;
+using DPI.Delegates;
+using DPI.UI;
+using DPI.Util;
+using DPI.COMM;
+
+namespace DTMWPGBL
+{
+    /// <summary>
+    /// Waits for named device features to finish reading, then reports the result through a single
+    /// callback.
+    /// </summary>
+    public class GenericClass
+    {
+        #region Private Variables
+
+        ILogger _Log = null;
+        IWidgetController _Controller = null;
+        List<DPI.Feature.IFeature> _Features = null;
+        ResultCallback _Callback = null;
+
+        #endregion
+
+        #region Public Methods
+
+        public GenericClass(IWidgetController controller, ILogger logger)
+        {
+            _Controller = controller;
+            _Log = logger;
+            _Features = new List<DPI.Feature.IFeature>() {};
+
+        }
+
+       
+        /// <summary>
+        /// Calls the callback with false at once if the list is null, the device is not ready, or
+        /// any feature is unknown. It calls with true at once when every feature is already
+        /// initialized. Otherwise the call comes from Feature_OnFeatureRead.
+        /// </summary>
+        public void VerifyFeatureRead(ResultCallback callback, List<String> features)
+        {
+            _Callback = callback;
+            if (features == null)
+            {
+                callback(false);
+                return;
+            }
+
+            if ((_Controller == null) || (_Controller.Device == null) || (_Controller.Device.FeatureManager == null))
+            {
+                callback(false);
+                return;
+            }
+
+           
+            // Process Features
+            foreach (string feature in features)
+            {
+                DPI.Feature.IFeature confFeature = _Controller.Device.FeatureManager.GetFeature(feature);
+                if (confFeature == null)
+                {
+                    // Feature not available. Reject.
+                    callback(false);
+                    return;
+                }
+
+                if (confFeature.IsInitialized == false)
+                {
+                    // The handler is attached before ReadFeature, so an event raised during the
+                    // read is not missed.
+                    _Features.Add(confFeature);
+                    confFeature.OnFeatureRead += new FeatureReadDelegate(Feature_OnFeatureRead);
+                    _Controller.Device.FeatureManager.ReadFeature(feature);
+                }
+            }
+
+            // if there are no feature reads to be done, then return
+            if (_Features.Count == 0)
+            {
+                callback(true);
+            }
+        }
+
+        /// <summary>
+        /// Any read event re-checks all pending features and reports true once none is
+        /// uninitialized. It may report true more than once, and it never reports false.
+        /// </summary>
+        public void Feature_OnFeatureRead(System.Object sender, DPI.Feature.FeatureChangedEventArgs args)
+        {
+
+         
+            bool Verify;
+            
+            if (_Features.Where(F => F.IsInitialized == false).FirstOrDefault() == null)
+            {
+                Verify = true;
+            }
+            else
+            {
+                Verify = false;
+            }
+
+            if (Verify == true)
+            {
+                _Callback(true);
+            }
+            
+        }
+
+        #endregion
+    }
+}

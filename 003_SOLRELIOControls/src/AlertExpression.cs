@@ -1,0 +1,272 @@
+using SOLRELIO.Data;
+using SOLRELIO.Feature;
+using SOLRELIO.Util;
+using System;
+using System.Collections.Generic;
+using System.Linq.Expressions;
+
+namespace SOLRELIO.Controls
+{
+    public class AlertExpression : IExpression
+    {
+        private ILogger _Log;
+
+        private string _Expression;
+
+        private List<string> _FeatureList;
+
+        private ItemValueResultCollection _ItemValueCollection;
+
+        public List<string> FeatureList
+        {
+            get
+            {
+                return _FeatureList;
+            }
+            set
+            {
+                _FeatureList = value;
+            }
+        }
+
+        public AlertExpression(ILogger log)
+        {
+            _Log = log;
+        }
+
+        /// <summary>
+        /// Returns true only when the named item is present, non-null and its value prints as "1".
+        /// Any other value, including "true", reads as inactive.
+        /// </summary>
+        private bool IsAlertActive(string name)
+        {
+            ItemValueResult itemValueResult = null;
+            bool flag = false;
+            if ((_ItemValueCollection == null ? false : _ItemValueCollection.Contains(name)))
+            {
+                itemValueResult = _ItemValueCollection[name];
+                if (itemValueResult != null)
+                {
+                    object Value = itemValueResult.Value;
+                    if ((Value == null ? false : Value.ToString() == "1" || Value.ToString() == "0"))
+                    {
+                        flag = (Value.ToString() == "1" ? true : false);
+                    }
+                    // This condition never catches a bad value, since flag.ToString() always
+                    // parses back as a bool. The error is logged only when Value is null.
+                    if (Value != null && !bool.TryParse(flag.ToString(), out flag))
+                    {
+                        _Log.Error("AlertExpression :: IsAlertActive : tryparse failed for result value");
+                    }
+                    else if (Value == null)
+                    {
+                        _Log.Error("AlertExpression :: IsAlertActive : result value is null");
+                    }
+                }
+            }
+            return flag;
+        }
+
+        /// <summary>
+        /// Walks the tokens right to left with an operator stack, so the output list comes out in
+        /// prefix order. Only FeatureList is kept; the converted list goes out of scope.
+        /// </summary>
+        public void Parse(string Expression)
+        {
+            _FeatureList = new List<string>();
+            // Padding the parentheses with spaces lets the split below treat them as separate
+            // tokens even when written against a name, e.g. "(A" becomes "(" and "A".
+            _Expression = Expression.Replace("(", " ( ");
+            _Expression = _Expression.Replace(")", " ) ");
+            string[] strArrays = _Expression.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            // The tokens are reversed because the scan runs right to left. A ")" then opens a
+            // group and a "(" closes it.
+            Array.Reverse(strArrays);
+            Stack<string> strs = new Stack<string>();
+            List<string> strs1 = new List<string>();
+            string[] strArrays1 = strArrays;
+            for (int i = 0; i < (int)strArrays1.Length; i++)
+            {
+                string str = strArrays1[i];
+                string str1 = str;
+                string str2 = str1;
+                if (str1 != null)
+                {
+                    string str3 = str2;
+                    string str4 = str3;
+                    switch (str4)
+                    {
+                        case "(":
+                            {
+                                // Pops operators into the output until the matching ")" is found.
+                                // The ")" itself is dropped, and an unmatched "(" just empties the
+                                // stack.
+                                bool flag = false;
+                                while (!flag && strs.Count > 0)
+                                {
+                                    string str5 = strs.Pop();
+                                    if (str5 != ")")
+                                    {
+                                        strs1.Add(str5);
+                                    }
+                                    else
+                                    {
+                                        flag = true;
+                                    }
+                                }
+                                continue;
+                            }
+                        case ")":
+                            {
+                                strs.Push(str);
+                                continue;
+                            }
+                        case "And":
+                            {
+                                // Only one pending "Not" is moved out before an "And". "Or" also
+                                // moves out one "And" or "Not", giving Not > And > Or precedence.
+                                if (strs.Count > 0 && strs.Peek() == "Not")
+                                {
+                                    strs1.Add(strs.Pop());
+                                }
+                                strs.Push(str);
+                                continue;
+                            }
+                        case "Or":
+                            {
+                                if (strs.Count > 0 && (strs.Peek() == "And" || strs.Peek() == "Not"))
+                                {
+                                    strs1.Add(strs.Pop());
+                                }
+                                strs.Push(str);
+                                continue;
+                            }
+                        case "Not":
+                            {
+                                strs.Push(str);
+                                continue;
+                            }
+                    }
+                }
+                // Any token that is not an operator or parenthesis counts as a feature name.
+                // Duplicates are added as often as they appear.
+                this._FeatureList.Add(str);
+                strs1.Add(str);
+            }
+            while (strs.Count != 0)
+            {
+                string str6 = strs.Pop();
+                strs1.Add(str6);
+            }
+        }
+
+        /// <summary>
+        /// Builds an expression tree from the prefix tokens and compiles it on every call. Feature
+        /// lookups run against _ItemValueCollection at evaluation time, so that field must be set
+        /// first.
+        /// </summary>
+        public bool Resolve(string expressionString)
+        {
+            Guard.StringNotNullOrEmpty(expressionString, "expressionString");
+            ExpressionParser expressionParser = new ExpressionParser(expressionString);
+            string[] prefixArray = expressionParser.PrefixArray;
+            Expression<Func<string, bool>> expression0 = (string name) => IsAlertActive(name);
+            Stack<string> strs = new Stack<string>();
+            Stack<Expression> expressions = new Stack<Expression>();
+            string[] strArrays = prefixArray;
+            for (int i = 0; i < (int)strArrays.Length; i++)
+            {
+                string str = strArrays[i];
+                if (!(str == "And") && !(str == "Or") && !(str == "Not"))
+                {
+                    // A "Not" at the top of the stack applies straight to the next operand. It is
+                    // popped so it is not applied again in the fold below.
+                    if (strs.Count <= 0 || !(strs.Peek() == "Not"))
+                    {
+                        Expression[] expressionArray1 = new Expression[1];
+                        expressionArray1[0] = Expression.Constant(str);
+                        expressions.Push(Expression.Invoke(expression0, expressionArray1));
+                    }
+                    else
+                    {
+                        strs.Pop();
+                        Expression[] constant = new Expression[1];
+                        constant[0] = Expression.Constant(str);
+                        Expression expression = Expression.Not(Expression.Invoke(expression0, constant));
+                        expressions.Push(expression);
+                    }
+                }
+                else
+                {
+                    strs.Push(str);
+                }
+            }
+            // Remaining operators are applied in last-pushed-first order. Too few operands for an
+            // operator, or an empty token list, makes Pop throw InvalidOperationException.
+            while (strs.Count != 0)
+            {
+                string str1 = strs.Pop();
+                string str2 = str1;
+                if (str1 != null)
+                {
+                    string str3 = str2;
+                    string str4 = str3;
+                    if (str4 == "And")
+                    {
+                        Expression expression1 = expressions.Pop();
+                        Expression expression2 = expressions.Pop();
+                        // The second pop is the left operand, which keeps the written order.
+                        // AndAlso and OrElse short-circuit, so later items may not be looked up.
+                        Expression expression3 = Expression.AndAlso(expression2, expression1);
+                        expressions.Push(expression3);
+                        continue;
+                    }
+                    else if (str4 == "Or")
+                    {
+                        Expression expression4 = expressions.Pop();
+                        Expression expression5 = expressions.Pop();
+                        Expression expression6 = Expression.OrElse(expression5, expression4);
+                        expressions.Push(expression6);
+                        continue;
+                    }
+                    else if (str4 == "Not")
+                    {
+                        Expression expression7 = expressions.Pop();
+                        Expression expression8 = Expression.Not(expression7);
+                        expressions.Push(expression8);
+                        continue;
+                    }
+                }
+            }
+            Expression expression9 = expressions.Pop();
+            Expression expression10 = expression9;
+            Expression<Func<bool>> lambda = Expression.Lambda<Func<bool>>(expression10, new ParameterExpression[0]);
+            bool flag = lambda.Compile()();
+            return flag;
+        }
+
+        /// <summary>
+        /// The collection is stored in a field, not passed along. Concurrent calls on one instance
+        /// would read each other's values.
+        /// </summary>
+        public bool Evaluate(string expression, ItemValueResultCollection resultCollection)
+        {
+            if (resultCollection == null)
+            {
+                _Log.Error("AlertExpression :: Evaluate : tryparse failed for result value");
+                return false;
+            }
+            _ItemValueCollection = resultCollection;
+            return Resolve(expression);
+        }
+
+        /// <summary>
+        /// Without a value collection there is nothing to check, so this overload always reports
+        /// the expression as true.
+        /// </summary>
+        public bool Evaluate(string expression)
+        {
+            return true;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+using SOLRELIO.Configuration;
+using SOLRELIO.Common;
+
+namespace SOLRELIO.Controls
+{
+    /// <summary>
+    /// This is a marker definition with no attributes of its own.
+    /// </summary>
+    [Serializable]
+    public class ChartItemDefinition : ControlDefinition
+    {
+        ///<summary>
+        /// Constructor
+        /// </summary>
+        public ChartItemDefinition()
+        {
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using SOLRELIO.Configuration;
+using SOLRELIO.Common;
+using System;
+namespace SOLRELIO.Controls
+{
+
+    [Serializable]
+    public class WaveOptionSetDefinition : WaveControlDefinition
+    {
+        public WaveOptionSetDefinition()
+        {
+
+        }
+
+    }
+}
