@@ -1,8 +1,8 @@
 using System.Windows;
-using DPI.Common;
-using DPI.UI;
+using SOLRELIO.Common;
+using SOLRELIO.UI;
 using SOLRELIO.Controls;
-using DPI.Data;
+using SOLRELIO.Data;
 
 namespace DTMWPGBL
 {
@@ -17,7 +17,7 @@ namespace DTMWPGBL
         /// Initialises a new instance of the AbortPressureSimulation page class
         /// </summary>
         /// <param name="logger">The logger</param>
-        public AbortPressureSimulation(DPI.Util.ILogger @logger)
+        public AbortPressureSimulation(SOLRELIO.Util.ILogger @logger)
              : base(@logger)
         {
         }

@@ -1,8 +1,8 @@
 namespace DTMWPGBL
 {
     using SOLRELIO.Controls;
-    using DPI.UI;
-    using DPI.Util;
+    using SOLRELIO.UI;
+    using SOLRELIO.Util;
 
     /// <summary>
     /// Shown after any abort in the simulation pages; Next always replaces every page with the

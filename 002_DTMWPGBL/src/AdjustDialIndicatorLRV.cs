@@ -1,15 +1,15 @@
 namespace DTMWPGBL
 {
     using System;
-    using DPI.Client;
-    using DPI.Common;
-    using DPI.Configuration;
+    using SOLRELIO.Client;
+    using SOLRELIO.Common;
+    using SOLRELIO.Configuration;
     using SOLRELIO.Controls;
-    using DPI.Data;
-    using DPI.Delegates;
-    using DPI.DTM;
-    using DPI.UI;
-    using DPI.Util;
+    using SOLRELIO.Data;
+    using SOLRELIO.Delegates;
+    using SOLRELIO.DTM;
+    using SOLRELIO.UI;
+    using SOLRELIO.Util;
 
     /// <summary>
     /// This class handles the dial indicator lower range value adjustment method
@@ -43,7 +43,7 @@ namespace DTMWPGBL
             itemCollection.Add(new Item("dial_primary_scale_units"));
             // This callback can run after Enter has returned. Until it succeeds, the page shows no
             // buttons and the widgets stay in whatever state they had.
-            Controller.ReadAsync(new OperationContext(), itemCollection, delegate (DPI.Client.ReadResponse readResponse)
+            Controller.ReadAsync(new OperationContext(), itemCollection, delegate (SOLRELIO.Client.ReadResponse readResponse)
             {
                 if (readResponse == null || readResponse.ResultCollection == null)
                 {
@@ -219,7 +219,7 @@ namespace DTMWPGBL
                 // Choice one writes direction 1 and choice two writes direction 0. Apart from the
                 // count, choices three and four repeat that pairing.
                 itemValueLowerLimit.Add(new ItemValue("dial_move_direction", 1));
-                Controller.WriteAsync(new OperationContext(), itemValueLowerLimit, delegate (DPI.Client.WriteResponse writeRespons)
+                Controller.WriteAsync(new OperationContext(), itemValueLowerLimit, delegate (SOLRELIO.Client.WriteResponse writeRespons)
                 {
                     if (writeRespons == null || writeRespons.ResultCollection == null)
                     {
@@ -254,7 +254,7 @@ namespace DTMWPGBL
                 itemValueLowerLimit.Add(new ItemValue("trim_dial_trim_mode", 1));
                 itemValueLowerLimit.Add(new ItemValue("dial_move_counts", 1));
                 itemValueLowerLimit.Add(new ItemValue("dial_move_direction", 0));
-                Controller.WriteAsync(new OperationContext(), itemValueLowerLimit, delegate (DPI.Client.WriteResponse writeRespons)
+                Controller.WriteAsync(new OperationContext(), itemValueLowerLimit, delegate (SOLRELIO.Client.WriteResponse writeRespons)
                 {
                     if (writeRespons == null || writeRespons.ResultCollection == null)
                     {
@@ -285,7 +285,7 @@ namespace DTMWPGBL
                 itemValueLowerLimit.Add(new ItemValue("trim_dial_trim_mode", 1));
                 itemValueLowerLimit.Add(new ItemValue("dial_move_counts", 3));
                 itemValueLowerLimit.Add(new ItemValue("dial_move_direction", 1));
-                Controller.WriteAsync(new OperationContext(), itemValueLowerLimit, delegate (DPI.Client.WriteResponse writeRespons)
+                Controller.WriteAsync(new OperationContext(), itemValueLowerLimit, delegate (SOLRELIO.Client.WriteResponse writeRespons)
                 {
                     if (writeRespons == null || writeRespons.ResultCollection == null)
                     {
@@ -316,7 +316,7 @@ namespace DTMWPGBL
                 itemValueLowerLimit.Add(new ItemValue("trim_dial_trim_mode", 1));
                 itemValueLowerLimit.Add(new ItemValue("dial_move_counts", 3));
                 itemValueLowerLimit.Add(new ItemValue("dial_move_direction", 0));
-                Controller.WriteAsync(new OperationContext(), itemValueLowerLimit, delegate (DPI.Client.WriteResponse writeRespons)
+                Controller.WriteAsync(new OperationContext(), itemValueLowerLimit, delegate (SOLRELIO.Client.WriteResponse writeRespons)
                 {
                     if (writeRespons == null || writeRespons.ResultCollection == null)
                     {
@@ -348,7 +348,7 @@ namespace DTMWPGBL
                 itemValue.Add(new ItemValue("save_dial_trim_mode", 1));
 
                 //write value
-                Controller.WriteAsync(new OperationContext(), itemValue, delegate (DPI.Client.WriteResponse writeRespons)
+                Controller.WriteAsync(new OperationContext(), itemValue, delegate (SOLRELIO.Client.WriteResponse writeRespons)
                 {
                     if (writeRespons == null || writeRespons.ResultCollection == null)
                     {
@@ -374,7 +374,7 @@ namespace DTMWPGBL
                     itemValue.Add(new ItemValue("dial_trim_mode", 2));
 
                     //write value
-                    Controller.WriteAsync(new OperationContext(), itemValue, delegate (DPI.Client.WriteResponse dialTrimModewriteRespons)
+                    Controller.WriteAsync(new OperationContext(), itemValue, delegate (SOLRELIO.Client.WriteResponse dialTrimModewriteRespons)
                     {
                         if (dialTrimModewriteRespons == null || dialTrimModewriteRespons.ResultCollection == null)
                         {

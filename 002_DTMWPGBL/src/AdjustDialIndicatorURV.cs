@@ -1,13 +1,13 @@
 using System;
 using System.Linq;
-using DPI.Common;
-using DPI.Configuration;
+using SOLRELIO.Common;
+using SOLRELIO.Configuration;
 using SOLRELIO.Controls;
-using DPI.Data;
-using DPI.Delegates;
-using DPI.Device;
-using DPI.Util;
-using DPI.UI;
+using SOLRELIO.Data;
+using SOLRELIO.Delegates;
+using SOLRELIO.Device;
+using SOLRELIO.Util;
+using SOLRELIO.UI;
 
 namespace DTMWPGBL
 {

@@ -1,13 +1,13 @@
-using DPI.Client;
-using DPI.Common;
-using DPI.Configuration;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
+using SOLRELIO.Configuration;
 using SOLRELIO.Controls;
-using DPI.Core;
-using DPI.Data;
-using DPI.Delegates;
-using DPI.Device;
-using DPI.UI;
-using DPI.Util;
+using SOLRELIO.Core;
+using SOLRELIO.Data;
+using SOLRELIO.Delegates;
+using SOLRELIO.Device;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
 using System;
 using System.Windows;
 
@@ -93,7 +93,7 @@ namespace DTMWPGBL
 
                 // The control's Label is a resource key, not display text; the next line resolves
                 // it to a format string with {0} for the value and {1} for the unit.
-                string staticText = ((DPI.Configuration.ConfigurationElement)Controller.GetControl("AppliedCalibrationtext").Definition).Label;
+                string staticText = ((SOLRELIO.Configuration.ConfigurationElement)Controller.GetControl("AppliedCalibrationtext").Definition).Label;
                 staticText = Controller.ResourceProvider.GetString(staticText);
                 if (string.IsNullOrEmpty(staticText))
                 {
@@ -304,7 +304,7 @@ namespace DTMWPGBL
                             _Log.Error("AppliedCalibration :: OnNext : Enumeration Definition is Null");
                             return;
                         }
-                        DPI.Common.EnumItemDefinition enumItemDefinition;
+                        SOLRELIO.Common.EnumItemDefinition enumItemDefinition;
                         foreach (IConfigurationElement configurationElement in _EnumerationDefinition.Children)
                         {
                             enumItemDefinition = (EnumItemDefinition)configurationElement;

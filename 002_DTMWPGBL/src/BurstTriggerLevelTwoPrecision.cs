@@ -1,15 +1,15 @@
 using System;
-using DPI.Client;
-using DPI.Common;
-using DPI.Core;
-using DPI.Data;
-using DPI.DDL;
-using DPI.Converters;
-using DPI.Device;
-using DPI.Formatters;
-using DPI.Globalization;
-using DPI.Util;
-using DPI.Validators;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
+using SOLRELIO.Core;
+using SOLRELIO.Data;
+using SOLRELIO.DDL;
+using SOLRELIO.Converters;
+using SOLRELIO.Device;
+using SOLRELIO.Formatters;
+using SOLRELIO.Globalization;
+using SOLRELIO.Util;
+using SOLRELIO.Validators;
 
 namespace DTMWPGBL
 {
@@ -73,7 +73,7 @@ namespace DTMWPGBL
                 new OperationContext() 
                 { Priority = Priorities.Low },
                 readCollection,
-                (DPI.Client.ReadResponse readResponse) =>
+                (SOLRELIO.Client.ReadResponse readResponse) =>
                 {
                     if (readResponse == null || readResponse.ResultCollection == null)
                     {

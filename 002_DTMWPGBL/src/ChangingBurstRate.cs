@@ -1,14 +1,14 @@
 using System;
 using System.Linq;
 using System.Text;
-using DPI.Client;
-using DPI.Common;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.Core;
-using DPI.Data;
-using DPI.Delegates;
-using DPI.UI;
-using DPI.Util;
+using SOLRELIO.Core;
+using SOLRELIO.Data;
+using SOLRELIO.Delegates;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
 
 namespace DTMWPGBL
 {

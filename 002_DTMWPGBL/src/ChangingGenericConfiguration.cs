@@ -1,17 +1,17 @@
-using DPI.Client;
-using DPI.Common;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.Data;
-using DPI.Util;
-using DPI.UI;
-using DPI.Delegates;
+using SOLRELIO.Data;
+using SOLRELIO.Util;
+using SOLRELIO.UI;
+using SOLRELIO.Delegates;
 using System;
 using System.Linq;
 
 namespace DTMWPGBL
 {
     /// <summary>
-    /// Inherits from <see cref="DPI.Controls.MethodPage" /> for implementing configure custom burst method page.
+    /// Inherits from <see cref="SOLRELIO.Controls.MethodPage" /> for implementing configure custom burst method page.
     /// </summary>
     internal class ChangingGenericConfiguration : MethodPage
     {

@@ -1,8 +1,8 @@
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.Data;
-using DPI.UI; 
-using DPI.Util;
+using SOLRELIO.Data;
+using SOLRELIO.UI; 
+using SOLRELIO.Util;
 
 namespace DTMWPGBL
 {
@@ -58,7 +58,7 @@ namespace DTMWPGBL
 
             var itemCollection = new ItemValueCollection();
             itemCollection.Add(new ItemValue("Long_Tag", longTag.UserValue));
-            Controller.WriteAsync(new OperationContext(), itemCollection, delegate(DPI.Client.WriteResponse writeResponse)
+            Controller.WriteAsync(new OperationContext(), itemCollection, delegate(SOLRELIO.Client.WriteResponse writeResponse)
                 {
                     if (writeResponse == null || writeResponse.ResultCollection == null)
                     {

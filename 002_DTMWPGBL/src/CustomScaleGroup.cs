@@ -1,8 +1,8 @@
-using DPI.Client;
-using DPI.Data;
-using DPI.Delegates;
-using DPI.DeviceUI.Mediators;
-using DPI.UI;
+using SOLRELIO.Client;
+using SOLRELIO.Data;
+using SOLRELIO.Delegates;
+using SOLRELIO.DeviceUI.Mediators;
+using SOLRELIO.UI;
 using System;
 using System.Linq;
 
@@ -14,7 +14,7 @@ namespace DTMWPGBL
     /// </summary>
     internal class CustomScaleGroup : WidgetMediatorBase,IWidgetMediator,IDisposable
     {
-        public CustomScaleGroup(string name, IWidgetController dataConfiguration, DPI.Util.ILogger logger)
+        public CustomScaleGroup(string name, IWidgetController dataConfiguration, SOLRELIO.Util.ILogger logger)
             : base(name, dataConfiguration, logger)
         {
         }
@@ -29,7 +29,7 @@ namespace DTMWPGBL
             base.AfterSubscribe(sender, eventArgs);
             if (eventArgs == null || eventArgs.Response == null)
             {
-                _Log.Error("CustomScale :: AfterSubscribe : eventArgs or eventArgs.Response is Null.", DPI.Util.LogType.Log);
+                _Log.Error("CustomScale :: AfterSubscribe : eventArgs or eventArgs.Response is Null.", SOLRELIO.Util.LogType.Log);
                 return;
             }           
             // A null result collection is not logged; the group simply keeps its current
@@ -41,7 +41,7 @@ namespace DTMWPGBL
                 // made.
                 if (!eventArgs.Response.ResultCollection.Contains("dial_primary_scale_variable") || !eventArgs.Response.ResultCollection.Contains("dial_secondary_scale_variable") || !eventArgs.Response.ResultCollection.Contains("dial_tertiary_scale_variable"))
                 {
-                    _Log.Error("CustomScale :: AfterSubscribe : Item doesn't contain in ResultCollection.", DPI.Util.LogType.Log);
+                    _Log.Error("CustomScale :: AfterSubscribe : Item doesn't contain in ResultCollection.", SOLRELIO.Util.LogType.Log);
                     return;
                 }
                 // Start at -1 so that a failed parse never matches the custom-scale code.
@@ -51,13 +51,13 @@ namespace DTMWPGBL
                 // without touching visibility, so the group keeps whatever state it had.
                 if (eventArgs.Response.ResultCollection["dial_primary_scale_variable"].Value == null)
                 {
-                    _Log.Error("CustomScale :: AfterSubscribe : dial_primary_scale_variable Item ResultCollection collection value is Null.", DPI.Util.LogType.Log);
+                    _Log.Error("CustomScale :: AfterSubscribe : dial_primary_scale_variable Item ResultCollection collection value is Null.", SOLRELIO.Util.LogType.Log);
                     return;
                 }
                 string str = eventArgs.Response.ResultCollection["dial_primary_scale_variable"].Value.ToString();
                 if (!int.TryParse(str, out variableCode))
                 {
-                    _Log.Error(string.Format("CustomScaleGroup :: Failed to convert dial_primary_scale_variable value {0} ", str), DPI.Util.LogType.Log);
+                    _Log.Error(string.Format("CustomScaleGroup :: Failed to convert dial_primary_scale_variable value {0} ", str), SOLRELIO.Util.LogType.Log);
                     return;
                 }
                 // Scales are checked in order primary, secondary, tertiary, and the first match
@@ -72,13 +72,13 @@ namespace DTMWPGBL
                 {
                     if (eventArgs.Response.ResultCollection["dial_secondary_scale_variable"].Value == null)
                     {
-                        _Log.Error("CustomScale :: AfterSubscribe : dial_secondary_scale_variable Item ResultCollection collection value is Null.", DPI.Util.LogType.Log);
+                        _Log.Error("CustomScale :: AfterSubscribe : dial_secondary_scale_variable Item ResultCollection collection value is Null.", SOLRELIO.Util.LogType.Log);
                         return;
                     }
                     str = eventArgs.Response.ResultCollection["dial_secondary_scale_variable"].Value.ToString();
                     if (!int.TryParse(str, out variableCode))
                     {
-                        _Log.Error(string.Format("CustomScaleGroup :: Failed to convert dial_secondary_scale_variable value {0} ", str), DPI.Util.LogType.Log);
+                        _Log.Error(string.Format("CustomScaleGroup :: Failed to convert dial_secondary_scale_variable value {0} ", str), SOLRELIO.Util.LogType.Log);
                         return;
                     }
                     if (variableCode == (int)DeviceVariableCodes.DEV_VAR_CUSTOM_SCALE)
@@ -90,13 +90,13 @@ namespace DTMWPGBL
                     {
                         if (eventArgs.Response.ResultCollection["dial_tertiary_scale_variable"].Value == null)
                         {
-                            _Log.Error("CustomScale :: AfterSubscribe : dial_tertiary_scale_variable Item ResultCollection collection value is Null.", DPI.Util.LogType.Log);
+                            _Log.Error("CustomScale :: AfterSubscribe : dial_tertiary_scale_variable Item ResultCollection collection value is Null.", SOLRELIO.Util.LogType.Log);
                             return;
                         }
                         str = eventArgs.Response.ResultCollection["dial_tertiary_scale_variable"].Value.ToString();
                         if (!int.TryParse(str, out variableCode))
                         {
-                            _Log.Error(string.Format("CustomScaleGroup :: Failed to convert dial_tertiary_scale_variable value {0} ", str), DPI.Util.LogType.Log);
+                            _Log.Error(string.Format("CustomScaleGroup :: Failed to convert dial_tertiary_scale_variable value {0} ", str), SOLRELIO.Util.LogType.Log);
                             return;
                         }
                         if (variableCode == (int)DeviceVariableCodes.DEV_VAR_CUSTOM_SCALE)
@@ -116,13 +116,13 @@ namespace DTMWPGBL
                 // value is logged even when there is no controller.
                 if (_WidgetController == null)
                 {
-                    _Log.Error("CustomScale :: AfterSubscribe : _WidgetController is Null.", DPI.Util.LogType.Log);
+                    _Log.Error("CustomScale :: AfterSubscribe : _WidgetController is Null.", SOLRELIO.Util.LogType.Log);
                     return;
                 }
-                DPI.UI.IControl customScaleGroupMediatorControl = _WidgetController.GetControl("custom_scale_group");
+                SOLRELIO.UI.IControl customScaleGroupMediatorControl = _WidgetController.GetControl("custom_scale_group");
                 if (customScaleGroupMediatorControl == null)
                 {
-                    _Log.Error("CustomScale :: AfterSubscribe : CustomScaleGroupMediator is Null.", DPI.Util.LogType.Log);
+                    _Log.Error("CustomScale :: AfterSubscribe : CustomScaleGroupMediator is Null.", SOLRELIO.Util.LogType.Log);
                     return;
                 }
                 SOLRELIO.Controls.GroupBoxLayout customScaleGroupBoxLayoutControl = null;
@@ -131,7 +131,7 @@ namespace DTMWPGBL
                 customScaleGroupBoxLayoutControl = customScaleGroupMediatorControl as SOLRELIO.Controls.GroupBoxLayout;
                 if (customScaleGroupBoxLayoutControl == null)
                 {
-                    _Log.Error("CustomScale :: AfterSubscribe : CustomScaleGroupBoxLayout is Null.", DPI.Util.LogType.Log);
+                    _Log.Error("CustomScale :: AfterSubscribe : CustomScaleGroupBoxLayout is Null.", SOLRELIO.Util.LogType.Log);
                     return;
                 }
                 customScaleGroupBoxLayoutControl.Visible = visibility;

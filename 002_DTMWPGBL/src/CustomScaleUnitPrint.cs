@@ -1,10 +1,10 @@
-using DPI.Backup;
-using DPI.Client;
-using DPI.Common;
-using DPI.Data;
-using DPI.DTM;
-using DPI.Report;
-using DPI.Util;
+using SOLRELIO.Backup;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
+using SOLRELIO.Data;
+using SOLRELIO.DTM;
+using SOLRELIO.Report;
+using SOLRELIO.Util;
 
 namespace DTMWPGBL
 {
@@ -27,8 +27,8 @@ namespace DTMWPGBL
         public override void Read(PrintItemReadDelegate callback)
         {
             ItemCollection items = new ItemCollection();
-            items.Add(new DPI.Data.Item("custom_scale_value"));
-            items.Add(new DPI.Data.Item("custom_scale_unit_string_with_star"));
+            items.Add(new SOLRELIO.Data.Item("custom_scale_value"));
+            items.Add(new SOLRELIO.Data.Item("custom_scale_unit_string_with_star"));
             
             OperationContext operationContext = new OperationContext();
             operationContext.OperationMode = OperationMode.Online;

@@ -1,10 +1,10 @@
-using DPI.Client;
-using DPI.Common;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.Data;
-using DPI.Delegates;
-using DPI.DeviceUI.Mediators;
-using DPI.Util;
+using SOLRELIO.Data;
+using SOLRELIO.Delegates;
+using SOLRELIO.DeviceUI.Mediators;
+using SOLRELIO.Util;
 
 namespace DTMWPGBL
 {
@@ -14,7 +14,7 @@ namespace DTMWPGBL
     /// </summary>
     internal class CustomScaleUnitPrintOffLine : WidgetMediatorBase
     {
-        public CustomScaleUnitPrintOffLine(string name, DPI.UI.IWidgetController dataConfiguration, ILogger logger)
+        public CustomScaleUnitPrintOffLine(string name, SOLRELIO.UI.IWidgetController dataConfiguration, ILogger logger)
             : base(name, dataConfiguration, logger) { }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace DTMWPGBL
                         // The lower range field is labelled before the upper one. If either
                         // control is missing or is not a TextControl, the method returns, leaving
                         // the remaining fields and later scales unlabelled.
-                        DPI.UI.IControl controlUNITS = _WidgetController.GetControl("dial_primary_scale_lrv");
+                        SOLRELIO.UI.IControl controlUNITS = _WidgetController.GetControl("dial_primary_scale_lrv");
                         if (controlUNITS == null)
                         {
                             _Log.Error("CustomScaleUnitPrintOffLine :: AfterSubscribe : CustomScaleUnitString value is Null.", LogType.Normal);
@@ -98,7 +98,7 @@ namespace DTMWPGBL
                         // string.
                         textControlUnits.SetUnitLabel("Custom");
 
-                        DPI.UI.IControl controlSV = _WidgetController.GetControl("dial_primary_scale_urv");
+                        SOLRELIO.UI.IControl controlSV = _WidgetController.GetControl("dial_primary_scale_urv");
                         if (controlSV == null)
                         {
                             _Log.Error("CustomScaleUnitPrintOffLine :: AfterSubscribe : CustomScaleUnitStringOne value is Null.", LogType.Normal);
@@ -125,7 +125,7 @@ namespace DTMWPGBL
 
                     if (((readResponse.ResultCollection["dial_secondary_scale_units"]).Value).ToString() == "240")
                     {
-                        DPI.UI.IControl controlUNITS = _WidgetController.GetControl("dial_secondary_scale_lrv");
+                        SOLRELIO.UI.IControl controlUNITS = _WidgetController.GetControl("dial_secondary_scale_lrv");
                         if (controlUNITS == null)
                         {
                             _Log.Error("CustomScaleUnitPrintOffLine :: AfterSubscribe : CustomScaleUnitString value is Null.", LogType.Normal);
@@ -141,7 +141,7 @@ namespace DTMWPGBL
 
                         textControlUnits.SetUnitLabel("Custom");
 
-                        DPI.UI.IControl controlSV = _WidgetController.GetControl("dial_secondary_scale_urv");
+                        SOLRELIO.UI.IControl controlSV = _WidgetController.GetControl("dial_secondary_scale_urv");
                         if (controlSV == null)
                         {
                             _Log.Error("CustomScaleUnitPrintOffLine :: AfterSubscribe : CustomScaleUnitStringOne value is Null.", LogType.Normal);
@@ -166,7 +166,7 @@ namespace DTMWPGBL
 
                     if (((readResponse.ResultCollection["dial_tertiary_scale_units"]).Value).ToString() == "240")
                     {
-                        DPI.UI.IControl controlUNITS = _WidgetController.GetControl("dial_tertiary_scale_lrv");
+                        SOLRELIO.UI.IControl controlUNITS = _WidgetController.GetControl("dial_tertiary_scale_lrv");
                         if (controlUNITS == null)
                         {
                             _Log.Error("CustomScaleUnitPrintOffLine :: AfterSubscribe : CustomScaleUnitString value is Null.", LogType.Normal);
@@ -182,7 +182,7 @@ namespace DTMWPGBL
 
                         textControlUnits.SetUnitLabel("Custom");
 
-                        DPI.UI.IControl controlSV = _WidgetController.GetControl("dial_tertiary_scale_urv");
+                        SOLRELIO.UI.IControl controlSV = _WidgetController.GetControl("dial_tertiary_scale_urv");
                         if (controlSV == null)
                         {
                             _Log.Error("CustomScaleUnitPrintOffLine :: AfterSubscribe : CustomScaleUnitStringOne value is Null.", LogType.Normal);

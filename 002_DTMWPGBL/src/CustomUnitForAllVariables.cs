@@ -1,10 +1,10 @@
-using DPI.Client;
-using DPI.Common;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.Data;
-using DPI.DeviceUI.Mediators;
-using DPI.UI;
-using DPI.Util;
+using SOLRELIO.Data;
+using SOLRELIO.DeviceUI.Mediators;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
 namespace DTMWPGBL
 {
     /// <summary>
@@ -24,7 +24,7 @@ namespace DTMWPGBL
         /// Requires eventArgs to be a ResultValueItemsEventArgs, or the casts below throw
         /// InvalidCastException.
         /// </summary>
-        public override void AfterSubscribe(object sender, DPI.Client.SubscriptionEvent eventArgs)
+        public override void AfterSubscribe(object sender, SOLRELIO.Client.SubscriptionEvent eventArgs)
         {
             if (_WidgetController == null)
             {
@@ -32,23 +32,23 @@ namespace DTMWPGBL
                 return;
             }
 
-            if (((DPI.Client.ResultValueItemsEventArgs)eventArgs).Response == null ||
-                ((DPI.Client.ResultValueItemsEventArgs)eventArgs).Response.ResultCollection == null)
+            if (((SOLRELIO.Client.ResultValueItemsEventArgs)eventArgs).Response == null ||
+                ((SOLRELIO.Client.ResultValueItemsEventArgs)eventArgs).Response.ResultCollection == null)
             {
                 _Log.Error("CustomUnitForAllVariables :: AfterSubscribe : ResultCollection is null.", LogType.Normal);
                 return;
             }
             
             // A non-good response status skips labelling with no log entry.
-            if (StatusCode.IsGood(((DPI.Client.ResultValueItemsEventArgs)eventArgs).Response.Status))
+            if (StatusCode.IsGood(((SOLRELIO.Client.ResultValueItemsEventArgs)eventArgs).Response.Status))
             {
-                if (!((DPI.Client.ResultValueItemsEventArgs)eventArgs).Response.ResultCollection.Contains("custom_scale_unit_string"))
+                if (!((SOLRELIO.Client.ResultValueItemsEventArgs)eventArgs).Response.ResultCollection.Contains("custom_scale_unit_string"))
                 {
                     _Log.Error("CustomUnitForMappedVariables :: AfterSubscribe : ResultCollection doesn't contain custom_scale_unit_string", LogType.Normal);
                     return;
                 }
 
-                if (((DPI.Client.ResultValueItemsEventArgs)eventArgs).Response.ResultCollection["custom_scale_unit_string"].Value == null)
+                if (((SOLRELIO.Client.ResultValueItemsEventArgs)eventArgs).Response.ResultCollection["custom_scale_unit_string"].Value == null)
                 {
                     _Log.Error("CustomUnitForMappedVariables :: AfterSubscribe : customScaleUnitStringControl value is Null.", LogType.Normal);
                     return;
@@ -56,13 +56,13 @@ namespace DTMWPGBL
 
                 // Unlike the mapped-variables handler, the unit is read from the response itself,
                 // not from the bindable collection.
-                customScaleUnitString = ((DPI.Client.ResultValueItemsEventArgs)eventArgs).Response.ResultCollection["custom_scale_unit_string"].Value.ToString();
+                customScaleUnitString = ((SOLRELIO.Client.ResultValueItemsEventArgs)eventArgs).Response.ResultCollection["custom_scale_unit_string"].Value.ToString();
 
                 // "*" is put in front, for example "mA" becomes "*mA".
                 customScaleUnitString = "*" + customScaleUnitString;
 
                 // Only the custom_scale_value field is labelled, and it must be a TextControl.
-                DPI.UI.IControl controlUNITS = _WidgetController.GetControl("custom_scale_value");
+                SOLRELIO.UI.IControl controlUNITS = _WidgetController.GetControl("custom_scale_value");
                 if (controlUNITS == null)
                 {
                     _Log.Error("CustomUnitForAllVariables :: AfterSubscribe : customScaleUnitStringControl value is Null.", LogType.Normal);

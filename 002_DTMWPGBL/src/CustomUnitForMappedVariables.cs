@@ -1,10 +1,10 @@
-using DPI.Client;
-using DPI.Common;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.Data;
-using DPI.DeviceUI.Mediators;
-using DPI.UI;
-using DPI.Util;
+using SOLRELIO.Data;
+using SOLRELIO.DeviceUI.Mediators;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
 namespace DTMWPGBL
 {
     /// <summary>
@@ -24,24 +24,24 @@ namespace DTMWPGBL
         /// Requires eventArgs to be a ResultValueItemsEventArgs, or the casts throw
         /// InvalidCastException. A non-good status does nothing and logs nothing.
         /// </summary>
-        public override void AfterSubscribe(object sender, DPI.Client.SubscriptionEvent eventArgs)
+        public override void AfterSubscribe(object sender, SOLRELIO.Client.SubscriptionEvent eventArgs)
         {
-            if (((DPI.Client.ResultValueItemsEventArgs)eventArgs).Response == null ||
-                ((DPI.Client.ResultValueItemsEventArgs)eventArgs).Response.ResultCollection == null)
+            if (((SOLRELIO.Client.ResultValueItemsEventArgs)eventArgs).Response == null ||
+                ((SOLRELIO.Client.ResultValueItemsEventArgs)eventArgs).Response.ResultCollection == null)
             {
                 _Log.Error("CustomUnitForMappedVariables :: AfterSubscribe : ResultCollection is null.", LogType.Normal);
                 return;
             }
             
-            if (StatusCode.IsGood(((DPI.Client.ResultValueItemsEventArgs)eventArgs).Response.Status))
+            if (StatusCode.IsGood(((SOLRELIO.Client.ResultValueItemsEventArgs)eventArgs).Response.Status))
             {
-                if (!((DPI.Client.ResultValueItemsEventArgs)eventArgs).Response.ResultCollection.Contains("custom_scale_unit_string"))
+                if (!((SOLRELIO.Client.ResultValueItemsEventArgs)eventArgs).Response.ResultCollection.Contains("custom_scale_unit_string"))
                 {
                     _Log.Error("CustomUnitForMappedVariables :: AfterSubscribe : ResultCollection doesn't contain custom_scale_unit_string", LogType.Normal);
                     return;
                 }
 
-                if (((DPI.Client.ResultValueItemsEventArgs)eventArgs).Response.ResultCollection["custom_scale_unit_string"].Value == null)
+                if (((SOLRELIO.Client.ResultValueItemsEventArgs)eventArgs).Response.ResultCollection["custom_scale_unit_string"].Value == null)
                 {
                     _Log.Error("CustomUnitForMappedVariables :: AfterSubscribe : customScaleUnitStringControl value is Null.", LogType.Normal);
                     return;
@@ -65,7 +65,7 @@ namespace DTMWPGBL
                 {
                     // A missing control, or one that is not a PVText, returns the method and
                     // leaves the later variables unlabelled.
-                    DPI.UI.IControl controlUNITS = _WidgetController.GetControl("secondary_variable_code");
+                    SOLRELIO.UI.IControl controlUNITS = _WidgetController.GetControl("secondary_variable_code");
                     if (controlUNITS == null)
                     {
                         _Log.Error("CustomUnitForAllVariables :: AfterSubscribe : customScaleUnitStringControl value is Null.", LogType.Normal);
@@ -86,7 +86,7 @@ namespace DTMWPGBL
 
                 if (_WidgetController.BindableItemCollection["tertiary_variable_code"].Value.ToString() == "3")
                 {
-                    DPI.UI.IControl controlUNITS = _WidgetController.GetControl("tertiary_variable_code");
+                    SOLRELIO.UI.IControl controlUNITS = _WidgetController.GetControl("tertiary_variable_code");
                     if (controlUNITS == null)
                     {
                         _Log.Error("CustomUnitForAllVariables :: AfterSubscribe : customScaleUnitStringControl value is Null.", LogType.Normal);
@@ -105,7 +105,7 @@ namespace DTMWPGBL
 
                 if (_WidgetController.BindableItemCollection["quaternary_variable_code"].Value.ToString() == "3")
                 {
-                    DPI.UI.IControl controlUNITS = _WidgetController.GetControl("quaternary_variable_code");
+                    SOLRELIO.UI.IControl controlUNITS = _WidgetController.GetControl("quaternary_variable_code");
                     if (controlUNITS == null)
                     {
                         _Log.Error("CustomUnitForAllVariables :: AfterSubscribe : customScaleUnitStringControl value is Null.", LogType.Normal);

@@ -1,7 +1,7 @@
 using System;
-using DPI.DTM;
-using DPI.Common;
-using DPI.Util;
+using SOLRELIO.DTM;
+using SOLRELIO.Common;
+using SOLRELIO.Util;
 
 namespace DTMWPGBL
 {

@@ -1,9 +1,9 @@
 using System;
-using DPI.Common;
-using DPI.Converters;
-using DPI.Device;
-using DPI.Formatters;
-using DPI.Util;
+using SOLRELIO.Common;
+using SOLRELIO.Converters;
+using SOLRELIO.Device;
+using SOLRELIO.Formatters;
+using SOLRELIO.Util;
 
 namespace DTMWPGBL
 {

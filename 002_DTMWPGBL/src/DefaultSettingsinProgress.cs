@@ -2,13 +2,13 @@ namespace DTMWPGBL
 {
     using System;
     using System.Timers;
-    using DPI.Client;
-    using DPI.Common;
-    using DPI.Configuration;
+    using SOLRELIO.Client;
+    using SOLRELIO.Common;
+    using SOLRELIO.Configuration;
     using SOLRELIO.Controls;
-    using DPI.Data;
-    using DPI.UI;
-    using DPI.Util;    
+    using SOLRELIO.Data;
+    using SOLRELIO.UI;
+    using SOLRELIO.Util;    
 
     /// <summary>
     /// This method page allows the user to configure the process calibration values.

@@ -1,11 +1,11 @@
 using System;
 using System.Linq;
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.Data;
-using DPI.UI;
+using SOLRELIO.Data;
+using SOLRELIO.UI;
 using SOLRELIO.HART;
-using DPI.Util;
+using SOLRELIO.Util;
 
 namespace DTMWPGBL
 {
@@ -41,8 +41,8 @@ namespace DTMWPGBL
             items.Add(new Item("configuration_errors"));
             // Runs at background priority. The callback always reports a page name, except when
             // Controller is null.
-            Controller.ReadAsync(new OperationContext() { Priority = DPI.Core.Priorities.Background },
-                items, delegate(DPI.Client.ReadResponse readResponse)
+            Controller.ReadAsync(new OperationContext() { Priority = SOLRELIO.Core.Priorities.Background },
+                items, delegate(SOLRELIO.Client.ReadResponse readResponse)
                 {
                     // readResponse is used unchecked, so a null response would throw here before
                     // any page is chosen.

@@ -1,19 +1,19 @@
 using System;
 using System.Linq;
 using System.Resources;
-using DPI.Client;
-using DPI.Common;
-using DPI.DeviceUI.Mediators;
-using DPI.Util;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
+using SOLRELIO.DeviceUI.Mediators;
+using SOLRELIO.Util;
 using System.Windows.Threading;
 using System.Windows.Controls;
-using DPI.UI;
-using DPI.UI.Configurator;
-using DPI.UI.Controller;
-using DPI.UI.Controls;
-using DPI.UI.Controls.Editors;
-using DPI.UI.VisualFeedback;
-using DPI.Widgets.Basic.VisualFeedback;
+using SOLRELIO.UI;
+using SOLRELIO.UI.Configurator;
+using SOLRELIO.UI.Controller;
+using SOLRELIO.UI.Controls;
+using SOLRELIO.UI.Controls.Editors;
+using SOLRELIO.UI.VisualFeedback;
+using SOLRELIO.Widgets.Basic.VisualFeedback;
 using SOLRELIO.Controls;
 
 

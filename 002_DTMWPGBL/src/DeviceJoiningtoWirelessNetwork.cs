@@ -1,9 +1,9 @@
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.Core;
-using DPI.Data;
-using DPI.UI;
-using DPI.Util;
+using SOLRELIO.Core;
+using SOLRELIO.Data;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
 
 namespace DTMWPGBL
 {
@@ -66,13 +66,13 @@ namespace DTMWPGBL
             }
 
             ItemCollection joinStatusItems = new ItemCollection();
-            joinStatusItems.Add(new DPI.Data.Item("join_status"));
+            joinStatusItems.Add(new SOLRELIO.Data.Item("join_status"));
             IWidgetController controller = Controller;
             OperationContext context = new OperationContext();
             // High priority puts the status read ahead of other queued reads.
             context.Priority = Priorities.High;
 
-            controller.ReadAsync(context, joinStatusItems, delegate (DPI.Client.ReadResponse readResponse)
+            controller.ReadAsync(context, joinStatusItems, delegate (SOLRELIO.Client.ReadResponse readResponse)
             {
                 // A bad status cancels the method through the abort methods.
                 if (!StatusCode.IsGood(readResponse.Status))

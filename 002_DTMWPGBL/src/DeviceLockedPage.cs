@@ -2,15 +2,15 @@ using System;
 using System.Linq;
 using System.Text;
 using SOLRELIO.Controls;
-using DPI.UI;
-using DPI.Data;
-using DPI.Device;
-using DPI.Common;
-using DPI.Core;
-using DPI.Util;
+using SOLRELIO.UI;
+using SOLRELIO.Data;
+using SOLRELIO.Device;
+using SOLRELIO.Common;
+using SOLRELIO.Core;
+using SOLRELIO.Util;
 using System.Timers;
-using DPI.Client;
-using DPI.Delegates;
+using SOLRELIO.Client;
+using SOLRELIO.Delegates;
 using DPIHART = SOLRELIO.HART;
 
 
@@ -34,7 +34,7 @@ namespace DTMWPGBL
         {
 
         }
-        public delegate void ReadResultCallback(DPI.Client.ReadResponse response);
+        public delegate void ReadResultCallback(SOLRELIO.Client.ReadResponse response);
 
         #endregion
 
@@ -82,7 +82,7 @@ namespace DTMWPGBL
                 }
 
 
-                Controller.WriteAsync(new OperationContext { Priority = Priorities.High }, ivcDeviceLockData, new DPI.Delegates.DeviceWriteCallback((DPI.Client.WriteResponse writeResponse) =>
+                Controller.WriteAsync(new OperationContext { Priority = Priorities.High }, ivcDeviceLockData, new SOLRELIO.Delegates.DeviceWriteCallback((SOLRELIO.Client.WriteResponse writeResponse) =>
                 {
                     if (writeResponse == null || writeResponse.ResultCollection == null)
                     {
@@ -101,7 +101,7 @@ namespace DTMWPGBL
                         readIC.Add(new Item("lock_device_status_code2"));
                         readIC.Add(new Item("lock_device_status_code4"));
                         readIC.Add(new Item("lock_device_status_codes"));
-                        Controller.ReadAsync(new OperationContext(), readIC, new DPI.Delegates.DeviceReadCallback((readResponse) =>
+                        Controller.ReadAsync(new OperationContext(), readIC, new SOLRELIO.Delegates.DeviceReadCallback((readResponse) =>
                         {
                             if (readResponse == null || readResponse.ResultCollection == null)
                             {
@@ -167,7 +167,7 @@ namespace DTMWPGBL
                         var itemCollection = new ItemCollection();
                         itemCollection.Add(new Item("lock_device_status_code0"));
 
-                        Controller.ReadAsync(new OperationContext(), itemCollection, new DPI.Delegates.DeviceReadCallback((readResponse) =>
+                        Controller.ReadAsync(new OperationContext(), itemCollection, new SOLRELIO.Delegates.DeviceReadCallback((readResponse) =>
                         {
                             if (StatusCode.IsGood(readResponse.Status) == false)
                             {
@@ -296,7 +296,7 @@ namespace DTMWPGBL
             output_PressIC.Add(new Item("drilled_pressure_PDQ"));
             output_PressIC.Add(new Item("drilled_pressure_LS"));
 
-            Controller.ReadAsync(new OperationContext(), output_PressIC, new DPI.Delegates.DeviceReadCallback((readresponse) =>
+            Controller.ReadAsync(new OperationContext(), output_PressIC, new SOLRELIO.Delegates.DeviceReadCallback((readresponse) =>
             {
                 if (readresponse == null || readresponse.ResultCollection == null)
                 {
@@ -552,7 +552,7 @@ namespace DTMWPGBL
         /// </summary>
         private void CheckRadioButton(string name, bool status)
         {
-            DPI.UI.IControl control = this.Controller.GetControl(name);
+            SOLRELIO.UI.IControl control = this.Controller.GetControl(name);
             if (control != null)
             {
                 RadioButton buttonItem = control as RadioButton;

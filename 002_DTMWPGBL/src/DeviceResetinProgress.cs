@@ -2,13 +2,13 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Timers;
-using DPI.Client;
-using DPI.Common;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.UI;
+using SOLRELIO.UI;
 using SOLRELIO.HART;
-using DPI.Util;
-using DPI.Data;
+using SOLRELIO.Util;
+using SOLRELIO.Data;
 
 namespace DTMWPGBL
 {

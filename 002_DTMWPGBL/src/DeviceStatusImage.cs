@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DPI.Common;
-using DPI.Configuration;
-using DPI.Data;
+using SOLRELIO.Common;
+using SOLRELIO.Configuration;
+using SOLRELIO.Data;
 using SOLRELIO.HART;
-using DPI.Network;
-using DPI.Util;
-using Priorities = DPI.Core.Priorities;
+using SOLRELIO.Network;
+using SOLRELIO.Util;
+using Priorities = SOLRELIO.Core.Priorities;
 
 namespace DTMWPGBL
 {

@@ -1,12 +1,12 @@
 using System;
 using System.Linq;
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.Data;
-using DPI.Delegates;
-using DPI.Util;
-using DPI.UI;
-using DPI.Device;
+using SOLRELIO.Data;
+using SOLRELIO.Delegates;
+using SOLRELIO.Util;
+using SOLRELIO.UI;
+using SOLRELIO.Device;
 
 namespace DTMWPGBL
 {

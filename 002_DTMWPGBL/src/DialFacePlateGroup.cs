@@ -1,9 +1,9 @@
-using DPI.Client;
-using DPI.Common;
-using DPI.Data;
-using DPI.DeviceUI.Mediators;
-using DPI.UI;
-using DPI.Util;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
+using SOLRELIO.Data;
+using SOLRELIO.DeviceUI.Mediators;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
 using System;
 using System.Linq;
 namespace DTMWPGBL

@@ -1,10 +1,10 @@
 using System.Timers;
 
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.Data;
-using DPI.UI;
-using DPI.Util;
+using SOLRELIO.Data;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
 
 namespace DTMWPGBL
 {

@@ -1,10 +1,10 @@
 using System.Timers;
 
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.Data;
-using DPI.UI;
-using DPI.Util;
+using SOLRELIO.Data;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
 
 namespace DTMWPGBL
 {
@@ -117,7 +117,7 @@ namespace DTMWPGBL
                         return;
                     }
 
-                    if (!DPI.Common.StatusCode.IsGood(writeResponse.Status))
+                    if (!SOLRELIO.Common.StatusCode.IsGood(writeResponse.Status))
                     {
                         _Log.Error(string.Format("DialIndicatoratUpperPoint :: OnNext : Write is Failed and Response status code is {0}", writeResponse.Status.Code), LogType.Info);
                         Wizard.LoadAbortOrErrorPageAfterWriteFail(writeResponse, string.Empty, "OperationCancelled", "ErrorPage", callback);

@@ -1,10 +1,10 @@
-using DPI.Client;
-using DPI.Common;
-using DPI.Data;
-using DPI.Delegates;
-using DPI.Device;
-using DPI.Util;
-using DPI.Validators;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
+using SOLRELIO.Data;
+using SOLRELIO.Delegates;
+using SOLRELIO.Device;
+using SOLRELIO.Util;
+using SOLRELIO.Validators;
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -49,12 +49,12 @@ namespace DTMWPGBL
         public override void InitializeValidator()
         {
             ItemCollection items = new ItemCollection();
-            items.Add(new DPI.Data.Item("dial_primary_scale_variable"));
+            items.Add(new SOLRELIO.Data.Item("dial_primary_scale_variable"));
             
 
              // Initialization is reported only from inside the callback, after a good read has set
              // _stringFormat. On any early return OnValidatorInitialized is never raised.
-             _Device.ReadAsync(new OperationContext { Priority = DPI.Core.Priorities.High },
+             _Device.ReadAsync(new OperationContext { Priority = SOLRELIO.Core.Priorities.High },
                                               items,
                                               new DeviceReadCallback(readResponse =>
                                               {

@@ -1,14 +1,14 @@
 using System;
 
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.Data;
-using DPI.Client;
-using DPI.Device;
-using DPI.Delegates;
-using DPI.UI;
-using DPI.Util;
-using DPI.COMM;
+using SOLRELIO.Data;
+using SOLRELIO.Client;
+using SOLRELIO.Device;
+using SOLRELIO.Delegates;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
+using SOLRELIO.COMM;
 
 
 namespace DTMWPGBL
@@ -50,7 +50,7 @@ namespace DTMWPGBL
             // here without a write being attempted.
             ItemCollection itemCollection = new ItemCollection();
             itemCollection.Add(new Item("power_mode"));
-            Controller.ReadAsync(new OperationContext(), itemCollection, delegate(DPI.Client.ReadResponse readResponse)
+            Controller.ReadAsync(new OperationContext(), itemCollection, delegate(SOLRELIO.Client.ReadResponse readResponse)
             {
                 //Read Communication Failed Response
                 if (!StatusCode.IsGood(readResponse.Status))
@@ -65,7 +65,7 @@ namespace DTMWPGBL
                 // inspected.
                 ItemValueCollection itemValueCollection = new ItemValueCollection();
                 itemValueCollection.Add(new ItemValue("power_mode", 0));
-                Controller.WriteAsync(new OperationContext(), itemValueCollection, new DeviceWriteCallback(delegate(DPI.Client.WriteResponse writeRespons)
+                Controller.WriteAsync(new OperationContext(), itemValueCollection, new DeviceWriteCallback(delegate(SOLRELIO.Client.WriteResponse writeRespons)
                 {
                     //Read write null Response
                     if (writeRespons == null || writeRespons.ResultCollection == null)

@@ -1,10 +1,10 @@
 using System;
 using System.Linq;
-using DPI.Data;
-using DPI.Common;
-using DPI.UI;
+using SOLRELIO.Data;
+using SOLRELIO.Common;
+using SOLRELIO.UI;
 using SOLRELIO.Controls;
-using DPI.Client;
+using SOLRELIO.Client;
 
 namespace DTMWPGBL
 {
@@ -19,7 +19,7 @@ namespace DTMWPGBL
         /// Initialises a new instance of the DisablePressureSimulation page class
         /// </summary>
         /// <param name="Logger">The logger</param>
-        public DisablePressureSimulation(DPI.Util.ILogger Logger)
+        public DisablePressureSimulation(SOLRELIO.Util.ILogger Logger)
             : base(Logger)
         {
         }

@@ -3,13 +3,13 @@ namespace DTMWPGBL
     using System;
     using System.Linq;
 
-    using DPI.Client;
-    using DPI.Common;
+    using SOLRELIO.Client;
+    using SOLRELIO.Common;
     using SOLRELIO.Controls;
-    using DPI.Data;
-    using DPI.Delegates;
-    using DPI.UI;
-    using DPI.Util;
+    using SOLRELIO.Data;
+    using SOLRELIO.Delegates;
+    using SOLRELIO.UI;
+    using SOLRELIO.Util;
 
     /// <summary>
     /// Simulation is stopped, display the successful status and disable active status.

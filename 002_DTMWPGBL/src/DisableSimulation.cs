@@ -3,15 +3,15 @@ using System.Data;
 using System.Linq;
 using System.Text;
 
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.Data;
-using DPI.Client;
-using DPI.Device;
-using DPI.Delegates;
-using DPI.UI;
-using DPI.Util;
-using DPI.COMM;
+using SOLRELIO.Data;
+using SOLRELIO.Client;
+using SOLRELIO.Device;
+using SOLRELIO.Delegates;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
+using SOLRELIO.COMM;
 
 
 namespace DTMWPGBL
@@ -61,7 +61,7 @@ namespace DTMWPGBL
             // added, so supply voltage is written twice.
             ItemValueCollection DisablesimulationDetailValues = new ItemValueCollection();
             DisablesimulationDetailValues.Add(new ItemValue("supply_voltage_simulate_control_code", SimulationModes.SIMULATIONNORMAL));
-            Controller.WriteAsync(new OperationContext(), DisablesimulationDetailValues, delegate(DPI.Client.WriteResponse writeResponse)
+            Controller.WriteAsync(new OperationContext(), DisablesimulationDetailValues, delegate(SOLRELIO.Client.WriteResponse writeResponse)
             {
                 //Read write null Response
                 if (writeResponse == null || writeResponse.ResultCollection == null)
@@ -165,7 +165,7 @@ namespace DTMWPGBL
                 DisablesimulationDetailValues.Add(new ItemValue("custom_scale_simulate_control_code", SimulationModes.SIMULATIONNORMAL));
                 //Add Sensor temp code in ItemValueCollection
                 DisablesimulationDetailValues.Add(new ItemValue("sensor_temperature_simulate_control_code", SimulationModes.SIMULATIONNORMAL));
-                Controller.WriteAsync(new OperationContext(), DisablesimulationDetailValues, delegate(DPI.Client.WriteResponse writeResponseOne)
+                Controller.WriteAsync(new OperationContext(), DisablesimulationDetailValues, delegate(SOLRELIO.Client.WriteResponse writeResponseOne)
                 {
                     //Read write null Response
                     if (writeResponseOne == null || writeResponseOne.ResultCollection == null)

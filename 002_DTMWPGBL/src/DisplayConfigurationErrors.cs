@@ -1,10 +1,10 @@
 using System;
 using System.Linq;
 using System.Text;
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.UI;
-using DPI.Util;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
 
 namespace DTMWPGBL
 {

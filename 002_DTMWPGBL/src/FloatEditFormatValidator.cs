@@ -1,16 +1,16 @@
 using System;
 using System.Linq;
-using DPI.Device;
-using DPI.Common;
+using SOLRELIO.Device;
+using SOLRELIO.Common;
 using System.Text.RegularExpressions;
-using DPI.Util;
+using SOLRELIO.Util;
 
 namespace DTMWPGBL
 {
     /// <summary>
     /// This Class is used for Float Edit Box validalidator
     /// </summary>
-    public class FloatEditFormatValidator : DPI.Validators.Validator
+    public class FloatEditFormatValidator : SOLRELIO.Validators.Validator
     {
         #region Fields
         private FormatValidatorDefinition _FormatValidatorDefn;

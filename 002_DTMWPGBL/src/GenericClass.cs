@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.Data;
-using DPI.Delegates;
-using DPI.UI;
-using DPI.Util;
-using DPI.COMM;
+using SOLRELIO.Data;
+using SOLRELIO.Delegates;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
+using SOLRELIO.COMM;
 
 namespace DTMWPGBL
 {
@@ -23,7 +23,7 @@ namespace DTMWPGBL
 
         ILogger _Log = null;
         IWidgetController _Controller = null;
-        List<DPI.Feature.IFeature> _Features = null;
+        List<SOLRELIO.Feature.IFeature> _Features = null;
         ResultCallback _Callback = null;
 
         #endregion
@@ -34,7 +34,7 @@ namespace DTMWPGBL
         {
             _Controller = controller;
             _Log = logger;
-            _Features = new List<DPI.Feature.IFeature>() {};
+            _Features = new List<SOLRELIO.Feature.IFeature>() {};
 
         }
 
@@ -63,7 +63,7 @@ namespace DTMWPGBL
             // Process Features
             foreach (string feature in features)
             {
-                DPI.Feature.IFeature confFeature = _Controller.Device.FeatureManager.GetFeature(feature);
+                SOLRELIO.Feature.IFeature confFeature = _Controller.Device.FeatureManager.GetFeature(feature);
                 if (confFeature == null)
                 {
                     // Feature not available. Reject.
@@ -92,7 +92,7 @@ namespace DTMWPGBL
         /// Any read event re-checks all pending features and reports true once none is
         /// uninitialized. It may report true more than once, and it never reports false.
         /// </summary>
-        public void Feature_OnFeatureRead(System.Object sender, DPI.Feature.FeatureChangedEventArgs args)
+        public void Feature_OnFeatureRead(System.Object sender, SOLRELIO.Feature.FeatureChangedEventArgs args)
         {
 
          

@@ -1,17 +1,17 @@
 using System;
-using DPI.Device;
-using DPI.Common;
-using DPI.UI.Controls;
-using DPI.Core;
-using DPI.Util;
-using DPI.Validators;
+using SOLRELIO.Device;
+using SOLRELIO.Common;
+using SOLRELIO.UI.Controls;
+using SOLRELIO.Core;
+using SOLRELIO.Util;
+using SOLRELIO.Validators;
 
 namespace DTMWPGBL
 {
     /// <summary>
     /// This Class is used for Integer Edit Box validalidator
     /// </summary>
-    internal class IntRangeValidatorOne : DPI.Validators.Validator
+    internal class IntRangeValidatorOne : SOLRELIO.Validators.Validator
     {
         #region Fields
         private LengthValidatorDefinition _RangeValidatorDefn;

@@ -1,18 +1,18 @@
 using System;
-using DPI.Common;
-using DPI.Core;
-using DPI.Data;
-using DPI.Delegates;
-using DPI.Device;
-using DPI.Feature;
-using DPI.Util;
+using SOLRELIO.Common;
+using SOLRELIO.Core;
+using SOLRELIO.Data;
+using SOLRELIO.Delegates;
+using SOLRELIO.Device;
+using SOLRELIO.Feature;
+using SOLRELIO.Util;
 
 namespace DTMWPGBL
 {
     /// <summary>
     /// implements the class for checks for power mode visibility
     /// </summary>
-    /// <seealso cref="DPI.Feature.FeatureBase" />
+    /// <seealso cref="SOLRELIO.Feature.FeatureBase" />
     [System.Runtime.InteropServices.ComVisible(false)]
     public class IsPowerModeHigh : FeatureBase
     {

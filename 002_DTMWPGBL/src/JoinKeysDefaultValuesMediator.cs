@@ -1,12 +1,12 @@
-using DPI.Client;
-using DPI.Common;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.Core;
-using DPI.Data;
-using DPI.Device;
-using DPI.DeviceUI.Mediators;
-using DPI.UI;
-using DPI.Util;
+using SOLRELIO.Core;
+using SOLRELIO.Data;
+using SOLRELIO.Device;
+using SOLRELIO.DeviceUI.Mediators;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
 
 namespace DTMWPGBL
 {

@@ -1,17 +1,17 @@
 using System;
-using DPI;
-using DPI.Client;
-using DPI.Common;
+using SOLRELIO;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.Core;
-using DPI.UI;
-using DPI.Data;
-using DPI.DeviceUI.Data;
-using DPI.DeviceUI.Mediators;
-using DPI.DTM;
-using DPI.Event;
-using DPI.Util;
-using DPI.Delegates;
+using SOLRELIO.Core;
+using SOLRELIO.UI;
+using SOLRELIO.Data;
+using SOLRELIO.DeviceUI.Data;
+using SOLRELIO.DeviceUI.Mediators;
+using SOLRELIO.DTM;
+using SOLRELIO.Event;
+using SOLRELIO.Util;
+using SOLRELIO.Delegates;
 
 
 //<summary>
@@ -129,7 +129,7 @@ namespace DTMWPGBL
                         // Read "DevTypeCodeExp" using async read call i.e., first read device type code Expanded
                         // using read async read call
                         //<summary>                        
-                        DPI.Data.ItemValueResult devTypeExpValue = readResponse.ResultCollection["DevTypeCodeExp"];
+                        SOLRELIO.Data.ItemValueResult devTypeExpValue = readResponse.ResultCollection["DevTypeCodeExp"];
                         if ((devTypeExpValue == null) || (devTypeExpValue.Value == null))
                         {
                             _Log.Error("MACAddressMediator :: Initialize : DeviceTypeValue value is Null", LogType.Error);
@@ -287,7 +287,7 @@ namespace DTMWPGBL
 
                         //<summary> Read "device_id" using async read call i.e.,Read device id 
                         // </summary> 
-                        DPI.Data.ItemValueResult deviceID = readResponse.ResultCollection["device_id"];
+                        SOLRELIO.Data.ItemValueResult deviceID = readResponse.ResultCollection["device_id"];
                         // ResultCollection["device_id"] was already null-checked before the type
                         // code work began, so this check only repeats that guard.
                         if ((deviceID == null) || (deviceID.Value == null))

@@ -1,15 +1,15 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using DPI.Client;
-using DPI.Common;
-using DPI.DTM;
-using DPI.Core;
-using DPI.UI;
-using DPI.Util;
-using DPI.DeviceUI.Mediators;
-using DPI.Data;
-using DPI.DeviceUI.Communication;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
+using SOLRELIO.DTM;
+using SOLRELIO.Core;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
+using SOLRELIO.DeviceUI.Mediators;
+using SOLRELIO.Data;
+using SOLRELIO.DeviceUI.Communication;
 
 //-----------------------------------------------------------------------------
 // Operations to select or deselect groups for download

@@ -1,13 +1,13 @@
 using System;
-using DPI;
-using DPI.Client;
-using DPI.Common;
-using DPI.Data;
-using DPI.DeviceUI.Mediators;
-using DPI.DeviceUI.Presentation;
-using DPI.DTM;
-using DPI.Util;
-using DPI.Core;
+using SOLRELIO;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
+using SOLRELIO.Data;
+using SOLRELIO.DeviceUI.Mediators;
+using SOLRELIO.DeviceUI.Presentation;
+using SOLRELIO.DTM;
+using SOLRELIO.Util;
+using SOLRELIO.Core;
 
 
 //<summary>

@@ -1,7 +1,7 @@
 using SOLRELIO.Controls;
-using DPI.Data;
-using DPI.UI;
-using DPI.Util;
+using SOLRELIO.Data;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
 
 using System.Diagnostics.CodeAnalysis;
 

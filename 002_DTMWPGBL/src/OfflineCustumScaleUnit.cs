@@ -1,11 +1,11 @@
-using DPI.Client;
-using DPI.Common;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.Data;
-using DPI.Delegates;
-using DPI.DeviceUI.Mediators;
-using DPI.UI;
-using DPI.Util;
+using SOLRELIO.Data;
+using SOLRELIO.Delegates;
+using SOLRELIO.DeviceUI.Mediators;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
 
 namespace DTMWPGBL
 {
@@ -78,7 +78,7 @@ namespace DTMWPGBL
 
                     // The label goes on point 0 first, then point 1. A missing or non-TextControl
                     // point 0 returns before point 1 is labelled.
-                    DPI.UI.IControl controlUNITS = _WidgetController.GetControl("custom_point_0_y");
+                    SOLRELIO.UI.IControl controlUNITS = _WidgetController.GetControl("custom_point_0_y");
                     if (controlUNITS == null)
                     {
                         _Log.Error("OfflineCustumScaleUnit :: AfterWriteItems : customScaleUnitStringControl value is Null.", LogType.Normal);
@@ -157,7 +157,7 @@ namespace DTMWPGBL
 
             ItemCollection itemCollection = new ItemCollection();
 
-            itemCollection.Add(new DPI.Data.Item("custom_scale_unit_string"));
+            itemCollection.Add(new SOLRELIO.Data.Item("custom_scale_unit_string"));
 
             // This read uses a default OperationContext and its callback only logs a bad status.
             // It never updates the labels.
@@ -169,7 +169,7 @@ namespace DTMWPGBL
                 }
             });
 
-            DPI.UI.IControl controlUNITS = _WidgetController.GetControl("custom_point_0_y");
+            SOLRELIO.UI.IControl controlUNITS = _WidgetController.GetControl("custom_point_0_y");
             if (controlUNITS == null)
             {
                 _Log.Error("OfflineCustumScaleUnit :: AfterSubscribe : customScaleUnitStringControl value is Null.", LogType.Normal);

@@ -2,21 +2,21 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using DPI.Common;
-using DPI.Core;
-using DPI.Data;
-using DPI.Device;
-using DPI.DeviceUI.Mediators;
+using SOLRELIO.Common;
+using SOLRELIO.Core;
+using SOLRELIO.Data;
+using SOLRELIO.Device;
+using SOLRELIO.DeviceUI.Mediators;
 using SOLRELIO.HART.Models;
-using DPI.HartToolbox;
-using DPI.HartToolbox.Services;
-using DPI.Util;
+using SOLRELIO.HartToolbox;
+using SOLRELIO.HartToolbox.Services;
+using SOLRELIO.Util;
 using DTMWPGControls;
-using DPI.DTM;
-using DPI.UI;
+using SOLRELIO.DTM;
+using SOLRELIO.UI;
 using SOLRELIO.Controls;
-using DPI.Delegates;
-using DPI.Client;
+using SOLRELIO.Delegates;
+using SOLRELIO.Client;
 
 namespace DTMWPGBL
 {
@@ -24,7 +24,7 @@ namespace DTMWPGBL
     /// Converts the three event-notification timings from the device's raw count units to seconds
     /// for display after a read.
     /// </summary>
-    public class OfflineEventNotificationMediator : WidgetMediatorBase, DPI.UI.IWidgetMediator, IDisposable
+    public class OfflineEventNotificationMediator : WidgetMediatorBase, SOLRELIO.UI.IWidgetMediator, IDisposable
     {
 
         public OfflineEventNotificationMediator(string name, IWidgetController Controller, ILogger logger)

@@ -1,21 +1,21 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using DPI.Common;
-using DPI.Core;
-using DPI.Data;
-using DPI.Device;
-using DPI.DeviceUI.Mediators;
+using SOLRELIO.Common;
+using SOLRELIO.Core;
+using SOLRELIO.Data;
+using SOLRELIO.Device;
+using SOLRELIO.DeviceUI.Mediators;
 using SOLRELIO.HART.Models;
-using DPI.HartToolbox;
-using DPI.HartToolbox.Services;
-using DPI.Util;
+using SOLRELIO.HartToolbox;
+using SOLRELIO.HartToolbox.Services;
+using SOLRELIO.Util;
 using DTMWPGControls;
-using DPI.DTM;
-using DPI.UI;
+using SOLRELIO.DTM;
+using SOLRELIO.UI;
 using SOLRELIO.Controls;
-using DPI.Delegates;
-using DPI.Client;
+using SOLRELIO.Delegates;
+using SOLRELIO.Client;
 
 namespace DTMWPGBL
 {
@@ -23,7 +23,7 @@ namespace DTMWPGBL
     /// After a write, turns the three event-notification timings entered in seconds back into raw
     /// counts and writes them to the device.
     /// </summary>
-    public class OfflineEventNotificationWriteMediator : WidgetMediatorBase, DPI.UI.IWidgetMediator, IDisposable
+    public class OfflineEventNotificationWriteMediator : WidgetMediatorBase, SOLRELIO.UI.IWidgetMediator, IDisposable
     {
 
         public OfflineEventNotificationWriteMediator(string name, IWidgetController Controller, ILogger logger)

@@ -2,21 +2,21 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using DPI.Common;
-using DPI.Core;
-using DPI.Data;
-using DPI.Device;
-using DPI.DeviceUI.Mediators;
+using SOLRELIO.Common;
+using SOLRELIO.Core;
+using SOLRELIO.Data;
+using SOLRELIO.Device;
+using SOLRELIO.DeviceUI.Mediators;
 using SOLRELIO.HART.Models;
-using DPI.HartToolbox;
-using DPI.HartToolbox.Services;
-using DPI.Util;
+using SOLRELIO.HartToolbox;
+using SOLRELIO.HartToolbox.Services;
+using SOLRELIO.Util;
 using DTMWPGControls;
-using DPI.DTM;
-using DPI.UI;
+using SOLRELIO.DTM;
+using SOLRELIO.UI;
 using SOLRELIO.Controls;
-using DPI.Delegates;
-using DPI.Client;
+using SOLRELIO.Delegates;
+using SOLRELIO.Client;
 
 namespace DTMWPGBL
 {
@@ -24,7 +24,7 @@ namespace DTMWPGBL
     /// Converts three update periods and three maximum update periods between raw counts (divided
     /// by 32000) and seconds, both on read and before writing back.
     /// </summary>
-    public class OfflineUpdateRateMediator : WidgetMediatorBase, DPI.UI.IWidgetMediator, IDisposable
+    public class OfflineUpdateRateMediator : WidgetMediatorBase, SOLRELIO.UI.IWidgetMediator, IDisposable
     {
         public IWidgetController _Controller;
         public OfflineUpdateRateMediator(string name, IWidgetController Controller, ILogger logger)

@@ -1,13 +1,13 @@
-using DPI.DeviceUI.Mediators;
-using DPI.Util;
+using SOLRELIO.DeviceUI.Mediators;
+using SOLRELIO.Util;
 using System;
 using System.Linq;
-using DPI.UI;
-using DPI.Data;
-using DPI.Client;
-using DPI.Common;
-using DPI.Delegates;
-using DPI.DTM;
+using SOLRELIO.UI;
+using SOLRELIO.Data;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
+using SOLRELIO.Delegates;
+using SOLRELIO.DTM;
 
 namespace DTMWPGBL
 {
@@ -56,7 +56,7 @@ namespace DTMWPGBL
          
              // The callback runs only after the read completes; if the response or its result
              // collection is null, the callback is never invoked.
-             _Dtm.ReadAsync(new OperationContext() { Priority = DPI.Core.Priorities.Medium }, itemCollection, readResponse =>
+             _Dtm.ReadAsync(new OperationContext() { Priority = SOLRELIO.Core.Priorities.Medium }, itemCollection, readResponse =>
              {
                  if (readResponse == null || readResponse.ResultCollection == null)
                  {

@@ -1,6 +1,6 @@
 using SOLRELIO.Controls;
-using DPI.UI;
-using DPI.Util;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
 
 namespace DTMWPGBL
 {

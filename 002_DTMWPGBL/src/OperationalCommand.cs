@@ -1,12 +1,12 @@
 using System;
 using System.Linq;
-using DPI.Common;
-using DPI.Configuration;
-using DPI.Core;
-using DPI.Data;
+using SOLRELIO.Common;
+using SOLRELIO.Configuration;
+using SOLRELIO.Core;
+using SOLRELIO.Data;
 using SOLRELIO.HART;
-using DPI.Network;
-using DPI.Util;
+using SOLRELIO.Network;
+using SOLRELIO.Util;
 
 namespace DTMWPGBL
 {

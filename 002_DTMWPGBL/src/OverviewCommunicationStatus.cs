@@ -1,10 +1,10 @@
-using DPI.Client;
-using DPI.Common;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.Data;
-using DPI.DeviceUI.Mediators;
-using DPI.UI;
-using DPI.Util;
+using SOLRELIO.Data;
+using SOLRELIO.DeviceUI.Mediators;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
 using System;
 using System.Timers;
 using System.Windows.Threading;
@@ -16,7 +16,7 @@ namespace DTMWPGBL
     /// </summary>
     internal class OverviewCommunicationStatus : WidgetMediatorBase
     {
-        public OverviewCommunicationStatus(string name, DPI.UI.IWidgetController dataConfiguration, ILogger logger)
+        public OverviewCommunicationStatus(string name, SOLRELIO.UI.IWidgetController dataConfiguration, ILogger logger)
             : base(name, dataConfiguration, logger)
         {
 

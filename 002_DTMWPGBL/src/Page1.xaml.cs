@@ -8,14 +8,14 @@ using DTMWPGBL;
 
 
 using SOLRELIO.Controls;
-using DPI.Data;
-using DPI.Common;
-using DPI.Delegates;
-using DPI.Util;
-using DPI.Client;
-using DPI.Configuration;
-using DPI.UI;
-using DPI.Device;
+using SOLRELIO.Data;
+using SOLRELIO.Common;
+using SOLRELIO.Delegates;
+using SOLRELIO.Util;
+using SOLRELIO.Client;
+using SOLRELIO.Configuration;
+using SOLRELIO.UI;
+using SOLRELIO.Device;
 using SOLRELIO.HART;
 
 namespace DTMWPGBL
@@ -357,7 +357,7 @@ namespace DTMWPGBL
             float _DrilledPressureValue = 0.0f;
             string _DrilledPressureTrimUnits = string.Empty;
 
-            DPI.Data.ItemCollection readItems = new DPI.Data.ItemCollection();
+            SOLRELIO.Data.ItemCollection readItems = new SOLRELIO.Data.ItemCollection();
             readItems.Add(new Item("drilled_pressure_value"));
             readItems.Add(new Item("drilled_pressure_units"));
 
@@ -665,7 +665,7 @@ namespace DTMWPGBL
                this.Wizard.SetActionButtonState(MethodPageButtonState.Hidden);
                this.Wizard.SetActionButtonState(MethodPageButtonState.Visible);
 
-               DPI.Data.ItemCollection readItems = new DPI.Data.ItemCollection();
+               SOLRELIO.Data.ItemCollection readItems = new SOLRELIO.Data.ItemCollection();
                readItems.Add(new Item("drilled_pressure_value"));
                readItems.Add(new Item("drilled_pressure_units"));
 

@@ -1,9 +1,9 @@
-using DPI.Common;
-using DPI.Data;
-using DPI.Util;
-using DPI.Client;
-using DPI.Device;
-using DPI.UI;
+using SOLRELIO.Common;
+using SOLRELIO.Data;
+using SOLRELIO.Util;
+using SOLRELIO.Client;
+using SOLRELIO.Device;
+using SOLRELIO.UI;
 using SOLRELIO.Controls;
 
 namespace DTMWPGBL

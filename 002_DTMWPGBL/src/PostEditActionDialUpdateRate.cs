@@ -1,11 +1,11 @@
-using DPI.Client;
-using DPI.Common;
-using DPI.Core;
-using DPI.Device;
-using DPI.DeviceUI.Configuration;
-using DPI.DeviceUI.Mediators;
-using DPI.UI;
-using DPI.Util;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
+using SOLRELIO.Core;
+using SOLRELIO.Device;
+using SOLRELIO.DeviceUI.Configuration;
+using SOLRELIO.DeviceUI.Mediators;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
 using System.Linq;
 using System.Text;
 

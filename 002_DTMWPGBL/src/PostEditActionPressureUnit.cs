@@ -1,13 +1,13 @@
-using DPI.Client;
-using DPI.Common;
-using DPI.Core;
-using DPI.Data;
-using DPI.Delegates;
-using DPI.Device;
-using DPI.DeviceUI.Configuration;
-using DPI.DeviceUI.Mediators;
-using DPI.UI;
-using DPI.Util;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
+using SOLRELIO.Core;
+using SOLRELIO.Data;
+using SOLRELIO.Delegates;
+using SOLRELIO.Device;
+using SOLRELIO.DeviceUI.Configuration;
+using SOLRELIO.DeviceUI.Mediators;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
 using DTMWPGControls;
 using System;
 using System.Windows;
@@ -52,13 +52,13 @@ namespace DTMWPGBL
                 _Log.Info("PostEditActionPressureUnit : UserValueChanged : eventArgs is null", LogType.Error);
                 return;
             }
-            DPI.Data.ItemCollection itemCollection = new DPI.Data.ItemCollection();
-            itemCollection.Add(new DPI.Data.Item("dial_primary_scale_variable"));
-            itemCollection.Add(new DPI.Data.Item("dial_secondary_scale_variable"));
-            itemCollection.Add(new DPI.Data.Item("dial_tertiary_scale_variable"));
-            itemCollection.Add(new DPI.Data.Item("dial_primary_scale_units"));
-            itemCollection.Add(new DPI.Data.Item("dial_secondary_scale_units"));
-            itemCollection.Add(new DPI.Data.Item("dial_tertiary_scale_units"));
+            SOLRELIO.Data.ItemCollection itemCollection = new SOLRELIO.Data.ItemCollection();
+            itemCollection.Add(new SOLRELIO.Data.Item("dial_primary_scale_variable"));
+            itemCollection.Add(new SOLRELIO.Data.Item("dial_secondary_scale_variable"));
+            itemCollection.Add(new SOLRELIO.Data.Item("dial_tertiary_scale_variable"));
+            itemCollection.Add(new SOLRELIO.Data.Item("dial_primary_scale_units"));
+            itemCollection.Add(new SOLRELIO.Data.Item("dial_secondary_scale_units"));
+            itemCollection.Add(new SOLRELIO.Data.Item("dial_tertiary_scale_units"));
 
             if (Controller == null)
             {

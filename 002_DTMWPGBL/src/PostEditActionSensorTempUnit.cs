@@ -1,13 +1,13 @@
-using DPI.Client;
-using DPI.Common;
-using DPI.Core;
-using DPI.Data;
-using DPI.Delegates;
-using DPI.Device;
-using DPI.DeviceUI.Configuration;
-using DPI.DeviceUI.Mediators;
-using DPI.UI;
-using DPI.Util;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
+using SOLRELIO.Core;
+using SOLRELIO.Data;
+using SOLRELIO.Delegates;
+using SOLRELIO.Device;
+using SOLRELIO.DeviceUI.Configuration;
+using SOLRELIO.DeviceUI.Mediators;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
 using System;
 using System.Linq;
 
@@ -40,54 +40,54 @@ namespace DTMWPGBL
                 // only logged.
                 if (eventArgs.ItemValueCollection["sensor_temperature_units"].Value == null)
                 {
-                    _Log.Error("PostEditActionSensorTempUnit : ReadAsync or  ReadAsync.ResultCollection Electronics Temperature Units value is Null.", DPI.Util.LogType.Error);
+                    _Log.Error("PostEditActionSensorTempUnit : ReadAsync or  ReadAsync.ResultCollection Electronics Temperature Units value is Null.", SOLRELIO.Util.LogType.Error);
                     return;
                 }
                 var SensorValue = eventArgs.ItemValueCollection["sensor_temperature_units"].Value.ToString();
                 if (string.IsNullOrEmpty(SensorValue))
                 {
-                    _Log.Error("PostEditActionSensorTempUnit : ReadAsync or  ReadAsync.ResultCollection Sensor Temperature Units value is Null.", DPI.Util.LogType.Error);
+                    _Log.Error("PostEditActionSensorTempUnit : ReadAsync or  ReadAsync.ResultCollection Sensor Temperature Units value is Null.", SOLRELIO.Util.LogType.Error);
                     return;
                 }
 
                 // The current electronics unit is read first so that a device which already
                 // matches gets no extra write.
-                DPI.Data.ItemCollection itemCollection = new DPI.Data.ItemCollection();
-                itemCollection.Add(new DPI.Data.Item("electronics_temperature_units"));
+                SOLRELIO.Data.ItemCollection itemCollection = new SOLRELIO.Data.ItemCollection();
+                itemCollection.Add(new SOLRELIO.Data.Item("electronics_temperature_units"));
                 // Low priority keeps this follow-up traffic from delaying the user's own reads and
                 // writes.
                 _WidgetController.ReadAsync(new OperationContext() { Priority = Priorities.Low }, itemCollection, (readResponse) =>
                 {
                     if (readResponse == null || readResponse.ResultCollection == null)
                     {
-                        _Log.Error("PostEditActionSensorTempUnit :: ReadAndWriteOpaertion : ReadAsync, writeCallback Or writeCallback.ResultCollection is Null.", DPI.Util.LogType.Error);
+                        _Log.Error("PostEditActionSensorTempUnit :: ReadAndWriteOpaertion : ReadAsync, writeCallback Or writeCallback.ResultCollection is Null.", SOLRELIO.Util.LogType.Error);
                         return;
                     }
 
                     if (!readResponse.ResultCollection.Contains("electronics_temperature_units") || readResponse.ResultCollection["electronics_temperature_units"].Value == null)
                     {
-                        _Log.Error("PostEditActionSensorTempUnit : ReadAsync or  ReadAsync.ResultCollection Electronics Temperature Units value is Null.", DPI.Util.LogType.Error);
+                        _Log.Error("PostEditActionSensorTempUnit : ReadAsync or  ReadAsync.ResultCollection Electronics Temperature Units value is Null.", SOLRELIO.Util.LogType.Error);
                         return;
                     }
                     var TempValue = readResponse.ResultCollection["electronics_temperature_units"].Value.ToString();
                     if (string.IsNullOrEmpty(TempValue))
                     {
-                        _Log.Error("PostEditActionSensorTempUnit : ReadAsync or  ReadAsync.ResultCollection Electronics Temperature Units value is Null.", DPI.Util.LogType.Error);
+                        _Log.Error("PostEditActionSensorTempUnit : ReadAsync or  ReadAsync.ResultCollection Electronics Temperature Units value is Null.", SOLRELIO.Util.LogType.Error);
                         return;
                     }
                     // Values are compared as strings, so "1" and "01" would count as different
                     // units and cause a write.
                     if (TempValue != SensorValue)
                     {
-                        var itemValueCollection = new DPI.Data.ItemValueCollection();
+                        var itemValueCollection = new SOLRELIO.Data.ItemValueCollection();
                         // The sensor value captured before the read is the one written, even if
                         // the sensor unit changed again while the read was pending.
-                        itemValueCollection.Add(new DPI.Data.ItemValue("electronics_temperature_units", SensorValue));
+                        itemValueCollection.Add(new SOLRELIO.Data.ItemValue("electronics_temperature_units", SensorValue));
                         _WidgetController.WriteAsync(new OperationContext() { Priority = Priorities.Low }, itemValueCollection, (writeResponse) =>
                         {
                             if ((writeResponse == null) || (writeResponse.ResultCollection == null))
                             {
-                                _Log.Error("PostEditActionSensorTempUnit :: ReadAndWriteOpaertion : ReadAsync, writeCallback Or writeCallback.ResultCollection is Null.", DPI.Util.LogType.Error);
+                                _Log.Error("PostEditActionSensorTempUnit :: ReadAndWriteOpaertion : ReadAsync, writeCallback Or writeCallback.ResultCollection is Null.", SOLRELIO.Util.LogType.Error);
                                 return;
                             }
 
@@ -95,7 +95,7 @@ namespace DTMWPGBL
                             // the sensor unit is written again.
                             if (!StatusCode.IsGood(writeResponse.Status))
                             {
-                                _Log.Error("PostEditActionSensorTempUnit :: ReadAndWriteOpaertion : ReadAsync, writeCallback Or writeCallback.ResultCollection is Null.", DPI.Util.LogType.Error);
+                                _Log.Error("PostEditActionSensorTempUnit :: ReadAndWriteOpaertion : ReadAsync, writeCallback Or writeCallback.ResultCollection is Null.", SOLRELIO.Util.LogType.Error);
                             }
                         });
                     }

@@ -1,8 +1,8 @@
-using DPI.Common;
-using DPI.Data;
-using DPI.Device;
-using DPI.Formatters;
-using DPI.Util;
+using SOLRELIO.Common;
+using SOLRELIO.Data;
+using SOLRELIO.Device;
+using SOLRELIO.Formatters;
+using SOLRELIO.Util;
 using System;
 using System.Linq;
 
@@ -53,13 +53,13 @@ namespace DTMWPGBL
         private void ReadFormatterValues()
         {
             ItemCollection items = new ItemCollection();
-            items.Add(new DPI.Data.Item("module_range"));
-            items.Add(new DPI.Data.Item("pressure_units"));
+            items.Add(new SOLRELIO.Data.Item("module_range"));
+            items.Add(new SOLRELIO.Data.Item("pressure_units"));
 
             // Both items are read in one request. Both must be present and must parse as integers
             // before the format is changed. Any failure returns early and keeps the previous
             // format.
-            _Device.ReadAsync(new OperationContext { Priority = DPI.Core.Priorities.High },
+            _Device.ReadAsync(new OperationContext { Priority = SOLRELIO.Core.Priorities.High },
                                              items,
                                              new DeviceReadCallback(readResponse =>
                                              {

@@ -1,21 +1,21 @@
 using System;
 using System.Linq;
-using DPI.Device;
-using DPI.Common;
-using DPI.Core;
-using DPI.UI.Controls;
-using DPI.Util;
+using SOLRELIO.Device;
+using SOLRELIO.Common;
+using SOLRELIO.Core;
+using SOLRELIO.UI.Controls;
+using SOLRELIO.Util;
 using System.Text.RegularExpressions;
-using DPI.Data;
-using DPI.Client;
-using DPI.Delegates;
+using SOLRELIO.Data;
+using SOLRELIO.Client;
+using SOLRELIO.Delegates;
 
 namespace DTMWPGBL
 {
     /// <summary>
     /// This Class is used for Pressure Edit Box validalidator
     /// </summary>
-    public class PressureEditFormatValidator : DPI.Validators.Validator
+    public class PressureEditFormatValidator : SOLRELIO.Validators.Validator
     {
         #region Fields
         private FormatValidatorDefinition _FormatValidatorDefn;

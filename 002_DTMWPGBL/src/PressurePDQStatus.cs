@@ -1,9 +1,9 @@
 using System.Windows;
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.Client;
-using DPI.Data;
-using DPI.UI;
+using SOLRELIO.Client;
+using SOLRELIO.Data;
+using SOLRELIO.UI;
 
 namespace DTMWPGBL
 {
@@ -19,7 +19,7 @@ namespace DTMWPGBL
         /// Initialises a new instance of the PressurePDQStatus page class
         /// </summary>
         /// <param name="Logger">The logger</param>
-        public PressurePDQStatus(DPI.Util.ILogger Logger)
+        public PressurePDQStatus(SOLRELIO.Util.ILogger Logger)
             : base(Logger)
         {
         }

@@ -1,14 +1,14 @@
 using System;
 
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.Data;
-using DPI.Client;
-using DPI.Device;
-using DPI.Delegates;
-using DPI.UI;
-using DPI.Util;
-using DPI.COMM;
+using SOLRELIO.Data;
+using SOLRELIO.Client;
+using SOLRELIO.Device;
+using SOLRELIO.Delegates;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
+using SOLRELIO.COMM;
 
 namespace DTMWPGBL
 {
@@ -59,7 +59,7 @@ namespace DTMWPGBL
                 {
                     ItemValueCollection itemValueCollectionone = new ItemValueCollection();
                     itemValueCollectionone.Add(new ItemValue("InstallNewPower", 1));
-                    Controller.WriteAsync(new OperationContext(), itemValueCollectionone, new DeviceWriteCallback(delegate(DPI.Client.WriteResponse writeResponse)
+                    Controller.WriteAsync(new OperationContext(), itemValueCollectionone, new DeviceWriteCallback(delegate(SOLRELIO.Client.WriteResponse writeResponse)
                     {
                         //Read write null Response
                         if (writeResponse == null || writeResponse.ResultCollection == null)

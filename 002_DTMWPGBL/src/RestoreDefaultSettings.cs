@@ -1,9 +1,9 @@
 using System;
-using DPI.UI;
+using SOLRELIO.UI;
 using SOLRELIO.Controls;
-using DPI.Common;
-using DPI.Client;
-using DPI.Data;
+using SOLRELIO.Common;
+using SOLRELIO.Client;
+using SOLRELIO.Data;
 
 namespace DTMWPGBL
 {
@@ -18,7 +18,7 @@ namespace DTMWPGBL
         /// Initialises a new instance of the RestoreDefaultSettings page class
         /// </summary>
         /// <param name="logger">The logger</param>
-        public RestoreDefaultSettings(DPI.Util.ILogger logger)
+        public RestoreDefaultSettings(SOLRELIO.Util.ILogger logger)
             :base (logger)
         {
         }

@@ -1,17 +1,17 @@
 using System;
-using DPI.Common;
-using DPI.Data;
-using DPI.Delegates;
-using DPI.Device;
-using DPI.Feature;
-using DPI.Util;
+using SOLRELIO.Common;
+using SOLRELIO.Data;
+using SOLRELIO.Delegates;
+using SOLRELIO.Device;
+using SOLRELIO.Feature;
+using SOLRELIO.Util;
 
 namespace DTMWPGBL
 {
     /// <summary>
     /// implements the class for checks for primary scale visibility
     /// </summary>
-    /// <seealso cref="DPI.Feature.FeatureBase" />
+    /// <seealso cref="SOLRELIO.Feature.FeatureBase" />
     [System.Runtime.InteropServices.ComVisible(false)]
     public class IsPrimaryScaleVisible : FeatureBase
     {
@@ -120,7 +120,7 @@ namespace DTMWPGBL
     /// <summary>
     /// implements the class for checks for secondary scale visibility
     /// </summary>
-    /// <seealso cref="DPI.Feature.FeatureBase" />
+    /// <seealso cref="SOLRELIO.Feature.FeatureBase" />
     [System.Runtime.InteropServices.ComVisible(false)]
     public class IsSecondaryScaleVisible : FeatureBase
     {
@@ -218,7 +218,7 @@ namespace DTMWPGBL
     /// <summary>
     /// implements the class for checks for tertiary scale visibility
     /// </summary>
-    /// <seealso cref="DPI.Feature.FeatureBase" />
+    /// <seealso cref="SOLRELIO.Feature.FeatureBase" />
     [System.Runtime.InteropServices.ComVisible(false)]
     public class IsTertiaryScaleVisible : FeatureBase
     {

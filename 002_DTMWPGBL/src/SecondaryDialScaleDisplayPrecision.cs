@@ -1,9 +1,9 @@
-using DPI.Common;
-using DPI.Data;
-using DPI.Delegates;
-using DPI.Device;
-using DPI.Formatters;
-using DPI.Util;
+using SOLRELIO.Common;
+using SOLRELIO.Data;
+using SOLRELIO.Delegates;
+using SOLRELIO.Device;
+using SOLRELIO.Formatters;
+using SOLRELIO.Util;
 using System;
 using System.Linq;
 
@@ -44,11 +44,11 @@ namespace DTMWPGBL
         private void ReadFormatterValues()
         {
             ItemCollection items = new ItemCollection();
-            items.Add(new DPI.Data.Item("dial_secondary_scale_variable"));
+            items.Add(new SOLRELIO.Data.Item("dial_secondary_scale_variable"));
 
             // The callback can run after this method has returned. Every early return inside it
             // leaves stringFormat as it was before, so a failed read keeps the last good format.
-            _Device.ReadAsync(new OperationContext { Priority = DPI.Core.Priorities.High },
+            _Device.ReadAsync(new OperationContext { Priority = SOLRELIO.Core.Priorities.High },
                                              items,
                                              new DeviceReadCallback(readResponse =>
                                              {

@@ -1,12 +1,12 @@
 namespace DTMWPGBL
 {
-	using DPI.Common;
-	using DPI.Configuration;
-    using DPI.Client;
+	using SOLRELIO.Common;
+	using SOLRELIO.Configuration;
+    using SOLRELIO.Client;
 	using SOLRELIO.Controls;
-	using DPI.Util;
-	using DPI.UI;
-	using DPI.Data;
+	using SOLRELIO.Util;
+	using SOLRELIO.UI;
+	using SOLRELIO.Data;
 
     /// <summary>
     /// This method page allows the user to simulate the drilled sensor temperature Limits

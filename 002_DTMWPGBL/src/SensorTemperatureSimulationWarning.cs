@@ -1,8 +1,8 @@
 namespace DTMWPGBL
 {   
     using SOLRELIO.Controls;
-    using DPI.UI;
-    using DPI.Util;
+    using SOLRELIO.UI;
+    using SOLRELIO.Util;
 
     /// <summary>
     /// This method page allows the user to view the simulate mode warning that will be shown when

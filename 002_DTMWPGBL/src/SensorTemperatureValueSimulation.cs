@@ -3,14 +3,14 @@ namespace DTMWPGBL
     using System;
     using System.Linq;
     using System.Windows;
-    using DPI.Client;
-    using DPI.Common;
-    using DPI.Data;
-    using DPI.UI;
-    using DPI.Util;
+    using SOLRELIO.Client;
+    using SOLRELIO.Common;
+    using SOLRELIO.Data;
+    using SOLRELIO.UI;
+    using SOLRELIO.Util;
     using SOLRELIO.Controls;
-    using DPI.Configuration;
-    using DPI.Device;
+    using SOLRELIO.Configuration;
+    using SOLRELIO.Device;
    
 
     /// <summary>

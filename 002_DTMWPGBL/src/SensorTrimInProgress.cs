@@ -1,13 +1,13 @@
 using System;
 using System.Linq;
 using System.Text;
-using DPI.Device;
+using SOLRELIO.Device;
 using SOLRELIO.Controls;
-using DPI.Util;
-using DPI.Data;
-using DPI.Client;
-using DPI.Common;
-using DPI.UI;
+using SOLRELIO.Util;
+using SOLRELIO.Data;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
+using SOLRELIO.UI;
 
 using System.Timers;
 using System.Windows;
@@ -62,7 +62,7 @@ namespace DTMWPGBL
             string staticText = string.Empty;
             // The Label is a resource key for a format string taking the value and the unit, as in
             // AppliedCalibration.
-            staticText = ((DPI.Configuration.ConfigurationElement)Controller.GetControl("trim_results").Definition).Label;
+            staticText = ((SOLRELIO.Configuration.ConfigurationElement)Controller.GetControl("trim_results").Definition).Label;
             staticText = Controller.ResourceProvider.GetString(staticText);
             // Unlike AppliedCalibration, a missing text here only logs and returns without
             // aborting; the timer has already started.

@@ -4,14 +4,14 @@ namespace DTMWPGBL
     using System;
     using System.Linq;
     using System.Text;
-    using DPI.Client;
-    using DPI.Common;
+    using SOLRELIO.Client;
+    using SOLRELIO.Common;
     using SOLRELIO.Controls;
-    using DPI.Data;
-    using DPI.Delegates;
-    using DPI.FDA;
-    using DPI.UI;
-    using DPI.Util;
+    using SOLRELIO.Data;
+    using SOLRELIO.Delegates;
+    using SOLRELIO.FDA;
+    using SOLRELIO.UI;
+    using SOLRELIO.Util;
     /// <summary>
     /// This is Supply voltage simulation status Method class 
     /// It will load the status of the Simulation from the device
@@ -264,14 +264,14 @@ namespace DTMWPGBL
     using System;
     using System.Linq;
     using System.Text;
-    using DPI.Client;
-    using DPI.Common;
+    using SOLRELIO.Client;
+    using SOLRELIO.Common;
     using SOLRELIO.Controls;
-    using DPI.Data;
-    using DPI.Delegates;
-    using DPI.FDA;
-    using DPI.UI;
-    using DPI.Util;
+    using SOLRELIO.Data;
+    using SOLRELIO.Delegates;
+    using SOLRELIO.FDA;
+    using SOLRELIO.UI;
+    using SOLRELIO.Util;
     /// <summary>
     /// This is Disable supply voltage simulation Method class .
     /// It will be called when next button pressed from the SupplyVoltageSimulationStatus class
@@ -421,12 +421,12 @@ namespace DTMWPGBL
     using System;
     using System.Linq;
     using System.Text;
-    using DPI.Common;
+    using SOLRELIO.Common;
     using SOLRELIO.Controls;
-    using DPI.Data;
-    using DPI.FDA;
-    using DPI.UI;
-    using DPI.Util;
+    using SOLRELIO.Data;
+    using SOLRELIO.FDA;
+    using SOLRELIO.UI;
+    using SOLRELIO.Util;
 
     /// <summary>
     /// This is Abort class
@@ -479,12 +479,12 @@ namespace DTMWPGBL
     using System;
     using System.Linq;
     using System.Text;
-    using DPI.Common;
+    using SOLRELIO.Common;
     using SOLRELIO.Controls;
-    using DPI.Data;
-    using DPI.FDA;
-    using DPI.UI;
-    using DPI.Util;
+    using SOLRELIO.Data;
+    using SOLRELIO.FDA;
+    using SOLRELIO.UI;
+    using SOLRELIO.Util;
 
     /// <summary>
     /// This is Method complete
@@ -545,13 +545,13 @@ namespace DTMWPGBL
     using System;
     using System.Linq;
     using System.Text;
-    using DPI.Client;
-    using DPI.Common;
+    using SOLRELIO.Client;
+    using SOLRELIO.Common;
     using SOLRELIO.Controls;
-    using DPI.Data;
-    using DPI.Delegates;
-    using DPI.UI;
-    using DPI.Util;
+    using SOLRELIO.Data;
+    using SOLRELIO.Delegates;
+    using SOLRELIO.UI;
+    using SOLRELIO.Util;
 
     /// <summary>
     /// Represents the following event

@@ -3,16 +3,16 @@
 using System;
 using System.Text;
 using System.Windows;
-using DPI.Client;
-using DPI.Common;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.Data;
-using DPI.Delegates;
-using DPI.Device;
+using SOLRELIO.Data;
+using SOLRELIO.Delegates;
+using SOLRELIO.Device;
 using SOLRELIO.HART;
-using DPI.UI;
-using DPI.Util;
-using DPI.Configuration;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
+using SOLRELIO.Configuration;
 #endregion
 
 

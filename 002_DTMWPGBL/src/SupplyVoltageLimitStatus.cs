@@ -1,9 +1,9 @@
 namespace DTMWPGBL
 {
     using SOLRELIO.Controls;
-        using DPI.UI;
-    using DPI.Data;
-    using DPI.Util;
+        using SOLRELIO.UI;
+    using SOLRELIO.Data;
+    using SOLRELIO.Util;
 
     /// <summary>
     /// class for  SupplyVoltageLimitStatus

@@ -1,12 +1,12 @@
 namespace DTMWPGBL
 {
-    using DPI.Client;
-    using DPI.Common;
+    using SOLRELIO.Client;
+    using SOLRELIO.Common;
     using SOLRELIO.Controls;
-    using DPI.Data;
-    using DPI.Delegates;
-    using DPI.UI;
-    using DPI.Util;
+    using SOLRELIO.Data;
+    using SOLRELIO.Delegates;
+    using SOLRELIO.UI;
+    using SOLRELIO.Util;
 
     /// <summary>
     /// class for SupplyVoltagePDQStatus

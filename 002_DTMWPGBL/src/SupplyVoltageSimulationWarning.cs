@@ -1,12 +1,12 @@
 namespace DTMWPGBL
 {
     using SOLRELIO.Controls;
-    using DPI.UI;
-    using DPI.Util;
-    using DPI.Client;
-    using DPI.Common;
-    using DPI.Data;
-    using DPI.Delegates;
+    using SOLRELIO.UI;
+    using SOLRELIO.Util;
+    using SOLRELIO.Client;
+    using SOLRELIO.Common;
+    using SOLRELIO.Data;
+    using SOLRELIO.Delegates;
 
     public class SupplyVoltageSimulationWarning : MethodPage
     {

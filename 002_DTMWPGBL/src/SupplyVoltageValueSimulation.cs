@@ -1,14 +1,14 @@
 namespace DTMWPGBL
 {
-    using DPI.Client;
-    using DPI.Common;
-    using DPI.Configuration;
+    using SOLRELIO.Client;
+    using SOLRELIO.Common;
+    using SOLRELIO.Configuration;
     using SOLRELIO.Controls;
-    using DPI.Data;
-    using DPI.Delegates;
-    using DPI.Device;
-        using DPI.UI;
-    using DPI.Util;
+    using SOLRELIO.Data;
+    using SOLRELIO.Delegates;
+    using SOLRELIO.Device;
+        using SOLRELIO.UI;
+    using SOLRELIO.Util;
     using System;
     using System.Linq;
     using System.Windows;

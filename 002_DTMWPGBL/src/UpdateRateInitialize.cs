@@ -2,27 +2,27 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using DPI.Common;
-using DPI.Core;
-using DPI.Data;
-using DPI.DeviceUI.Mediators;
+using SOLRELIO.Common;
+using SOLRELIO.Core;
+using SOLRELIO.Data;
+using SOLRELIO.DeviceUI.Mediators;
 using SOLRELIO.HART.Models;
-using DPI.HartToolbox;
-using DPI.HartToolbox.Services;
-using DPI.Util;
+using SOLRELIO.HartToolbox;
+using SOLRELIO.HartToolbox.Services;
+using SOLRELIO.Util;
 using DTMWPGControls;
-using DPI.DTM;
-using DPI.UI;
+using SOLRELIO.DTM;
+using SOLRELIO.UI;
 using SOLRELIO.Controls;
-using DPI.Delegates;
-using DPI.Client;
+using SOLRELIO.Delegates;
+using SOLRELIO.Client;
 namespace DTMWPGBL
 {
     /// <summary>
     /// Fills the "update_rate" widget value by reading "compat_update_per_0" from the device and
     /// dividing the raw count by 32000.
     /// </summary>
-    class UpdateRateInitialize : WidgetMediatorBase, DPI.UI.IWidgetMediator, IDisposable 
+    class UpdateRateInitialize : WidgetMediatorBase, SOLRELIO.UI.IWidgetMediator, IDisposable 
     {
         IWidgetController Controller;
         public UpdateRateInitialize(string name, IWidgetController dataConfiguration, ILogger logger)

@@ -1,13 +1,13 @@
 using System;
-using DPI.Util;
-using DPI.UI;
+using SOLRELIO.Util;
+using SOLRELIO.UI;
 using SOLRELIO.Controls;
-using DPI.Data;
-using DPI.DTM;
-using DPI.Delegates;
-using DPI.Common;
-using DPI.Client;
-using DPI.Core;
+using SOLRELIO.Data;
+using SOLRELIO.DTM;
+using SOLRELIO.Delegates;
+using SOLRELIO.Common;
+using SOLRELIO.Client;
+using SOLRELIO.Core;
 
 namespace DTMWPGBL
 {

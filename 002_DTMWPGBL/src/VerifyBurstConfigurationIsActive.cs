@@ -1,8 +1,8 @@
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.Data;
-using DPI.UI;
-using DPI.Util;
+using SOLRELIO.Data;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
 using System;
 using System.Text;
 
@@ -65,12 +65,12 @@ namespace DTMWPGBL
             Wizard.AddAbortMethod("OperationCancelled", true);
 
             ItemCollection dataItemCollection = new ItemCollection();
-            dataItemCollection.Add(new DPI.Data.Item("compat_update_per_0"));
+            dataItemCollection.Add(new SOLRELIO.Data.Item("compat_update_per_0"));
             OperationContext context = new OperationContext();
 
             // The callback runs when the read completes, so Normal is only set once a value has
             // been parsed.
-            Controller.ReadAsync(context, dataItemCollection, delegate (DPI.Client.ReadResponse readResponse)
+            Controller.ReadAsync(context, dataItemCollection, delegate (SOLRELIO.Client.ReadResponse readResponse)
             {
                 if (readResponse == null || readResponse.ResultCollection == null)
                 {
@@ -148,23 +148,23 @@ namespace DTMWPGBL
 
             // These items settle which burst setup is active and so which page comes next.
             ItemCollection burstModeList = new ItemCollection();
-            burstModeList.Add(new DPI.Data.Item("compat_burst_mode_0"));
-            burstModeList.Add(new DPI.Data.Item("compat_burst_mode_1"));
-            burstModeList.Add(new DPI.Data.Item("compat_burst_mode_2"));
-            burstModeList.Add(new DPI.Data.Item("compat_burst_cmd_0"));
-            burstModeList.Add(new DPI.Data.Item("compat_burst_cmd_1"));
-            burstModeList.Add(new DPI.Data.Item("compat_burst_trig_mode_0"));
-            burstModeList.Add(new DPI.Data.Item("compat_burst_trig_mode_1"));
-            burstModeList.Add(new DPI.Data.Item("compat_burst_vars_0_0"));
-            burstModeList.Add(new DPI.Data.Item("compat_burst_vars_1_0"));
-            burstModeList.Add(new DPI.Data.Item("compat_burst_vars_2_0"));
-            burstModeList.Add(new DPI.Data.Item("compat_burst_vars_3_0"));
-            burstModeList.Add(new DPI.Data.Item("compat_burst_vars_4_0"));
-            burstModeList.Add(new DPI.Data.Item("compat_burst_vars_5_0"));
-            burstModeList.Add(new DPI.Data.Item("compat_burst_vars_6_0"));
-            burstModeList.Add(new DPI.Data.Item("event_notification_control_n"));
+            burstModeList.Add(new SOLRELIO.Data.Item("compat_burst_mode_0"));
+            burstModeList.Add(new SOLRELIO.Data.Item("compat_burst_mode_1"));
+            burstModeList.Add(new SOLRELIO.Data.Item("compat_burst_mode_2"));
+            burstModeList.Add(new SOLRELIO.Data.Item("compat_burst_cmd_0"));
+            burstModeList.Add(new SOLRELIO.Data.Item("compat_burst_cmd_1"));
+            burstModeList.Add(new SOLRELIO.Data.Item("compat_burst_trig_mode_0"));
+            burstModeList.Add(new SOLRELIO.Data.Item("compat_burst_trig_mode_1"));
+            burstModeList.Add(new SOLRELIO.Data.Item("compat_burst_vars_0_0"));
+            burstModeList.Add(new SOLRELIO.Data.Item("compat_burst_vars_1_0"));
+            burstModeList.Add(new SOLRELIO.Data.Item("compat_burst_vars_2_0"));
+            burstModeList.Add(new SOLRELIO.Data.Item("compat_burst_vars_3_0"));
+            burstModeList.Add(new SOLRELIO.Data.Item("compat_burst_vars_4_0"));
+            burstModeList.Add(new SOLRELIO.Data.Item("compat_burst_vars_5_0"));
+            burstModeList.Add(new SOLRELIO.Data.Item("compat_burst_vars_6_0"));
+            burstModeList.Add(new SOLRELIO.Data.Item("event_notification_control_n"));
 
-            Controller.ReadAsync(new DPI.Common.OperationContext(), burstModeList, delegate (DPI.Client.ReadResponse readResponse)
+            Controller.ReadAsync(new SOLRELIO.Common.OperationContext(), burstModeList, delegate (SOLRELIO.Client.ReadResponse readResponse)
             {
 
                 if (readResponse == null || readResponse.ResultCollection == null)

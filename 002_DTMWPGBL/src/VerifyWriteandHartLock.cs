@@ -1,14 +1,14 @@
 using System;
 
-using DPI.Common;
+using SOLRELIO.Common;
 using SOLRELIO.Controls;
-using DPI.Data;
-using DPI.Client;
-using DPI.Device;
-using DPI.Delegates;
-using DPI.UI;
-using DPI.Util;
-using DPI.COMM;
+using SOLRELIO.Data;
+using SOLRELIO.Client;
+using SOLRELIO.Device;
+using SOLRELIO.Delegates;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
+using SOLRELIO.COMM;
 
 
 namespace DTMWPGBL
@@ -34,7 +34,7 @@ namespace DTMWPGBL
         {
             ItemCollection itemCollection = new ItemCollection();
             itemCollection.Add(new Item("write_protect"));
-            Controller.ReadAsync(new OperationContext(), itemCollection, delegate(DPI.Client.ReadResponse readResponse)
+            Controller.ReadAsync(new OperationContext(), itemCollection, delegate(SOLRELIO.Client.ReadResponse readResponse)
             {
                 //Read Communication Failed Response
                 if (!StatusCode.IsGood(readResponse.Status))
@@ -72,7 +72,7 @@ namespace DTMWPGBL
                 // Check for HART Lock.
                  
                 itemCollection.Add(new Item("lock_device_status_codes"));
-                Controller.ReadAsync(new OperationContext(), itemCollection, delegate(DPI.Client.ReadResponse readResponse1)
+                Controller.ReadAsync(new OperationContext(), itemCollection, delegate(SOLRELIO.Client.ReadResponse readResponse1)
                 {
                     //Read Communication Failed Response
                     if (!StatusCode.IsGood(readResponse1.Status))

@@ -5,14 +5,14 @@ namespace SOLRELIO.Controls
 	using System.Windows;
 	using System.Windows.Controls;
 	using System.Windows.Media;
-	using DPI.Client;
-	using DPI.Common;
-	using DPI.Configuration;
-	using DPI.Core;
-	using DPI.Data;
-	using DPI.Device;
-	using DPI.Util;
-	using Delegates = DPI.Delegates;
+	using SOLRELIO.Client;
+	using SOLRELIO.Common;
+	using SOLRELIO.Configuration;
+	using SOLRELIO.Core;
+	using SOLRELIO.Data;
+	using SOLRELIO.Device;
+	using SOLRELIO.Util;
+	using Delegates = SOLRELIO.Delegates;
 
 	/// <summary>
 	/// DownloadCheckBox.
@@ -406,7 +406,7 @@ namespace SOLRELIO.Controls
 
 			// Label text follows language changes from the device resource provider. The handler
 			// is removed again in Dispose.
-			this.Device.ResourceProvider.LanguageChanged += new DPI.Localization.LanguageChangedDelegate(this.ResourceProviderLanguageChanged);
+			this.Device.ResourceProvider.LanguageChanged += new SOLRELIO.Localization.LanguageChangedDelegate(this.ResourceProviderLanguageChanged);
 		}
 		
 		/// <summary>
@@ -695,7 +695,7 @@ namespace SOLRELIO.Controls
 			    this.Downloadtxtblock.PreviewMouseLeftButtonDown -= new System.Windows.Input.MouseButtonEventHandler(this.TextblockPreviewMouseLeftButtonDown);
 				if (this.Device != null && this.Device.ResourceProvider != null)
 				{
-					this.Device.ResourceProvider.LanguageChanged -= new DPI.Localization.LanguageChangedDelegate(this.ResourceProviderLanguageChanged);
+					this.Device.ResourceProvider.LanguageChanged -= new SOLRELIO.Localization.LanguageChangedDelegate(this.ResourceProviderLanguageChanged);
 				}
 
 				if (this.DataItem != null)

@@ -1,10 +1,10 @@
 #region Using Directives
 
-using DPI.Client;
-using DPI.Common;
-using DPI.Configuration;
-using DPI.UI;
-using DPI.Util;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
+using SOLRELIO.Configuration;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
 
 using System;
 using System.Collections.Generic;

@@ -1,8 +1,8 @@
 #region Using Directives
 
-using DPI.Common;
-using DPI.Configuration;
-using DPI.UI;
+using SOLRELIO.Common;
+using SOLRELIO.Configuration;
+using SOLRELIO.UI;
 
 using System;
 using System.ComponentModel;
@@ -32,7 +32,7 @@ namespace SOLRELIO.Controls
 
         #region IControl Concrete Implementation
 
-        public DPI.Util.ILogger Logger { get; set; }
+        public SOLRELIO.Util.ILogger Logger { get; set; }
 
         /// <summary>
         /// Constructor.
@@ -82,7 +82,7 @@ namespace SOLRELIO.Controls
         /// <summary>
         /// IClientDevice
         /// </summary>
-        public DPI.Device.IClientDevice Device { get; set; }
+        public SOLRELIO.Device.IClientDevice Device { get; set; }
 
         /// <summary>
         /// Check if the control is enabled/disabled
@@ -143,13 +143,13 @@ namespace SOLRELIO.Controls
         {
             if (Definition == null)
             {
-                Logger.Error("StaticTextBox:: ApplyLabels : Failed to apply label. Definition is Null", DPI.Util.LogType.System);
+                Logger.Error("StaticTextBox:: ApplyLabels : Failed to apply label. Definition is Null", SOLRELIO.Util.LogType.System);
                 return;
             }
 
             if (Device == null || Device.ResourceProvider == null)
             {
-                Logger.Error("StaticTextBox:: ApplyLabels : Device Or Device.ResourceProvider is Null", DPI.Util.LogType.System);
+                Logger.Error("StaticTextBox:: ApplyLabels : Device Or Device.ResourceProvider is Null", SOLRELIO.Util.LogType.System);
                 return;
             }
 
@@ -182,7 +182,7 @@ namespace SOLRELIO.Controls
         {
             if (Definition == null)
             {
-                Logger.Error("StaticTextBox:: Initialize : Failed to initialize. Definition is Null", DPI.Util.LogType.System);
+                Logger.Error("StaticTextBox:: Initialize : Failed to initialize. Definition is Null", SOLRELIO.Util.LogType.System);
                 return;
             }
 
@@ -195,7 +195,7 @@ namespace SOLRELIO.Controls
 
             if (staticTextBlockDefinition == null)
             {
-                Logger.Error(String.Format("StaticTextBox:: Initialize : Failed to typecast Control definition {0} to Static TextBlock definition. Static TextBlock Definition is Null", Definition), DPI.Util.LogType.System);
+                Logger.Error(String.Format("StaticTextBox:: Initialize : Failed to typecast Control definition {0} to Static TextBlock definition. Static TextBlock Definition is Null", Definition), SOLRELIO.Util.LogType.System);
                 return;
             }
 
@@ -311,7 +311,7 @@ namespace SOLRELIO.Controls
         {
             if (ctrlDefinition == null || String.IsNullOrEmpty(ctrlDefinition.Margin))
             {
-                Logger.Debug("StaticTextBox::SetMargin: Failed to set Margin. No Margin definitions found", DPI.Util.LogType.System);
+                Logger.Debug("StaticTextBox::SetMargin: Failed to set Margin. No Margin definitions found", SOLRELIO.Util.LogType.System);
                 return;
             }
 
@@ -321,31 +321,31 @@ namespace SOLRELIO.Controls
 
             if (margin.Count() < 4)
             {
-                Logger.Debug("StaticTextBox::SetMargin: Failed to set Margin. Margin definition is invalid", DPI.Util.LogType.System);
+                Logger.Debug("StaticTextBox::SetMargin: Failed to set Margin. Margin definition is invalid", SOLRELIO.Util.LogType.System);
                 return;
             }
 
             if (!double.TryParse(margin[0].ToString(), out left))
             {
-                Logger.Debug(String.Format("StaticTextBox::SetMargin: Failed to set Margin. Left margin data {0} is invalid", margin[0]), DPI.Util.LogType.System);
+                Logger.Debug(String.Format("StaticTextBox::SetMargin: Failed to set Margin. Left margin data {0} is invalid", margin[0]), SOLRELIO.Util.LogType.System);
                 return;
             }
 
             if (!double.TryParse(margin[1].ToString(), out top))
             {
-                Logger.Debug(String.Format("StaticTextBox::SetMargin: Failed to set Margin. Top margin data {0} is invalid", margin[1]), DPI.Util.LogType.System);
+                Logger.Debug(String.Format("StaticTextBox::SetMargin: Failed to set Margin. Top margin data {0} is invalid", margin[1]), SOLRELIO.Util.LogType.System);
                 return;
             }
 
             if (!double.TryParse(margin[2].ToString(), out right))
             {
-                Logger.Debug(String.Format("StaticTextBox::SetMargin: Failed to set Margin. Right margin data {0} is invalid", margin[2]), DPI.Util.LogType.System);
+                Logger.Debug(String.Format("StaticTextBox::SetMargin: Failed to set Margin. Right margin data {0} is invalid", margin[2]), SOLRELIO.Util.LogType.System);
                 return;
             }
 
             if (!double.TryParse(margin[3].ToString(), out bottom))
             {
-                Logger.Debug(String.Format("StaticTextBox::SetMargin: Failed to set Margin. Bottom margin data {0} is invalid", margin[3]), DPI.Util.LogType.System);
+                Logger.Debug(String.Format("StaticTextBox::SetMargin: Failed to set Margin. Bottom margin data {0} is invalid", margin[3]), SOLRELIO.Util.LogType.System);
                 return;
             }
 

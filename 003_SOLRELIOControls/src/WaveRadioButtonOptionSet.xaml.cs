@@ -1,12 +1,12 @@
 #region Using Directives
 
-using DPI.Client;
-using DPI.Common;
-using DPI.Configuration;
-using DPI.Core;
-using DPI.Data;
-using DPI.Delegates;
-using DPI.Device;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
+using SOLRELIO.Configuration;
+using SOLRELIO.Core;
+using SOLRELIO.Data;
+using SOLRELIO.Delegates;
+using SOLRELIO.Device;
 
 using System;
 using System.ComponentModel;
@@ -53,7 +53,7 @@ namespace SOLRELIO.Controls
 
             if (DataItem == null || Definition == null || Device == null)
             {
-                Logger.Error("WaveRadioButtonOptionSet:: Initialize : Failed to initialize. DataItem or Definition or Device is Null", DPI.Util.LogType.System);
+                Logger.Error("WaveRadioButtonOptionSet:: Initialize : Failed to initialize. DataItem or Definition or Device is Null", SOLRELIO.Util.LogType.System);
                 return;
             }
 
@@ -61,18 +61,18 @@ namespace SOLRELIO.Controls
 
             if (Definition == null || this.DataItem.Definition == null || this.DataItem.Value == null)
             {
-                _Log.Error("WaveRadioButtonOptionSet:: Initialize : Definition is null", DPI.Util.LogType.System);
+                _Log.Error("WaveRadioButtonOptionSet:: Initialize : Definition is null", SOLRELIO.Util.LogType.System);
                 return;
             }
 
             if (!string.IsNullOrEmpty(Definition.Name))
             {
-                DPI.Data.ItemCollection itemCollection = new DPI.Data.ItemCollection();
+                SOLRELIO.Data.ItemCollection itemCollection = new SOLRELIO.Data.ItemCollection();
                 itemCollection.Add(new Item(Definition.Name));
 
                 if (Definition == null)
                 {
-                    _Log.Error("WaveRadioButtonOptionSet:: Initialize : Failed to initialize. DataItem or Definition or Device is Null", DPI.Util.LogType.System);
+                    _Log.Error("WaveRadioButtonOptionSet:: Initialize : Failed to initialize. DataItem or Definition or Device is Null", SOLRELIO.Util.LogType.System);
                     return;
                 }
 
@@ -87,19 +87,19 @@ namespace SOLRELIO.Controls
 
                             if (Definition == null || Definition.Name == null || this.DataItem.Value == null || this.DataItem.Definition.Value == null)
                             {
-                                _Log.Error("WaveRadioButtonOptionSet:: Initialize : Definition or Name or Value is null", DPI.Util.LogType.System);
+                                _Log.Error("WaveRadioButtonOptionSet:: Initialize : Definition or Name or Value is null", SOLRELIO.Util.LogType.System);
                                 return;
                             }
 
                             if (readResponse.ResultCollection[Definition.Name].Value == null)
                             {
-                                Logger.Error("WaveRadioButtonOptionSet:: Initialize :Data Item value is Null", DPI.Util.LogType.System);
+                                Logger.Error("WaveRadioButtonOptionSet:: Initialize :Data Item value is Null", SOLRELIO.Util.LogType.System);
                                 return;
                             }
 
                             if (!short.TryParse(readResponse.ResultCollection[Definition.Name].Value.ToString(), out value))
                             {
-                                _Log.Error(String.Format("WaveRadioButtonOptionSet :: Initialize : Failed to initialize. Value {0} is not able to convert to integer type", readResponse.ResultCollection[Definition.Name].Value), DPI.Util.LogType.System);
+                                _Log.Error(String.Format("WaveRadioButtonOptionSet :: Initialize : Failed to initialize. Value {0} is not able to convert to integer type", readResponse.ResultCollection[Definition.Name].Value), SOLRELIO.Util.LogType.System);
                                 return;
                             }
 
@@ -112,7 +112,7 @@ namespace SOLRELIO.Controls
                                     EnumItemDefinition enumItemDefinition = (EnumItemDefinition)EnumItem;
                                     if (enumItemDefinition == null)
                                     {
-                                        _Log.Error(String.Format("WaveRadioButtonOptionSet :: Initialize : Failed to get element from EnumDataItem {0} Childrens. EnumItem Definition is Null", EnumdataItem.Name), DPI.Util.LogType.System);
+                                        _Log.Error(String.Format("WaveRadioButtonOptionSet :: Initialize : Failed to get element from EnumDataItem {0} Childrens. EnumItem Definition is Null", EnumdataItem.Name), SOLRELIO.Util.LogType.System);
                                         continue;
                                     }
                                     RadioButtonDefinition buttonpValue = Definition.GetElement(enumItemDefinition.Name) as RadioButtonDefinition;
@@ -263,7 +263,7 @@ namespace SOLRELIO.Controls
                             {
                                 if (!int.TryParse(DataItem.DeviceValue.ToString(), out value))
                                 {
-                                    _Log.Error(String.Format("WaveRadioButtonOptionSet :: UpdateBackGroudandStatusonValueChanged : Failed to update background status. Value {0} is not able to convert to integer type", DataItem.DeviceValue), DPI.Util.LogType.System);
+                                    _Log.Error(String.Format("WaveRadioButtonOptionSet :: UpdateBackGroudandStatusonValueChanged : Failed to update background status. Value {0} is not able to convert to integer type", DataItem.DeviceValue), SOLRELIO.Util.LogType.System);
                                     return;
                                 }
                                 if (value == dropdownbuttonvalue && radioButton.IsChecked())
@@ -311,7 +311,7 @@ namespace SOLRELIO.Controls
             RadioButton nameofButton = sender as RadioButton;
             if (nameofButton == null || Definition == null)
             {
-                Logger.Error("WaveRadioButtonOptionSet :: RadioButtonChecked: Radiobutton_Checked event failed. RadioButton or Defintiion is Null", DPI.Util.LogType.System);
+                Logger.Error("WaveRadioButtonOptionSet :: RadioButtonChecked: Radiobutton_Checked event failed. RadioButton or Defintiion is Null", SOLRELIO.Util.LogType.System);
                 return;
             }
             IControl control = Controller.GetControl(nameofButton.Name);
@@ -322,7 +322,7 @@ namespace SOLRELIO.Controls
 
                 if (EnumdataItem == null || waveRadioButton == null)
                 {
-                    Logger.Error("WaveRadioButtonOptionSet :: RadioButtonChecked: Failed to get EnumDataItem. EnumDataItem or RadioButton is Null", DPI.Util.LogType.System);
+                    Logger.Error("WaveRadioButtonOptionSet :: RadioButtonChecked: Failed to get EnumDataItem. EnumDataItem or RadioButton is Null", SOLRELIO.Util.LogType.System);
                     return;
                 }
 
@@ -332,7 +332,7 @@ namespace SOLRELIO.Controls
 
                 if (!int.TryParse(DataItem.DeviceValue.ToString(), out SelectedIndex))
                 {
-                    _Log.Error(String.Format("WaveRadioButtonOptionSet :: RadioButtonChecked : Radiobutton_Checked event failed. Value {0} is not able to convert to integer type", DataItem.DeviceValue), DPI.Util.LogType.System);
+                    _Log.Error(String.Format("WaveRadioButtonOptionSet :: RadioButtonChecked : Radiobutton_Checked event failed. Value {0} is not able to convert to integer type", DataItem.DeviceValue), SOLRELIO.Util.LogType.System);
                     return;
                 }
 

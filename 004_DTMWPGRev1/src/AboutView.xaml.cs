@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 using DTMWPGRev1;
-using DPI.Util;
+using SOLRELIO.Util;
 using SOLRELIO.Controls;
 
 namespace DTMWPGRev1

@@ -3,12 +3,12 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
-using DPI;
-using DPI.Common;
-using DPI.Data;
-using DPI.DTM;
-using DPI.Package;
-using DPI.Util;
+using SOLRELIO;
+using SOLRELIO.Common;
+using SOLRELIO.Data;
+using SOLRELIO.DTM;
+using SOLRELIO.Package;
+using SOLRELIO.Util;
 
 namespace DTMWPGRev1
 {
@@ -233,7 +233,7 @@ namespace DTMWPGRev1
             // The schema path and resource file name both come from the host. If the file does not
             // load, the events are dropped silently and nothing reaches the audit trail.
             string schemaPath = _DtmBO.GetDTMData("SchemaPath");
-            DPI.DTM.Parsers.VariableAuditTrail auditTrail = new DPI.DTM.Parsers.VariableAuditTrail(schemaPath, _Package, _Log);
+            SOLRELIO.DTM.Parsers.VariableAuditTrail auditTrail = new SOLRELIO.DTM.Parsers.VariableAuditTrail(schemaPath, _Package, _Log);
             string resourceFileName = _DtmBO.GetDTMData("ResourceFileName", "GetVariableAuditTrail");
             bool loaded = auditTrail.LoadFromFile(resourceFileName);
             if (loaded)

@@ -6,10 +6,10 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Forms;
 using SOLRELIO.Controls;
-using DPI.Core;
-using DPI.DTM;
-using DPI.UI;
-using DPI.Util;
+using SOLRELIO.Core;
+using SOLRELIO.DTM;
+using SOLRELIO.UI;
+using SOLRELIO.Util;
 using Jigfdt.Fdt100;
 
 namespace DTMWPGRev1
@@ -80,9 +80,9 @@ namespace DTMWPGRev1
 
             // The container is created per control instance and registers itself and the DTM, so
             // views built later can resolve both; it is disposed in Dispose.
-            _DPIContainer = new DPI.Core.DPIContainer(_Log);
-            _DPIContainer.RegisterInstanceWithLifetimeManager<IDPIContainer>(_DPIContainer);
-            _DPIContainer.RegisterInstanceWithLifetimeManager(_DtmBO);
+            _SOLRELIOContainer = new SOLRELIO.Core.SOLRELIOContainer(_Log);
+            _SOLRELIOContainer.RegisterInstanceWithLifetimeManager<IDPIContainer>(_SOLRELIOContainer);
+            _SOLRELIOContainer.RegisterInstanceWithLifetimeManager(_DtmBO);
 
             //To get the IFdtContainer
             _FdtContainer = _DtmBO.GetFrameContainer();
@@ -150,7 +150,7 @@ namespace DTMWPGRev1
 
             // The WPF view is hosted in an element host filling the panel; the cast yields null if
             // the view is not a FrameworkElement.
-            _CtrlHost = new DPIElementHost
+            _CtrlHost = new SOLRELIOElementHost
             {
                 Child = _View as FrameworkElement,
                 Dock = DockStyle.Fill
@@ -413,7 +413,7 @@ namespace DTMWPGRev1
 
             if (disposing)
             {
-                _DPIContainer.Dispose();
+                _SOLRELIOContainer.Dispose();
                 // The view is only dereferenced, not disposed, because its disposal is handled
                 // elsewhere.
                 _View = null;//When this user control is disposed, remove reference to _ the user interface control since this will be disposed by -the DPI Framework

@@ -1,9 +1,9 @@
 namespace DTMWPGRev1 {
     using System.Collections.Generic;
-    using DPI.Client;
-    using DPI.Device;
-    using DPI.UI;
-    using DPI.Util;
+    using SOLRELIO.Client;
+    using SOLRELIO.Device;
+    using SOLRELIO.UI;
+    using SOLRELIO.Util;
 
     /// <summary>
     /// Watches the device's configuration change counter, polling at the given monitor interval;

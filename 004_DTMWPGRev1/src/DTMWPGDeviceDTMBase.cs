@@ -2,15 +2,15 @@ using System;
 using System.IO;
 using System.Linq;
 
-using DPI.Client;
-using DPI.Common;
-using DPI.Core;
-using DPI.Data;
-using DPI.DTM;
-using DPI.Util;
-using DPI.HARTDTM;
-using DPI.HARTDTM.Parser;
-using DPI.Delegates;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
+using SOLRELIO.Core;
+using SOLRELIO.Data;
+using SOLRELIO.DTM;
+using SOLRELIO.Util;
+using SOLRELIO.HARTDTM;
+using SOLRELIO.HARTDTM.Parser;
+using SOLRELIO.Delegates;
 
 namespace DTMWPGRev1
 {
@@ -25,7 +25,7 @@ namespace DTMWPGRev1
         /// <param name="package">Package instance.</param>
         /// <param name="dtmDevTypeID">Device type ID.</param>
         /// <param name="activeXProgID">ActiveX ProgID.</param>
-        public DTMWPGDeviceDTMBase(ILogger logger, DPI.Core.IDPIPackage package, string dtmDevTypeID, string activeXProgID) :
+        public DTMWPGDeviceDTMBase(ILogger logger, SOLRELIO.Core.IDPIPackage package, string dtmDevTypeID, string activeXProgID) :
             base(logger, package, dtmDevTypeID, activeXProgID)
         {
         }
@@ -116,7 +116,7 @@ namespace DTMWPGRev1
                 }
             }
 
-            DPI.DTM.Parsers.OnlineCompare statusResult = new DPI.DTM.Parsers.OnlineCompare(this._FrameSchemaPath, this._Package, this._Log);
+            SOLRELIO.DTM.Parsers.OnlineCompare statusResult = new SOLRELIO.DTM.Parsers.OnlineCompare(this._FrameSchemaPath, this._Package, this._Log);
             //Load Online Compare schema 
             string resource = this.GetResourcePath("GetOnlineCompare");
             bool loaded = statusResult.LoadFromFile(resource);
@@ -148,16 +148,16 @@ namespace DTMWPGRev1
                 if (OfflineUploadItems != null && OfflineUploadItems.Count > 0)
                 {
                     ItemValueResultCollection itemValues = null;
-                    DPI.Common.DiagnosticInfoCollection diagnostics = null;
+                    SOLRELIO.Common.DiagnosticInfoCollection diagnostics = null;
                     //Online read from device and compare result return in items 
-                    DPI.Common.StatusCode status = this.Read(new DPI.Common.OperationContext(), OfflineUploadItems, out itemValues, out diagnostics);
+                    SOLRELIO.Common.StatusCode status = this.Read(new SOLRELIO.Common.OperationContext(), OfflineUploadItems, out itemValues, out diagnostics);
                     if (StatusCode.IsGood(status))
                     {
-                        foreach (DPI.Data.ItemValueResult readItemResult in itemValues)
+                        foreach (SOLRELIO.Data.ItemValueResult readItemResult in itemValues)
                         {
                             if (readItemResult != null)
                             {
-                                DPI.Common.VariableDefinition offlineItem = this.GetVariableDefinition(readItemResult.Name);
+                                SOLRELIO.Common.VariableDefinition offlineItem = this.GetVariableDefinition(readItemResult.Name);
                                 if (offlineItem == null)
                                 {
                                     _Log.Error(string.Format("DeviceDTMBase::IDtmOnlineDiagnosis_Compare: VariableDefinition is Null for ItemName = {0}", readItemResult.Name));
@@ -175,8 +175,8 @@ namespace DTMWPGRev1
                                         ItemValueResult onlineItem = null;
 
                                         //Read single variable value from device.
-                                        OperationContext context = new DPI.Common.OperationContext();
-                                        context.Priority = DPI.Core.Priorities.Normal;
+                                        OperationContext context = new SOLRELIO.Common.OperationContext();
+                                        context.Priority = SOLRELIO.Core.Priorities.Normal;
                                         context.OperationMode = OperationMode.FromCachedDevice;
 
                                         ItemCollection itemIdentifiers = new ItemCollection();

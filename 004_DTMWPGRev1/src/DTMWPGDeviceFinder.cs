@@ -1,11 +1,11 @@
 using System;
 using System.Linq;
 
-using DPI.Common;
-using DPI.Core;
-using DPI.Data;
-using DPI.Device;
-using DPI.Util;
+using SOLRELIO.Common;
+using SOLRELIO.Core;
+using SOLRELIO.Data;
+using SOLRELIO.Device;
+using SOLRELIO.Util;
 
 namespace DTMWPGRev1
 {
@@ -73,7 +73,7 @@ namespace DTMWPGRev1
             DevIdentity = new DeviceIdentity { VendorCode = -1, DeviceTypeCode = -1, SoftwareRevision = 1, BoardType = -1 };
 
             //Fetch Device Properties.
-            StatusCode deviceReadStatusCode = _Device.Read(new DPI.Common.OperationContext() { Priority = Priorities.Normal, OperationMode = DPI.Common.OperationMode.FromCachedDevice }, DevIdentityProperties, out ItemValues, out DiagnosticInfo);
+            StatusCode deviceReadStatusCode = _Device.Read(new SOLRELIO.Common.OperationContext() { Priority = Priorities.Normal, OperationMode = SOLRELIO.Common.OperationMode.FromCachedDevice }, DevIdentityProperties, out ItemValues, out DiagnosticInfo);
 
             if (StatusCode.IsGood(deviceReadStatusCode))
             {

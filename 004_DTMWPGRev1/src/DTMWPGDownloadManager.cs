@@ -2,12 +2,12 @@ namespace DTMWPGRev1 {
     using System;
     using System.Collections.Generic;
     using System.Text;
-    using DPI.Common;
-    using DPI.Configuration;
-    using DPI.Data;
-    using DPI.DTM;
-    using DPI.Util;
-    using Delegates = DPI.Delegates;
+    using SOLRELIO.Common;
+    using SOLRELIO.Configuration;
+    using SOLRELIO.Data;
+    using SOLRELIO.DTM;
+    using SOLRELIO.Util;
+    using Delegates = SOLRELIO.Delegates;
 
     public class DTMWPGDownloadManager : DownloadManager {
 
@@ -246,7 +246,7 @@ namespace DTMWPGRev1 {
 
 	        // The download section lists groups; each group's name is itself a stored boolean item
 	        // that enables or disables all its children.
-	        Section sectionNode = ((DPI.Configuration.Configuration)_Dtm.FDADeviceConfiguration).GetSection(_DownloadSection);
+	        Section sectionNode = ((SOLRELIO.Configuration.Configuration)_Dtm.FDADeviceConfiguration).GetSection(_DownloadSection);
 	        if (sectionNode == null || sectionNode.Children == null) {
 		        _Log.Error("DTMWPGDownloadManager :: GetDownloadItemCollection: Failed to get Get download section for the Name, unable to get download section", LogType.Diagnosis);
 		        return downloadItems;

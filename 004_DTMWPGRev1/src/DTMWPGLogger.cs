@@ -1,6 +1,6 @@
 namespace DTMWPGRev1 {
     using System;
-    using DPI.Util;
+    using SOLRELIO.Util;
 
     /// <summary>
     /// Forwards every log call to the DTM as a level name and message; the log type argument is

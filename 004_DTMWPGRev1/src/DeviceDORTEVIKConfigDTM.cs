@@ -6,8 +6,8 @@ using System.Text;
 
 using Microsoft.Win32;
 
-using DPI.DTM;
-using DPI.Util;
+using SOLRELIO.DTM;
+using SOLRELIO.Util;
 using Jigfdt.Fdt100;
 
 namespace DTMWPGRev1
@@ -139,14 +139,14 @@ namespace DTMWPGRev1
             bool initialized = false;
             try
             {
-                DPI.Core.AssemblyPackageInformation AssemblyPackageInformation = GetPackageAssemblyInfo();
+                SOLRELIO.Core.AssemblyPackageInformation AssemblyPackageInformation = GetPackageAssemblyInfo();
 
                 string deviceTypeID = typeof(DeviceDORTEVIKConfigDTM).GUID.ToString();
                 // This ProgID must match the ProgID registered for the UI component, or the base
                 // cannot create its views.
                 string registeredActiveXProgID = "DTMWPGRev1.UI.V1";
 
-                DPI.Core.IDPIPackage package = new DPI.Core.DPIPackage(AssemblyPackageInformation, _Log);
+                SOLRELIO.Core.IDPIPackage package = new SOLRELIO.Core.SOLRELIOPackage(AssemblyPackageInformation, _Log);
 
                 _DtmBase = new DTMWPGDeviceDTMBase(_Log, package, deviceTypeID, registeredActiveXProgID);
                 initialized = _DtmBase.Initialize(this);
@@ -158,7 +158,7 @@ namespace DTMWPGRev1
                 // The handler and timeouts are set only on the success path, because on failure
                 // the finally block throws before the object is used. Both timeouts are 5000,
                 // assumed to be milliseconds.
-                _DtmBase.DeviceValidate += new DPI.Delegates.DeviceValidationDelegate(DtmBase_DeviceValidate);
+                _DtmBase.DeviceValidate += new SOLRELIO.Delegates.DeviceValidationDelegate(DtmBase_DeviceValidate);
                 _DtmBase.ConnectionTimeOut = 5000;
                 _DtmBase.DisConnectionTimeOut = 5000;
             }
@@ -181,13 +181,13 @@ namespace DTMWPGRev1
         /// Returns null when there is no base, online device, device definition or identity. A
         /// non-null result always reports Valid or Invalid with a message.
         /// </summary>
-        private DPI.Device.DeviceValidationResult DtmBase_DeviceValidate()
+        private SOLRELIO.Device.DeviceValidationResult DtmBase_DeviceValidate()
         {
-            DPI.Device.DeviceValidationResult ValidationResult = null;
+            SOLRELIO.Device.DeviceValidationResult ValidationResult = null;
             // This reads _DtmBase before the null check below, so a null base would throw here
             // instead of returning null.
             string ResultMessage = _DtmBase.ResourceProvider.GetString("res_InvalidDevice");
-            DPI.Device.DeviceValidity validationState = DPI.Device.DeviceValidity.Invalid;
+            SOLRELIO.Device.DeviceValidity validationState = SOLRELIO.Device.DeviceValidity.Invalid;
 
             if (_DtmBase == null || _DtmBase.OnlineDevice == null)
             {
@@ -195,7 +195,7 @@ namespace DTMWPGRev1
             }
 
             DTMWPGDeviceFinder DeviceFinder = new DTMWPGDeviceFinder(_DtmBase.OnlineDevice, _Log);
-            DPI.Common.DeviceIdentity OnlineDeviceIdentity = DeviceFinder.Find();
+            SOLRELIO.Common.DeviceIdentity OnlineDeviceIdentity = DeviceFinder.Find();
 
             int minVersion = -1;
             int maxVersion = -1;
@@ -209,7 +209,7 @@ namespace DTMWPGRev1
             {
                 if (_DtmBase.DeviceDefinition.DeviceTypeCode == OnlineDeviceIdentity.DeviceTypeCode.ToString())
                 {
-                    validationState = DPI.Device.DeviceValidity.Valid;
+                    validationState = SOLRELIO.Device.DeviceValidity.Valid;
                     minVersion = _DtmBase.DeviceDefinition.MinVersion;
                     maxVersion = _DtmBase.DeviceDefinition.MaxVersion;
                 }
@@ -222,31 +222,31 @@ namespace DTMWPGRev1
 
             // A device whose type matches stays Valid even when its revision is outside the range.
             // Only the message differs, with the revision and minimum version inserted into it.
-            if (validationState == DPI.Device.DeviceValidity.Valid)
+            if (validationState == SOLRELIO.Device.DeviceValidity.Valid)
             {
                 if (minVersion <= OnlineDeviceIdentity.SoftwareRevision && maxVersion >= OnlineDeviceIdentity.SoftwareRevision)
                 {
-                    validationState = DPI.Device.DeviceValidity.Valid;
+                    validationState = SOLRELIO.Device.DeviceValidity.Valid;
                     ResultMessage = string.Empty;
 
                     _Log.Debug("DTMWPGApplication :: ValidateDevice : Valid Device");
                 }
                 else if (minVersion > OnlineDeviceIdentity.SoftwareRevision)
                 {
-                    validationState = DPI.Device.DeviceValidity.Valid;
+                    validationState = SOLRELIO.Device.DeviceValidity.Valid;
                     _Log.Debug("DTMWPGApplication :: ValidateDevice : Valid Device With Older TransmitterRevision");
                     ResultMessage = string.Format(_DtmBase.OnlineDevice.ResourceProvider.GetString("Invalid_Transmitter_Revision"), OnlineDeviceIdentity.SoftwareRevision, minVersion);
                 }
                 else if (maxVersion < OnlineDeviceIdentity.SoftwareRevision)
                 {
-                    validationState = DPI.Device.DeviceValidity.Valid;
+                    validationState = SOLRELIO.Device.DeviceValidity.Valid;
                     _Log.Error("DTMWPGApplication :: ValidateDevice : InvalidTransmitterRevision");
                     ResultMessage = string.Format(_DtmBase.OnlineDevice.ResourceProvider.GetString("Invalid_Transmitter_Revision"), OnlineDeviceIdentity.SoftwareRevision, minVersion);
                 }
             }
 
             //Set the validation result
-            ValidationResult = new DPI.Device.DeviceValidationResult(validationState, ResultMessage);
+            ValidationResult = new SOLRELIO.Device.DeviceValidationResult(validationState, ResultMessage);
 
             return ValidationResult;
         }
@@ -255,9 +255,9 @@ namespace DTMWPGRev1
         /// The name, version and public key token identify the package assembly that is loaded.
         /// Changing them breaks loading unless the deployed package matches.
         /// </summary>
-        protected override DPI.Core.AssemblyPackageInformation GetPackageAssemblyInfo()
+        protected override SOLRELIO.Core.AssemblyPackageInformation GetPackageAssemblyInfo()
         {
-            DPI.Core.AssemblyPackageInformation DTMAssemblyInfo = new DPI.Core.AssemblyPackageInformation("DTMWPGPackage", "1.0.2", "fb4907956b3d3671", _DTMPath);
+            SOLRELIO.Core.AssemblyPackageInformation DTMAssemblyInfo = new SOLRELIO.Core.AssemblyPackageInformation("DTMWPGPackage", "1.0.2", "fb4907956b3d3671", _DTMPath);
             return DTMAssemblyInfo;
         }
         #endregion Protected Methods
