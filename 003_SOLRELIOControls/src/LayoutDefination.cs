@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using SOLRELIO.Config;
 using SOLRELIO.Configuration;
 using SOLRELIO.Common;
 using SOLRELIO.Util;

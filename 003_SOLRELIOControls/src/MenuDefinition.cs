@@ -4,7 +4,6 @@ using System.Windows.Input;
 using System.Xml.Serialization;
 using System.Windows.Media;
 
-using SOLRELIO.Config;
 using SOLRELIO.Configuration;
 
 using SOLRELIO.Common;

@@ -1,6 +1,5 @@
 using System;
 
-using SOLRELIO.Config;
 using SOLRELIO.Configuration;
 
 using SOLRELIO.Common;
