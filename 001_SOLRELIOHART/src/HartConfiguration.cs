@@ -1,4 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using SOLRELIO.Common;
+using SOLRELIO.Configuration;
 
 namespace SOLRELIO.HART
 {
@@ -31,5 +36,49 @@ namespace SOLRELIO.HART
         /// </summary>
         Short = 0, //For short addess
         Long  = 1  //For long addess
+    }
+
+    /// <summary>
+    /// The device configuration of a HART device package: the variables, enumerations and sections
+    /// of DeviceConfiguration, and its HART commands found by name or by the item they handle.
+    /// </summary>
+    public class HartConfiguration : DeviceConfiguration
+    {
+        private List<HartCommandDefinition> _Commands = new List<HartCommandDefinition>();
+
+        /// <summary>
+        /// Reads the configuration and collects its HART commands.
+        /// </summary>
+        public override bool Load(Stream stream)
+        {
+            if (!base.Load(stream))
+                return false;
+            _Commands = FindAll<HartCommandDefinition>().ToList();
+            return true;
+        }
+
+        /// <summary>
+        /// The HART commands, in document order.
+        /// </summary>
+        public IEnumerable<HartCommandDefinition> Commands
+        {
+            get { return _Commands; }
+        }
+
+        /// <summary>
+        /// The command of that name, or null.
+        /// </summary>
+        public HartCommandDefinition GetCommand(string name)
+        {
+            return _Commands.FirstOrDefault(command => command.Name == name);
+        }
+
+        /// <summary>
+        /// The first command of that type that reads or writes the item, or null.
+        /// </summary>
+        public HartCommandDefinition GetCommand(string itemName, CommandType type)
+        {
+            return _Commands.FirstOrDefault(command => command.CommandType == type && command.ItemNames.Contains(itemName));
+        }
     }
 }

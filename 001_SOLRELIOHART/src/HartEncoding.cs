@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+
+namespace SOLRELIO.HART
+{
+    /// <summary>
+    /// Converts parameter values to and from HART command data bytes: integers and floats big
+    /// endian, bit flags under a mask, 6-bit packed ASCII padded with spaces, and ISO Latin-1
+    /// strings padded with NUL.
+    /// </summary>
+    public static class HartEncoding
+    {
+        private static readonly Encoding _Latin1 = Encoding.GetEncoding("iso-8859-1");
+
+        #region Public Methods
+
+        /// <summary>
+        /// The data bytes that carry the parameters' values.
+        /// </summary>
+        public static byte[] Encode(IEnumerable<IParameter> parameters)
+        {
+            List<KeyValuePair<IParameter, int>> layout = Layout(parameters).ToList();
+            byte[] data = new byte[layout.Select(field => field.Value + field.Key.Definition.Size).DefaultIfEmpty(0).Max()];
+            foreach (KeyValuePair<IParameter, int> field in layout)
+                Write(data, field.Value, field.Key.Definition, field.Key.Value);
+            return data;
+        }
+
+        /// <summary>
+        /// Sets the parameters' values from the data bytes; a parameter beyond the data keeps its value.
+        /// </summary>
+        public static void Decode(byte[] data, IEnumerable<IParameter> parameters)
+        {
+            foreach (KeyValuePair<IParameter, int> field in Layout(parameters))
+            {
+                if (field.Value + field.Key.Definition.Size <= data.Length)
+                    field.Key.Value = Read(data, field.Value, field.Key.Definition);
+            }
+        }
+
+        #endregion
+
+        #region Private Methods
+
+        /// <summary>
+        /// Each parameter with its byte offset: the given one, or the end of the previous field.
+        /// </summary>
+        private static IEnumerable<KeyValuePair<IParameter, int>> Layout(IEnumerable<IParameter> parameters)
+        {
+            int next = 0;
+            foreach (IParameter parameter in parameters)
+            {
+                int offset = parameter.Definition.Offset < 0 ? next : parameter.Definition.Offset;
+                yield return new KeyValuePair<IParameter, int>(parameter, offset);
+                next = offset + parameter.Definition.Size;
+            }
+        }
+
+        private static void Write(byte[] data, int offset, ParameterDefinition definition, object value)
+        {
+            switch (definition.DataType)
+            {
+                case "Unsigned":
+                case "Enum":
+                    WriteUnsigned(data, offset, definition.Size, Convert.ToUInt64(value, CultureInfo.InvariantCulture));
+                    break;
+                case "Float":
+                    WriteUnsigned(data, offset, 4, BitConverter.ToUInt32(BitConverter.GetBytes(Convert.ToSingle(value, CultureInfo.InvariantCulture)), 0));
+                    break;
+                case "Bit":
+                    if (Convert.ToBoolean(value, CultureInfo.InvariantCulture))
+                        WriteUnsigned(data, offset, definition.Size, ReadUnsigned(data, offset, definition.Size) | (uint)definition.Mask);
+                    break;
+                case "PackedASCII":
+                    string text = Convert.ToString(value, CultureInfo.InvariantCulture).ToUpperInvariant();
+                    for (int bit = 0; bit < definition.Size * 8; bit++)
+                    {
+                        int character = bit / 6 < text.Length ? text[bit / 6] : ' ';
+                        if ((character & (0x20 >> (bit % 6))) != 0)
+                            data[offset + bit / 8] |= (byte)(0x80 >> (bit % 8));
+                    }
+                    break;
+                case "Latin1":
+                    byte[] bytes = _Latin1.GetBytes(Convert.ToString(value, CultureInfo.InvariantCulture));
+                    Array.Copy(bytes, 0, data, offset, Math.Min(bytes.Length, definition.Size));
+                    break;
+                default:
+                    throw new NotSupportedException(string.Format("HartEncoding: data type {0} of {1}", definition.DataType, definition.Name));
+            }
+        }
+
+        private static object Read(byte[] data, int offset, ParameterDefinition definition)
+        {
+            switch (definition.DataType)
+            {
+                case "Unsigned":
+                case "Enum":
+                    return (uint)ReadUnsigned(data, offset, definition.Size);
+                case "Float":
+                    return BitConverter.ToSingle(BitConverter.GetBytes((uint)ReadUnsigned(data, offset, 4)), 0);
+                case "Bit":
+                    return (ReadUnsigned(data, offset, definition.Size) & (uint)definition.Mask) != 0;
+                case "PackedASCII":
+                    StringBuilder text = new StringBuilder();
+                    for (int character = 0; character < definition.Size * 8 / 6; character++)
+                    {
+                        int code = 0;
+                        for (int bit = character * 6; bit < character * 6 + 6; bit++)
+                            code = (code << 1) | ((data[offset + bit / 8] >> (7 - bit % 8)) & 1);
+                        text.Append((char)(code < 0x20 ? code + 0x40 : code));
+                    }
+                    return text.ToString().TrimEnd(' ');
+                case "Latin1":
+                    return _Latin1.GetString(data, offset, definition.Size).TrimEnd('\0');
+                default:
+                    throw new NotSupportedException(string.Format("HartEncoding: data type {0} of {1}", definition.DataType, definition.Name));
+            }
+        }
+
+        private static ulong ReadUnsigned(byte[] data, int offset, int size)
+        {
+            ulong value = 0;
+            for (int i = 0; i < size; i++)
+                value = (value << 8) | data[offset + i];
+            return value;
+        }
+
+        private static void WriteUnsigned(byte[] data, int offset, int size, ulong value)
+        {
+            for (int i = size - 1; i >= 0; i--, value >>= 8)
+                data[offset + i] = (byte)value;
+        }
+
+        #endregion
+    }
+}
