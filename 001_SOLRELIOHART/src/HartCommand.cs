@@ -89,7 +89,8 @@ namespace SOLRELIO.HART
                 foreach (IParameter request in _Requests.Where(request => itemsToWrite.Contains(request.Name)))
                 {
                     request.Value = itemsToWrite[request.Name].Value;
-                    request.Value = IsParameterHasScalingFactor(request) ? CalculateScalingFactor(request) : request.Value;
+                    if (IsParameterHasScalingFactor(request))
+                        request.Value = CalculateScalingFactor(request);
                 }
                 _Responses = GetReplyParameters(transaction);
                 status = ExecuteCommand();
