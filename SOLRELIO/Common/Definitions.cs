@@ -175,10 +175,15 @@ namespace SOLRELIO.Common
         }
     }
 
-    /// <summary>The client (UI) device class of a device definition, by type name.</summary>
+    /// <summary>
+    /// The client (UI) device class of a device definition, by type name, and the control factory
+    /// class and control dictionary file its screens are built with.
+    /// </summary>
     [Serializable]
     public class ClientDeviceDefinition : ConfigurationElement
     {
         [ConfigXMLField("theme")] public string Theme { get; set; }
+        [ConfigXMLField("controlFactory")] public string ControlFactory { get; set; }
+        [ConfigXMLField("controlDictionary")] public string ControlDictionary { get; set; }
     }
 }
