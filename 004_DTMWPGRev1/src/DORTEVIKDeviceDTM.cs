@@ -7,7 +7,6 @@ using SOLRELIO;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
 using SOLRELIO.DTM;
-using SOLRELIO.Package;
 using SOLRELIO.Util;
 
 namespace DTMWPGRev1
@@ -26,7 +25,7 @@ namespace DTMWPGRev1
         public IWPGDeviceDtm DtmBO { get { return _DtmBO; } set { _DtmBO = value; } }
 
   
-        public DTMWPGUIDevice(Common.DeviceDefinition deviceDefiniton, UI.IDPIContainer dpiContainer)
+        public DTMWPGUIDevice(SOLRELIO.Common.DeviceDefinition deviceDefiniton, SOLRELIO.UI.IDPIContainer dpiContainer)
             : base(deviceDefiniton, dpiContainer)
         {
         }
@@ -46,7 +45,7 @@ namespace DTMWPGRev1
                 return ret;
             }
 
-			if (OperationMode == OperationMode.ONLINE)
+			if (OperationMode == OperationMode.Online)
             {
                 // The manager is created only when online. In any other mode _ConfigChangeManager
                 // stays unset, and Dispose then skips saving the map.
