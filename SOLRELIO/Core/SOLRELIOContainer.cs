@@ -21,10 +21,10 @@ namespace SOLRELIO.Core
             _Log = log;
         }
 
-        /// <summary>Registers an instance that the container hands out but does not dispose.</summary>
+        /// <summary>Registers an instance under Unity's default lifetime: held, and disposed with the container.</summary>
         public void RegisterInstance<T>(T instance)
         {
-            _Container.RegisterInstance<T>(instance, new ExternallyControlledLifetimeManager());
+            _Container.RegisterInstance<T>(instance);
         }
 
         /// <summary>Registers an instance that is disposed with the container.</summary>

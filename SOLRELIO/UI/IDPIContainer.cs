@@ -8,7 +8,7 @@ namespace SOLRELIO.UI
     /// </summary>
     public interface IDPIContainer : IDisposable
     {
-        /// <summary>Registers an instance that the container hands out but does not dispose.</summary>
+        /// <summary>Registers an instance; the container holds it and disposes it with itself.</summary>
         void RegisterInstance<T>(T instance);
 
         /// <summary>Registers an instance that the container owns: it is disposed with the container.</summary>
