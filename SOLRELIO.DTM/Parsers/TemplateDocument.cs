@@ -24,27 +24,31 @@ namespace SOLRELIO.DTM.Parsers
             _Log = log;
         }
 
-        /// <summary>Loads the template, a file of the package named by its relative path.</summary>
+        /// <summary>
+        /// Loads the template file: a path relative to the schema folder, or an absolute path (as
+        /// the DTM's resource paths into its package are).
+        /// </summary>
         public bool LoadFromFile(string resource)
         {
-            if (string.IsNullOrEmpty(resource) || _Package == null)
+            if (string.IsNullOrEmpty(resource))
                 return false;
-            using (Stream stream = _Package.GetFileStream(resource))
+            string path = Path.Combine(_SchemaPath ?? string.Empty, resource);
+            if (!File.Exists(path))
             {
-                if (stream == null)
-                    return false;
-                try
-                {
-                    XmlDocument document = new XmlDocument();
-                    document.Load(stream);
-                    _Document = document;
-                    return true;
-                }
-                catch (XmlException ex)
-                {
-                    _Log.Exception(string.Format("{0}::LoadFromFile: template {1} is not valid XML", GetType().Name, resource), ex);
-                    return false;
-                }
+                _Log.Error(string.Format("{0}::LoadFromFile: template {1} not found", GetType().Name, path));
+                return false;
+            }
+            try
+            {
+                XmlDocument document = new XmlDocument();
+                document.Load(path);
+                _Document = document;
+                return true;
+            }
+            catch (XmlException ex)
+            {
+                _Log.Exception(string.Format("{0}::LoadFromFile: template {1} is not valid XML", GetType().Name, path), ex);
+                return false;
             }
         }
 
