@@ -354,8 +354,9 @@ namespace SOLRELIO
         }
 
         /// <summary>
-        /// Formats through the formatter defined under that name in the device configuration; without
-        /// one, a formattable value takes the format string itself.
+        /// Formats through the formatter defined under that name in the device configuration, or the
+        /// formatter class a variable names by type; without one, a formattable value takes the
+        /// format string itself.
         /// </summary>
         public string GetFormattedText(string formatter, object value, string formatString)
         {
@@ -400,9 +401,9 @@ namespace SOLRELIO
                 if (_Formatters.TryGetValue(name, out formatter))
                     return formatter;
                 FormatterDefinition definition = _DeviceConfiguration.FindAll<FormatterDefinition>().FirstOrDefault(f => f.Name == name);
-                if (definition == null)
-                    return null;
-                formatter = CreateByTypeName<IFormatter>(definition.Type, this, definition, _Log);
+                if (definition == null && _DeviceConfiguration.Variables.Any(variable => variable.Formatter == name))
+                    definition = new FormatterDefinition { Name = name, Type = name };
+                formatter = definition == null ? null : CreateByTypeName<IFormatter>(definition.Type, this, definition, _Log);
                 if (formatter != null)
                     formatter.InitializeFormatter();
                 _Formatters[name] = formatter;

@@ -3,11 +3,8 @@ using SOLRELIO.Client;
 using SOLRELIO.Common;
 using SOLRELIO.Core;
 using SOLRELIO.Data;
-using SOLRELIO.DDL;
-using SOLRELIO.Converters;
 using SOLRELIO.Device;
 using SOLRELIO.Formatters;
-using SOLRELIO.Globalization;
 using SOLRELIO.Util;
 using SOLRELIO.Validators;
 

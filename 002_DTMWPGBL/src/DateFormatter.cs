@@ -1,6 +1,5 @@
 using System;
 using SOLRELIO.Common;
-using SOLRELIO.Converters;
 using SOLRELIO.Device;
 using SOLRELIO.Formatters;
 using SOLRELIO.Util;

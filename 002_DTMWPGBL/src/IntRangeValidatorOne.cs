@@ -1,7 +1,6 @@
 using System;
 using SOLRELIO.Device;
 using SOLRELIO.Common;
-using SOLRELIO.UI.Controls;
 using SOLRELIO.Core;
 using SOLRELIO.Util;
 using SOLRELIO.Validators;

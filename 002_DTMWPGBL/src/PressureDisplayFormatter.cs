@@ -1,5 +1,6 @@
 using SOLRELIO.Common;
 using SOLRELIO.Data;
+using SOLRELIO.Delegates;
 using SOLRELIO.Device;
 using SOLRELIO.Formatters;
 using SOLRELIO.Util;

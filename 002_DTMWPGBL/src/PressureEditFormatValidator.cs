@@ -3,7 +3,6 @@ using System.Linq;
 using SOLRELIO.Device;
 using SOLRELIO.Common;
 using SOLRELIO.Core;
-using SOLRELIO.UI.Controls;
 using SOLRELIO.Util;
 using System.Text.RegularExpressions;
 using SOLRELIO.Data;
