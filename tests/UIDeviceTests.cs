@@ -19,20 +19,20 @@ namespace DTMWPG.Tests
     {
         /// <summary>
         /// A container set up as the UI's BuildDevice does it: package, type loader and logger, and the
-        /// definition of the test package's device.
+        /// definition of the package's device (by default the test package's).
         /// </summary>
-        internal static SOLRELIOContainer CreateContainer()
+        internal static SOLRELIOContainer CreateContainer(SOLRELIOPackage package = null, string deviceName = "TestGauge")
         {
             ILogger log = new NullLogger();
             SOLRELIOContainer container = new SOLRELIOContainer(log);
-            SOLRELIOPackage package = ConfigurationTests.TestPackage();
+            package = package ?? ConfigurationTests.TestPackage();
             container.RegisterInstanceWithLifetimeManager<IDPIContainer>(container);
             container.RegisterInstanceWithLifetimeManager<IDPIPackage>(package);
             container.RegisterInstanceWithLifetimeManager<ITypeLoader>(new TypeLoader(package, log));
             container.RegisterInstanceWithLifetimeManager<ILogger>(log);
             DeviceRegistry registry = container.Resolve<DeviceRegistry>();
             Assert.True(registry.Load());
-            container.RegisterInstance<DeviceDefinition>(registry.GetDeviceDefinition("TestGauge"));
+            container.RegisterInstance<DeviceDefinition>(registry.GetDeviceDefinition(deviceName));
             return container;
         }
 

@@ -31,8 +31,8 @@ namespace DTMWPGBL
         /// </summary>
         private static string stringFormat = string.Empty;
 
-        private int custom_point_1_y= -1;
-        private int custom_point_0_y = -1;
+        private float custom_point_1_y= -1;
+        private float custom_point_0_y = -1;
        
 
         /// <summary>
@@ -59,7 +59,7 @@ namespace DTMWPGBL
         }
 
         /// <summary>
-        /// Both custom scale points must read and parse as integers, or the shared format is left
+        /// Both custom scale points must read and parse as numbers, or the shared format is left
         /// as it was.
         /// </summary>
         private void ReadFormatterValues()
@@ -97,14 +97,12 @@ namespace DTMWPGBL
                         return;
                     }
 
-                    // int.TryParse rejects decimal text such as "1.5", so a point stored with a
-                    // fraction leaves the format unchanged.
-                    if (!int.TryParse(readResponse.ResultCollection["custom_point_1_y"].Value.ToString(), out custom_point_1_y))
+                    if (!float.TryParse(readResponse.ResultCollection["custom_point_1_y"].Value.ToString(), out custom_point_1_y))
                     {
                         _Log.Error("CustomScaleDisplayPrecision :: Unable to get the value for custom_point_1_y");
                         return;
                     }
-                    if (!int.TryParse(readResponse.ResultCollection["custom_point_0_y"].Value.ToString(), out custom_point_0_y))
+                    if (!float.TryParse(readResponse.ResultCollection["custom_point_0_y"].Value.ToString(), out custom_point_0_y))
                     {
                         _Log.Error("CustomScaleDisplayPrecision :: Unable to get the value for custom_point_0_y");
                         return;

@@ -25,8 +25,7 @@ namespace DTMWPGBL
         private FormatValidatorDefinition _FormatValidatorDefn;
         /// <summary>
         /// This field is static, so every instance shares one pattern and the last read to finish
-        /// wins. Until a read completes it is empty, and isValid's Split then yields a single
-        /// element, so strs[1] throws.
+        /// wins. Until a read completes it is empty, and isValid checks against "12.6f".
         /// </summary>
         static string _stringFormat = string.Empty;
         public override ValidatorDefinition Definition
@@ -122,17 +121,14 @@ namespace DTMWPGBL
             string tempString = primary.ToString();
 
             // The pattern must contain a '.'. Otherwise strs[1] throws IndexOutOfRangeException.
-            string[] strs = _stringFormat.Split('.');
+            string[] strs = (_stringFormat == string.Empty ? "12.6f" : _stringFormat).Split('.');
             string firstString = strs[0];
             string secondString = strs[1];
 
             // "12.6f" splits into firstString "12" and secondString "6".
             secondString = secondString.TrimEnd('f', 'F');
 
-            // The '|' splits this regex into two alternatives: the left side is anchored only at
-            // the start, and the right side only matches an optional point at the end. Digit
-            // limits are therefore not enforced here; the count checks below do that.
-            string str = "^[-+]?[0-9]{0," + firstString + "}(\\\\.[0-9]{0," + secondString + "}?)|(\\\\.)?$";
+            string str = "^[-+]?[0-9]{0," + firstString + "}(\\.[0-9]{0," + secondString + "})?$";
             Regex ObjAlphaNumericPattern = new Regex(str);
 
             Status = ObjAlphaNumericPattern.IsMatch(value.ToString());

@@ -89,7 +89,7 @@ namespace DTMWPGBL
             right = right.TrimEnd('f', 'F');
             
 
-            string strRegex = @"^[-+]?[0-9]{0," + left + @"}(\\.[0-9]{0," + right + @"}?)|(\\.)?$";
+            string strRegex = @"^[-+]?[0-9]{0," + left + @"}(\.[0-9]{0," + right + @"})?$";
             Regex re = new Regex(strRegex);
             bRetValue = re.IsMatch(value.ToString());
 

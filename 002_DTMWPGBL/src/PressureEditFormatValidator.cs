@@ -453,14 +453,14 @@ namespace DTMWPGBL
 
             // For "11.4f", left is "11" and right is "4". The value "1234.56789" then fails on the
             // 5 decimal digits.
-            string[] temparry = _stringFormat.Split('.');
+            string[] temparry = (_stringFormat == string.Empty ? "12.6f" : _stringFormat).Split('.');
             string left = temparry[0];
             string right = temparry[1];
 
             right = right.TrimEnd('f', 'F');
 
 
-            string strRegex = @"^[-+]?[0-9]{0," + left + @"}(\\.[0-9]{0," + right + @"}?)|(\\.)?$";
+            string strRegex = @"^[-+]?[0-9]{0," + left + @"}(\.[0-9]{0," + right + @"})?$";
             Regex re = new Regex(strRegex);
             bRetValue = re.IsMatch(value.ToString());
 
