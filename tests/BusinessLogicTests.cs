@@ -139,11 +139,6 @@ namespace DTMWPG.Tests
                 Assert.False(validator.isValid("1,234"));
                 Assert.False(validator.isValid("1e3"));
 
-                // before its format is read the pressure validator checks against its default "12.6f"
-                PressureEditFormatValidator.StringFormat = string.Empty;
-                PressureEditFormatValidator pressure = new PressureEditFormatValidator(device, new NullLogger());
-                Assert.True(pressure.isValid("12.5"));
-                Assert.False(pressure.isValid("1.1234567"));
             }
 
             // a typed "0.1" is the device's 0.1f

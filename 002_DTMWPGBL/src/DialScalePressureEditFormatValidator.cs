@@ -25,7 +25,8 @@ namespace DTMWPGBL
         private FormatValidatorDefinition _FormatValidatorDefn;
         /// <summary>
         /// This field is static, so every instance shares one pattern and the last read to finish
-        /// wins. Until a read completes it is empty, and isValid checks against "12.6f".
+        /// wins. Until a read completes it is empty, and isValid's Split then yields a single
+        /// element, so strs[1] throws.
         /// </summary>
         static string _stringFormat = string.Empty;
         public override ValidatorDefinition Definition
@@ -121,7 +122,7 @@ namespace DTMWPGBL
             string tempString = primary.ToString();
 
             // The pattern must contain a '.'. Otherwise strs[1] throws IndexOutOfRangeException.
-            string[] strs = (_stringFormat == string.Empty ? "12.6f" : _stringFormat).Split('.');
+            string[] strs = _stringFormat.Split('.');
             string firstString = strs[0];
             string secondString = strs[1];
 

@@ -453,7 +453,7 @@ namespace DTMWPGBL
 
             // For "11.4f", left is "11" and right is "4". The value "1234.56789" then fails on the
             // 5 decimal digits.
-            string[] temparry = (_stringFormat == string.Empty ? "12.6f" : _stringFormat).Split('.');
+            string[] temparry = _stringFormat.Split('.');
             string left = temparry[0];
             string right = temparry[1];
 
