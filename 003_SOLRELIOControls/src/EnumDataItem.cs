@@ -1,3 +1,4 @@
+using System;
 using SOLRELIO.Common;
 using SOLRELIO.Core;
 using System.Collections.Generic;

@@ -237,7 +237,7 @@ namespace SOLRELIO.Controls
             // One column is added per ColumnCount; a count of zero or less adds no columns.
             for (row = 0; row < gridDefinition.ColumnCount; row++)
             {
-                var column = new ColumnDefinition();
+                var column = new System.Windows.Controls.ColumnDefinition();
                 // Width -1 selects equal star-sized columns; any other value gives fixed 20-pixel
                 // columns.
                 if (gridDefinition.Width == -1)
@@ -253,7 +253,7 @@ namespace SOLRELIO.Controls
             }
 
             // The first auto-height row is always added, so even an empty grid has one row.
-            var rowDefinition = new RowDefinition();
+            var rowDefinition = new System.Windows.Controls.RowDefinition();
             rowDefinition.Height = new GridLength(1, GridUnitType.Auto);
             RowDefinitions.Add(rowDefinition);
 
@@ -316,7 +316,7 @@ namespace SOLRELIO.Controls
                 {
                     // A new auto-height row is added after each last element, so the final row may
                     // stay empty.
-                    var rowDef = new RowDefinition();
+                    var rowDef = new System.Windows.Controls.RowDefinition();
                     rowDef.Height = new GridLength(1, GridUnitType.Auto);
                     RowDefinitions.Add(rowDef);
                     rows++;

@@ -1,4 +1,5 @@
 using SOLRELIO.Common;
+using SOLRELIO.Util;
 using SOLRELIO.Core;
 using System;
 using System.IO;

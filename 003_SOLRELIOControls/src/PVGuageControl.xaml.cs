@@ -12,7 +12,6 @@ using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.Data;
 using SOLRELIO.Device;
-using SOLRELIO.Exceptions;
 using SOLRELIO.Util;
 using SOLRELIO.UI;
 using SOLRELIO.Delegates;
@@ -547,7 +546,7 @@ namespace SOLRELIO.Controls
                     SetLowerLimitItem(dataItemDef.LowerLimit);
 
                     _UnitVariableDefinition = dataItemDef;
-                    ItemCollection itemsToRead = new ItemCollection();
+                    SOLRELIO.Data.ItemCollection itemsToRead = new SOLRELIO.Data.ItemCollection();
                     itemsToRead.Add(new Item(dataItem.CurrentEnumDataValue.Name));
 
                     //Reads DataItem Value and sets the Value for Guage
@@ -641,7 +640,7 @@ namespace SOLRELIO.Controls
                                                             _UnitVariable = unitVariableDefinition.Name;
                                                             IDataItem unitDataItem = Controller.BindableItemCollection[unitVariableDefinition.Name];
 
-                                                            string value = unitDataItem.GetFormatedText();
+                                                            unitDataItem.GetFormatedText();
 
                                                             (uiElement as DataControl).Controller.SetValue(unitVariableDefinition.Name, valueResult);
 

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using SOLRELIO.Common;
-using DataItem = SOLRELIO.Common.DataItem;
 using System.Windows.Media;
 using System.Windows.Threading;
 

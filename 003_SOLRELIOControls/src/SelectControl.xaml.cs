@@ -10,10 +10,8 @@ using System.Windows.Threading;
 
 using SOLRELIO.Client;
 using SOLRELIO.Configuration;
-using SOLRELIO.Controller;
 using SOLRELIO.Core;
 using SOLRELIO.Device;
-using SOLRELIO.Environment;
 using SOLRELIO.Localization;
 using SOLRELIO.Util;
 

@@ -244,15 +244,15 @@ namespace SOLRELIO.Controls
             switch (staticTextDefinition.FontWeight)
             {
                 case "Normal":
-                    FontWeight = FontWeights.Normal;
+                    FontWeight = System.Windows.FontWeights.Normal;
                     break;
 
                 case "SemiBold":
-                    FontWeight = FontWeights.SemiBold;
+                    FontWeight = System.Windows.FontWeights.SemiBold;
                     break;
 
                 case "Bold":
-                    FontWeight = FontWeights.Bold;
+                    FontWeight = System.Windows.FontWeights.Bold;
                     break;
             }
         }

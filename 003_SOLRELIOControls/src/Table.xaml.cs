@@ -1,4 +1,3 @@
-using Microsoft.Windows.Controls;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -7,11 +6,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
-using DataGrid = Microsoft.Windows.Controls.DataGrid;
-using DataGridColumn = Microsoft.Windows.Controls.DataGridColumn;
-using DataGridLength = Microsoft.Windows.Controls.DataGridLength;
-using DataGridLengthUnitType = Microsoft.Windows.Controls.DataGridLengthUnitType;
-using DataGridTemplateColumn = Microsoft.Windows.Controls.DataGridTemplateColumn;
+using DataGrid = System.Windows.Controls.DataGrid;
+using DataGridColumn = System.Windows.Controls.DataGridColumn;
+using DataGridLength = System.Windows.Controls.DataGridLength;
+using DataGridLengthUnitType = System.Windows.Controls.DataGridLengthUnitType;
+using DataGridTemplateColumn = System.Windows.Controls.DataGridTemplateColumn;
 
 namespace SOLRELIO.Controls
 {

@@ -18,6 +18,7 @@ using System.Windows.Media;
 using System.Globalization;
 using SOLRELIO.Device;
 using SOLRELIO.Validators;
+using SOLRELIO.Core;
 #endregion
 
 namespace SOLRELIO.Controls

@@ -7,6 +7,7 @@ using SOLRELIO.Core;
 using SOLRELIO.Data;
 using SOLRELIO.Delegates;
 using SOLRELIO.Device;
+using SOLRELIO.UI;
 
 using System;
 using System.ComponentModel;

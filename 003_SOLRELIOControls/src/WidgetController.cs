@@ -657,7 +657,7 @@ namespace SOLRELIO.Controls
             // and the device is online. One subscription that has not yet updated keeps the widget
             // disabled.
             IDeviceDataSubscription subscription = ((from S in _Subscriptions where !S.UpdatedOnce select S).FirstOrDefault());
-            if (subscription == null && this.Device.DeviceCommunicationStatus == CommunicationStatus.Online)
+            if (subscription == null && this.Device.DeviceCommunicationStatus == DeviceCommunicationStatus.Online)
             {
                 this.Widget.SetEnableState(true);
             }
@@ -2187,7 +2187,7 @@ namespace SOLRELIO.Controls
                     UpdateVariableCollection(response.ResultCollection);
                     UpdateItemsValue(response.ResultCollection, new DiagnosticInfoCollection());
                     OnAfterRead(response);
-                    if (_Subscriptions != null && _Subscriptions.Count == 0 && this.Device != null && this.Device.DeviceCommunicationStatus == CommunicationStatus.Online)
+                    if (_Subscriptions != null && _Subscriptions.Count == 0 && this.Device != null && this.Device.DeviceCommunicationStatus == DeviceCommunicationStatus.Online)
                     {
                         this.Widget.SetEnableState(true);
                     }

@@ -10,6 +10,7 @@ namespace SOLRELIO.Client
     public interface IDataItem
     {
         string Name { get; }
+        string Text { get; }
         VariableDefinition Definition { get; }
         object Value { get; }
         object UserValue { get; }
@@ -26,6 +27,8 @@ namespace SOLRELIO.Client
         event DataItemEventArgs.DataItemValueChangedEventDelegate DeviceValueChanged;
 
         void SetValue(object value);
+        void GetFormatedText();
+        void SetFormatedValue(object userValue);
         void SetUserValue(object value);
         void SetDeviceValue(ItemValueResult itemValueResult);
         void UpdateRelatedItem(ItemValueResult valueResult);

@@ -24,6 +24,7 @@ namespace SOLRELIO.Common
         [ConfigXMLField("value")] public string Value { get; set; }
         [ConfigXMLField("isEditable")] public bool IsEditable { get; set; }
         [ConfigXMLField("isSort")] public bool IsSort { get; set; }
+        [ConfigXMLField("status")] public string Status { get; set; }
     }
 
     /// <summary>A variable whose unit is fixed rather than read from a unit variable.</summary>
@@ -74,6 +75,12 @@ namespace SOLRELIO.Common
     [Serializable]
     public class EnumItemDefinition : ConfigurationElement
     {
+        public EnumItemDefinition()
+        {
+            Visible = true;
+        }
+
+        [ConfigXMLField("visible")] public bool Visible { get; set; }
         [ConfigXMLField("value")] public string Value { get; set; }
         [ConfigXMLField("delimiter")] public string Delimiter { get; set; }
         [ConfigXMLField("prefixLabel")] public string PrefixLabel { get; set; }

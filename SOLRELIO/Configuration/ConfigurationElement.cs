@@ -35,6 +35,11 @@ namespace SOLRELIO.Configuration
     [Serializable]
     public class ConfigurationElementCollection : List<IConfigurationElement>
     {
+        /// <summary>The collection as the read-only, observable view that menus bind to.</summary>
+        public static implicit operator ReadOnlyObservableConfigurationElementCollection(ConfigurationElementCollection elements)
+        {
+            return elements == null ? null : new ReadOnlyObservableConfigurationElementCollection(elements);
+        }
     }
 
     /// <summary>A read-only, observable view of configuration elements (menus bind to it).</summary>

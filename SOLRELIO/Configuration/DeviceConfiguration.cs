@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using SOLRELIO.Common;
@@ -49,9 +50,9 @@ namespace SOLRELIO.Configuration
         }
 
         /// <summary>The label of the unit of this code, from the unit variable's enumeration.</summary>
-        public string GetUnitText(string unitVariableName, string code)
+        public string GetUnitText(string unitVariableName, int code)
         {
-            return GetEnumLabel(unitVariableName, code);
+            return GetEnumLabel(unitVariableName, code.ToString(CultureInfo.InvariantCulture));
         }
     }
 

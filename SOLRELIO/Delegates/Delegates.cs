@@ -20,4 +20,10 @@ namespace SOLRELIO.Delegates
 
     /// <summary>Raised by the feature manager when every feature has read its state.</summary>
     public delegate void AllFeaturesReadCompleteDelegate();
+
+    /// <summary>Tells that a popup (overlay) closed.</summary>
+    public delegate void CloseOverlayEventHandler(object sender);
+
+    /// <summary>Tells that a method wizard (method overlay) closed.</summary>
+    public delegate void CloseMethodOverlayEventHandler(object sender);
 }
