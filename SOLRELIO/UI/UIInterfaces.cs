@@ -45,14 +45,14 @@ namespace SOLRELIO.UI
         void Initialize();
     }
 
-    /// <summary>A widget: a screen part with its own controller, data items and subscriptions.</summary>
-    public interface IWidget : IDisposable
+    /// <summary>
+    /// A widget: a screen part with its own controller, data items and subscriptions. The control
+    /// factory creates it as a control.
+    /// </summary>
+    public interface IWidget : IControl
     {
         string Name { get; }
         string WidgetName { get; set; }
-        ControlDefinition Definition { get; set; }
-        IWidgetController Controller { get; set; }
-        ILogger Logger { get; set; }
         UIWidgetCollection Widgets { get; }
         bool IsDirty { get; }
         bool EnableCloseWidget { get; set; }
