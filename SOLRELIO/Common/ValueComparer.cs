@@ -49,6 +49,12 @@ namespace SOLRELIO.Common
             return string.CompareOrdinal(Convert.ToString(first, CultureInfo.InvariantCulture), Convert.ToString(second, CultureInfo.InvariantCulture));
         }
 
+        /// <summary>True when the value lies between the bounds, both included.</summary>
+        public static bool IsValueWithInRange<T>(T value, T minimum, T maximum) where T : IComparable<T>
+        {
+            return value.CompareTo(minimum) >= 0 && value.CompareTo(maximum) <= 0;
+        }
+
         private static bool TryGetNumber(object value, out double number)
         {
             if (value is IConvertible && !(value is string) && !(value is bool))
