@@ -20,6 +20,8 @@ namespace DTMWPG.Tests
             };
 
             Assert.True(expression.Evaluate("overpressure And Not simulation_active", results));
+            // And binds tighter than Or: (simulation_active And sensor_fail) Or overpressure.
+            Assert.True(expression.Evaluate("simulation_active And sensor_fail Or overpressure", results));
             results["simulation_active"].Value = 1;
             Assert.False(expression.Evaluate("overpressure And Not simulation_active", results));
         }
@@ -31,9 +33,9 @@ namespace DTMWPG.Tests
             Assert.Equal(new[] { "And", "A", "Not", "Or", "B", "C" }, words.PrefixArray);
             Assert.Equal(new[] { "A", "B", "C" }, words.FeatureList);
 
-            // Not binds tighter than And, And tighter than Or; the symbol spellings are the same operators.
+            // Not binds tighter than And, And tighter than Or; the plain operand of Or comes first.
             ExpressionParser symbols = new ExpressionParser("a && !b || a");
-            Assert.Equal(new[] { "Or", "And", "a", "Not", "b", "a" }, symbols.PrefixArray);
+            Assert.Equal(new[] { "Or", "a", "And", "a", "Not", "b" }, symbols.PrefixArray);
             Assert.Equal(new[] { "a", "b" }, symbols.FeatureList);
         }
 

@@ -8,7 +8,10 @@ namespace SOLRELIO.Util
     /// <summary>
     /// Parses a condition such as "A And Not (B Or C)" (also written with &amp;&amp;, || and !):
     /// PrefixArray is the condition in prefix order with the operators And, Or and Not (Not binds
-    /// tightest, then And, then Or), FeatureList the names in it, each once, in order.
+    /// tightest, then And, then Or), FeatureList the names in it, each once, in order. Of the two
+    /// operands of And and Or, a plain name (or negated name) is written first, since the
+    /// evaluator of the prefix order (AlertExpression.Resolve) applies the operators to the
+    /// operands from the right.
     /// </summary>
     public class ExpressionParser
     {
@@ -17,69 +20,101 @@ namespace SOLRELIO.Util
         private const string Not = "Not";
 
         private readonly List<string> _Tokens;
-        private readonly List<string> _Prefix = new List<string>();
         private int _Position;
 
         public ExpressionParser(string expression)
         {
             _Tokens = Tokenize(expression ?? string.Empty);
-            if (_Tokens.Count > 0)
-                ParseOr();
+            List<string> prefix = new List<string>();
+            Node root = _Tokens.Count > 0 ? ParseOr() : null;
+            if (root != null)
+                root.WritePrefix(prefix);
+            PrefixArray = prefix.ToArray();
             FeatureList = _Tokens.Where(token => !IsOperator(token) && token != "(" && token != ")").Distinct().ToList();
-            PrefixArray = _Prefix.ToArray();
         }
 
         public string[] PrefixArray { get; private set; }
 
         public List<string> FeatureList { get; private set; }
 
-        /// <summary>Or: the prefix of each operand is emitted after the operator.</summary>
-        private void ParseOr()
+        private Node ParseOr()
         {
-            int start = _Prefix.Count;
-            ParseAnd();
+            Node left = ParseAnd();
             while (Peek() == Or)
             {
                 _Position++;
-                _Prefix.Insert(start, Or);
-                ParseAnd();
+                left = Node.Combine(Or, left, ParseAnd());
             }
+            return left;
         }
 
-        private void ParseAnd()
+        private Node ParseAnd()
         {
-            int start = _Prefix.Count;
-            ParseNot();
+            Node left = ParseNot();
             while (Peek() == And)
             {
                 _Position++;
-                _Prefix.Insert(start, And);
-                ParseNot();
+                left = Node.Combine(And, left, ParseNot());
             }
+            return left;
         }
 
-        private void ParseNot()
+        private Node ParseNot()
         {
-            if (Peek() == Not)
-            {
-                _Position++;
-                _Prefix.Add(Not);
-                ParseNot();
-                return;
-            }
             string token = Peek();
             if (token == null)
-                return;
+                return null;
             _Position++;
+            if (token == Not)
+            {
+                Node operand = ParseNot();
+                return operand == null ? null : new Node { Operator = Not, Left = operand };
+            }
             if (token == "(")
             {
-                ParseOr();
+                Node inner = ParseOr();
                 if (Peek() == ")")
                     _Position++;
+                return inner;
             }
-            else if (token != ")")
+            return token == ")" || IsOperator(token) ? null : new Node { Name = token };
+        }
+
+        /// <summary>A name, or an operator over one or two operands.</summary>
+        private class Node
+        {
+            public string Name;
+            public string Operator;
+            public Node Left;
+            public Node Right;
+
+            /// <summary>A name, possibly negated.</summary>
+            private bool IsPlain
             {
-                _Prefix.Add(token);
+                get { return Name != null || (Operator == Not && Left.IsPlain); }
+            }
+
+            public static Node Combine(string op, Node left, Node right)
+            {
+                if (left == null || right == null)
+                    return left ?? right;
+                // And and Or are commutative: the plain operand goes first.
+                return !left.IsPlain && right.IsPlain
+                    ? new Node { Operator = op, Left = right, Right = left }
+                    : new Node { Operator = op, Left = left, Right = right };
+            }
+
+            public void WritePrefix(List<string> prefix)
+            {
+                if (Name != null)
+                {
+                    prefix.Add(Name);
+                    return;
+                }
+                prefix.Add(Operator);
+                Left.WritePrefix(prefix);
+                if (Right != null)
+                    Right.WritePrefix(prefix);
             }
         }
 
