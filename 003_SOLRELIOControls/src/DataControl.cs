@@ -190,8 +190,8 @@ namespace SOLRELIO.Controls
         }
 
         /// <summary>
-        /// The label is the definition's label; without one, the label of the label data item or of
-        /// the data item's variable. Keys are looked up in the language file.
+        /// The label is that of the label data item when one was set; else the definition's label,
+        /// else the label of the data item's variable. Keys are looked up in the language file.
         /// </summary>
         protected virtual void ApplyLabels()
         {
@@ -201,10 +201,10 @@ namespace SOLRELIO.Controls
             }
 
             string key = null;
-            if (Definition != null && !string.IsNullOrEmpty(Definition.Label))
-                key = Definition.Label;
-            else if (_LabelDataItem != null && _LabelDataItem.Definition != null)
+            if (_LabelDataItem != null && _LabelDataItem.Definition != null)
                 key = _LabelDataItem.Definition.Label;
+            else if (Definition != null && !string.IsNullOrEmpty(Definition.Label))
+                key = Definition.Label;
             else if (DataItem != null && DataItem.Definition != null)
                 key = DataItem.Definition.Label;
 
