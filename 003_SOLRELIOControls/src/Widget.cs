@@ -30,6 +30,11 @@ namespace SOLRELIO.Controls
         /// </summary>
         public override void Initialize()
         {
+            // The control factory gives a widget its device, not a logger; the device's is used.
+            if (Logger == null && Device != null)
+            {
+                Logger = Device.Logger;
+            }
             base.Initialize();
             if (Controller == null)
             {
