@@ -73,7 +73,24 @@ namespace SOLRELIO
         public DeviceConfiguration FDADeviceConfiguration { get { return _DeviceConfiguration; } }
         public UIConfiguration UIConfiguration { get { return _UIConfiguration; } }
         public FeatureManager FeatureManager { get { return _FeatureManager; } }
-        public IControlFactory ControlFactory { get { return _ControlFactory; } }
+        /// <summary>The control factory the registry names for the client device, created on first use.</summary>
+        public IControlFactory ControlFactory
+        {
+            get
+            {
+                ClientDeviceDefinition clientDefinition = _DeviceDefinition.ClientDeviceDefinition;
+                if (_ControlFactory == null && clientDefinition != null && !string.IsNullOrEmpty(clientDefinition.ControlFactory))
+                {
+                    _ControlFactory = CreateByTypeName<IControlFactory>(clientDefinition.ControlFactory, _Log);
+                    if (_ControlFactory != null && !_ControlFactory.Initialize(_Package, clientDefinition.ControlDictionary))
+                    {
+                        _Log.Error(string.Format("ClientDevice::ControlFactory: control factory {0} could not be initialized", clientDefinition.ControlFactory));
+                        _ControlFactory = null;
+                    }
+                }
+                return _ControlFactory;
+            }
+        }
         public IResourceProvider ResourceProvider { get { return _ResourceProvider; } }
         public IDPIPackage Package { get { return _Package; } }
         public ITypeLoader TypeLoader { get { return _TypeLoader; } }
@@ -128,16 +145,6 @@ namespace SOLRELIO
 
             _FeatureManager = new FeatureManager(this, _UIConfiguration.FindAll<FeatureDefinition>(), _TypeLoader, _Log);
 
-            ClientDeviceDefinition clientDefinition = _DeviceDefinition.ClientDeviceDefinition;
-            if (clientDefinition != null && !string.IsNullOrEmpty(clientDefinition.ControlFactory))
-            {
-                _ControlFactory = CreateByTypeName<IControlFactory>(clientDefinition.ControlFactory, _Log);
-                if (_ControlFactory == null || !_ControlFactory.Initialize(_Package, clientDefinition.ControlDictionary))
-                {
-                    _Log.Error(string.Format("ClientDevice::Initialize: control factory {0} could not be created", clientDefinition.ControlFactory));
-                    return false;
-                }
-            }
             return true;
         }
 

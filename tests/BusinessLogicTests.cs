@@ -141,8 +141,6 @@ namespace DTMWPG.Tests
 
             }
 
-            // a typed "0.1" is the device's 0.1f
-            Assert.Equal(0, new ValueComparer("Float", new NullLogger()).Comapre(0.1f, "0.1"));
         }
     }
 

@@ -1,7 +1,8 @@
 using System;
 using System.Globalization;
+using SOLRELIO.Util;
 
-namespace SOLRELIO.Util
+namespace SOLRELIO.Common
 {
     /// <summary>
     /// Compares values the way their data type means them: numbers by value (a float at float
