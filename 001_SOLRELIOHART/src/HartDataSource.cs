@@ -133,6 +133,14 @@ namespace SOLRELIO.HART
         }
 
         /// <inheritdoc />
+        public void ExpireCache(IEnumerable<string> names)
+        {
+            lock (_Cache)
+                foreach (string name in (names ?? _Cache.Keys).Where(name => _Configuration.GetCommand(name, CommandType.Read) != null).ToList())
+                    _Cache.Remove(name);
+        }
+
+        /// <inheritdoc />
         public Dictionary<string, List<string>> GroupVariablesByCommand(ItemCollection items, CommandType type)
         {
             Dictionary<string, List<string>> groups = new Dictionary<string, List<string>>();

@@ -31,6 +31,12 @@ namespace SOLRELIO.HART
         void SetCachedParameterData(string name, object value);
 
         /// <summary>
+        /// Drops the cached values of these items (of every item when null) that a read command
+        /// reads, so that the next cached read asks the device; items that only the cache holds stay.
+        /// </summary>
+        void ExpireCache(IEnumerable<string> names);
+
+        /// <summary>
         /// The items by the command that reads or writes them: key = command name, value = item
         /// names. Items that no command of that type handles are left out.
         /// </summary>

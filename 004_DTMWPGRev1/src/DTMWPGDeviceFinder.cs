@@ -70,7 +70,7 @@ namespace DTMWPGRev1
             DevIdentityProperties.Add(new Item("DevTypeCodeExp"));
 
             //Set value -1 as wrong value
-            DevIdentity = new DeviceIdentity { VendorCode = -1, DeviceTypeCode = -1, SoftwareRevision = 1, BoardType = -1 };
+            DevIdentity = new DeviceIdentity { VendorCode = -1, DeviceTypeCode = -1, SoftwareRevision = -1, BoardType = -1 };
 
             //Fetch Device Properties.
             StatusCode deviceReadStatusCode = _Device.Read(new SOLRELIO.Common.OperationContext() { Priority = Priorities.Normal, OperationMode = SOLRELIO.Common.OperationMode.FromCachedDevice }, DevIdentityProperties, out ItemValues, out DiagnosticInfo);

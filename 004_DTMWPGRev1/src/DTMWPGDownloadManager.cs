@@ -4,6 +4,7 @@ namespace DTMWPGRev1 {
     using System.Text;
     using SOLRELIO.Common;
     using SOLRELIO.Configuration;
+    using SOLRELIO.Core;
     using SOLRELIO.Data;
     using SOLRELIO.DTM;
     using SOLRELIO.Util;
@@ -42,11 +43,11 @@ namespace DTMWPGRev1 {
             base.InitializeStatusBar();
 
             // Because _Dtm is dereferenced in this branch, a null _Dtm throws here; with a DTM but
-            // no online device it reports an upload, not a download, as finished.
+            // no online device the download is reported as failed.
             if (_Dtm == null || _Dtm.OnlineDevice == null) {
                 _Log.Error("DTMWPGDownloadManager::Start:Failed to upload the data, Dtm or Device pointer is null", LogType.Diagnosis);
                 base.CloseStatusBar();
-                _Dtm.OnUploadFinished(_InvokeId, false);
+                _Dtm.OnDownloadFinished(_InvokeId, false);
                 return;
             }
 

@@ -25,12 +25,12 @@ namespace DTMWPGRev1
 
         /// <summary>
         /// Resolves the folder holding this assembly so the package information can locate its
-        /// files. CodeBase is a URI, so the "file:\" prefix that survives Path.GetDirectoryName is
-        /// stripped to leave a plain path.
+        /// files. CodeBase is a URI, so its local path is taken, and a "file:\" prefix that
+        /// survives Path.GetDirectoryName is stripped to leave a plain path.
         /// </summary>
         public DeviceDORTEVIKConfigDTM()
         {
-            _DTMPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            _DTMPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
             if (_DTMPath.Contains("file:\\"))
             {
                 _DTMPath = _DTMPath.Replace("file:\\", "");
@@ -91,7 +91,7 @@ namespace DTMWPGRev1
         {
             // Uses the same CodeBase prefix stripping as the constructor. The log configuration
             // file is read from beside the DLL, while log output goes to a fixed folder.
-            string DLLPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+            string DLLPath = Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
             if (DLLPath.Contains("file:\\"))
             {
                 DLLPath = DLLPath.Replace("file:\\", "");

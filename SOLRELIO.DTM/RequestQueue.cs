@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
+using SOLRELIO.Core;
+using SOLRELIO.Util;
+
+namespace SOLRELIO.DTM
+{
+    /// <summary>
+    /// The asynchronous requests of the business object: they wait in one queue, highest priority
+    /// first, and run one at a time on a worker thread.
+    /// </summary>
+    internal class RequestQueue
+    {
+        private readonly List<Request> _Requests = new List<Request>();
+        private readonly ILogger _Log;
+        private bool _Running;
+
+        public RequestQueue(ILogger log)
+        {
+            _Log = log;
+        }
+
+        /// <summary>Queues the request; its handle completes after it ran, or when it is dropped.</summary>
+        public IAsyncResult Enqueue(OperationContext context, Action run)
+        {
+            Request request = new Request
+            {
+                Priority = context == null ? Priorities.Normal : context.Priority,
+                SessionID = context == null ? null : context.SessionID,
+                Run = run,
+                Result = new DeviceReadWriteAsyncResult()
+            };
+            lock (_Requests)
+            {
+                int index = _Requests.FindIndex(r => r.Priority < request.Priority);
+                _Requests.Insert(index < 0 ? _Requests.Count : index, request);
+                if (!_Running)
+                {
+                    _Running = true;
+                    ThreadPool.QueueUserWorkItem(RunRequests);
+                }
+            }
+            return request.Result;
+        }
+
+        /// <summary>Drops the queued requests of the session (all of them when sessionID is null); a running one finishes.</summary>
+        public void Cancel(string sessionID)
+        {
+            List<Request> dropped;
+            lock (_Requests)
+            {
+                dropped = _Requests.Where(r => sessionID == null || r.SessionID == sessionID).ToList();
+                _Requests.RemoveAll(dropped.Contains);
+            }
+            foreach (Request request in dropped)
+                request.Result.IsCompleted = true;
+        }
+
+        private void RunRequests(object state)
+        {
+            while (true)
+            {
+                Request request;
+                lock (_Requests)
+                {
+                    if (_Requests.Count == 0)
+                    {
+                        _Running = false;
+                        return;
+                    }
+                    request = _Requests[0];
+                    _Requests.RemoveAt(0);
+                }
+                try
+                {
+                    request.Run();
+                }
+                catch (Exception ex)
+                {
+                    _Log.Exception("RequestQueue::RunRequests: a request failed", ex);
+                }
+                request.Result.IsCompleted = true;
+            }
+        }
+
+        private class Request
+        {
+            public Priorities Priority;
+            public string SessionID;
+            public Action Run;
+            public DeviceReadWriteAsyncResult Result;
+        }
+    }
+}
