@@ -1,9 +1,7 @@
-using SOLRELIO.Backup;
 using SOLRELIO.Client;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
 using SOLRELIO.DTM;
-using SOLRELIO.Report;
 using SOLRELIO.Util;
 
 namespace DTMWPGBL

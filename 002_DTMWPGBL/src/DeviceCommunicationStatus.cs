@@ -8,12 +8,6 @@ using SOLRELIO.Util;
 using System.Windows.Threading;
 using System.Windows.Controls;
 using SOLRELIO.UI;
-using SOLRELIO.UI.Configurator;
-using SOLRELIO.UI.Controller;
-using SOLRELIO.UI.Controls;
-using SOLRELIO.UI.Controls.Editors;
-using SOLRELIO.UI.VisualFeedback;
-using SOLRELIO.Widgets.Basic.VisualFeedback;
 using SOLRELIO.Controls;
 
 

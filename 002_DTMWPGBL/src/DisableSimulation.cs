@@ -11,7 +11,6 @@ using SOLRELIO.Device;
 using SOLRELIO.Delegates;
 using SOLRELIO.UI;
 using SOLRELIO.Util;
-using SOLRELIO.COMM;
 
 
 namespace DTMWPGBL

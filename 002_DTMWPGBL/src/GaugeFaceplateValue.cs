@@ -1,11 +1,9 @@
 using SOLRELIO.Client;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
-using SOLRELIO.DeviceUI.Configuration;
 using SOLRELIO.DeviceUI.Mediators;
 using SOLRELIO.UI;
 using SOLRELIO.Util;
-using DTMWPGControls;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -9,7 +9,6 @@ using SOLRELIO.Data;
 using SOLRELIO.Delegates;
 using SOLRELIO.UI;
 using SOLRELIO.Util;
-using SOLRELIO.COMM;
 
 namespace DTMWPGBL
 {

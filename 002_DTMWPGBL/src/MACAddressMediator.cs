@@ -6,10 +6,8 @@ using SOLRELIO.Controls;
 using SOLRELIO.Core;
 using SOLRELIO.UI;
 using SOLRELIO.Data;
-using SOLRELIO.DeviceUI.Data;
 using SOLRELIO.DeviceUI.Mediators;
 using SOLRELIO.DTM;
-using SOLRELIO.Event;
 using SOLRELIO.Util;
 using SOLRELIO.Delegates;
 

@@ -9,7 +9,6 @@ using SOLRELIO.UI;
 using SOLRELIO.Util;
 using SOLRELIO.DeviceUI.Mediators;
 using SOLRELIO.Data;
-using SOLRELIO.DeviceUI.Communication;
 
 //-----------------------------------------------------------------------------
 // Operations to select or deselect groups for download

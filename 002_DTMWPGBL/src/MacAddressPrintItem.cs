@@ -4,7 +4,6 @@ using SOLRELIO.Client;
 using SOLRELIO.Common;
 using SOLRELIO.Data;
 using SOLRELIO.DeviceUI.Mediators;
-using SOLRELIO.DeviceUI.Presentation;
 using SOLRELIO.DTM;
 using SOLRELIO.Util;
 using SOLRELIO.Core;

@@ -7,11 +7,7 @@ using SOLRELIO.Core;
 using SOLRELIO.Data;
 using SOLRELIO.Device;
 using SOLRELIO.DeviceUI.Mediators;
-using SOLRELIO.HART.Models;
-using SOLRELIO.HartToolbox;
-using SOLRELIO.HartToolbox.Services;
 using SOLRELIO.Util;
-using DTMWPGControls;
 using SOLRELIO.DTM;
 using SOLRELIO.UI;
 using SOLRELIO.Controls;
@@ -41,7 +37,7 @@ namespace DTMWPGBL
                 return;
             }
             bool result;
-            ItemCollection items = new ItemCollection();
+            SOLRELIO.Data.ItemCollection items = new SOLRELIO.Data.ItemCollection();
             items.Add(new Item("max_update_time_event"));
             items.Add(new Item("event_debounce_interval_event"));
             items.Add(new Item("event_notification_retry_time_event"));

@@ -2,7 +2,6 @@ using SOLRELIO.Client;
 using SOLRELIO.Common;
 using SOLRELIO.Core;
 using SOLRELIO.Device;
-using SOLRELIO.DeviceUI.Configuration;
 using SOLRELIO.DeviceUI.Mediators;
 using SOLRELIO.UI;
 using SOLRELIO.Util;

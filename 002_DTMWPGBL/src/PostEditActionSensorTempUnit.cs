@@ -4,7 +4,6 @@ using SOLRELIO.Core;
 using SOLRELIO.Data;
 using SOLRELIO.Delegates;
 using SOLRELIO.Device;
-using SOLRELIO.DeviceUI.Configuration;
 using SOLRELIO.DeviceUI.Mediators;
 using SOLRELIO.UI;
 using SOLRELIO.Util;

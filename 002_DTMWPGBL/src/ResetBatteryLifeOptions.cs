@@ -8,7 +8,6 @@ using SOLRELIO.Device;
 using SOLRELIO.Delegates;
 using SOLRELIO.UI;
 using SOLRELIO.Util;
-using SOLRELIO.COMM;
 
 namespace DTMWPGBL
 {

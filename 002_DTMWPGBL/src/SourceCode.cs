@@ -9,7 +9,6 @@ namespace DTMWPGBL
     using SOLRELIO.Controls;
     using SOLRELIO.Data;
     using SOLRELIO.Delegates;
-    using SOLRELIO.FDA;
     using SOLRELIO.UI;
     using SOLRELIO.Util;
     /// <summary>
@@ -269,7 +268,6 @@ namespace DTMWPGBL
     using SOLRELIO.Controls;
     using SOLRELIO.Data;
     using SOLRELIO.Delegates;
-    using SOLRELIO.FDA;
     using SOLRELIO.UI;
     using SOLRELIO.Util;
     /// <summary>
@@ -424,7 +422,6 @@ namespace DTMWPGBL
     using SOLRELIO.Common;
     using SOLRELIO.Controls;
     using SOLRELIO.Data;
-    using SOLRELIO.FDA;
     using SOLRELIO.UI;
     using SOLRELIO.Util;
 
@@ -482,7 +479,6 @@ namespace DTMWPGBL
     using SOLRELIO.Common;
     using SOLRELIO.Controls;
     using SOLRELIO.Data;
-    using SOLRELIO.FDA;
     using SOLRELIO.UI;
     using SOLRELIO.Util;
 

@@ -6,11 +6,7 @@ using SOLRELIO.Common;
 using SOLRELIO.Core;
 using SOLRELIO.Data;
 using SOLRELIO.DeviceUI.Mediators;
-using SOLRELIO.HART.Models;
-using SOLRELIO.HartToolbox;
-using SOLRELIO.HartToolbox.Services;
 using SOLRELIO.Util;
-using DTMWPGControls;
 using SOLRELIO.DTM;
 using SOLRELIO.UI;
 using SOLRELIO.Controls;
@@ -33,7 +29,7 @@ namespace DTMWPGBL
           public override void AfterReadItems(object source, ResultValueItemsEventArgs eventArgs)
         {
              
-            ItemCollection items = new ItemCollection();
+            SOLRELIO.Data.ItemCollection items = new SOLRELIO.Data.ItemCollection();
             items.Add(new Item("compat_update_per_0"));
 
                 // The read is queued at communication priority and the result is applied later in

@@ -79,7 +79,7 @@ namespace DTMWPGBL
                     return;
                 }
                 // A value that is not an integer ends the method instead of showing a wrong rate.
-                if (!int.TryParse(readResponse.ResultCollection["compat_update_per_0"].Value.Value.ToString(), out int updateRate))
+                if (!int.TryParse(readResponse.ResultCollection["compat_update_per_0"].Value.ToString(), out int updateRate))
                 {
                     _Log.Error("VerifyBurstConfigurationIsActive :: Enter : updateRate value is null");
                     Wizard.ProcessAbortMethod("OperationCancelled", true, (abortCallback) => { });
@@ -175,65 +175,65 @@ namespace DTMWPGBL
                 }
                 // Each item is parsed only when it is present and holds a value; a value that is
                 // not a ushort sets its field to 0.
-                if (readResponse.ResultCollection.Contains("compat_burst_mode_0") && readResponse.ResultCollection["compat_burst_mode_0"].Value.Value != null)
+                if (readResponse.ResultCollection.Contains("compat_burst_mode_0") && readResponse.ResultCollection["compat_burst_mode_0"].Value != null)
                 {
-                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_mode_0"].Value.Value.ToString(), out _burstModeOne);
+                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_mode_0"].Value.ToString(), out _burstModeOne);
                 }
-                if (readResponse.ResultCollection.Contains("compat_burst_mode_1") && readResponse.ResultCollection["compat_burst_mode_1"].Value.Value != null)
+                if (readResponse.ResultCollection.Contains("compat_burst_mode_1") && readResponse.ResultCollection["compat_burst_mode_1"].Value != null)
                 {
-                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_mode_1"].Value.Value.ToString(), out _burstModeTwo);
+                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_mode_1"].Value.ToString(), out _burstModeTwo);
                 }
-                if (readResponse.ResultCollection.Contains("compat_burst_mode_2") && readResponse.ResultCollection["compat_burst_mode_2"].Value.Value != null)
+                if (readResponse.ResultCollection.Contains("compat_burst_mode_2") && readResponse.ResultCollection["compat_burst_mode_2"].Value != null)
                 {
-                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_mode_2"].Value.Value.ToString(), out _burstModeThree);
+                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_mode_2"].Value.ToString(), out _burstModeThree);
                 }
-                if (readResponse.ResultCollection.Contains("compat_burst_cmd_0") && readResponse.ResultCollection["compat_burst_cmd_0"].Value.Value != null)
+                if (readResponse.ResultCollection.Contains("compat_burst_cmd_0") && readResponse.ResultCollection["compat_burst_cmd_0"].Value != null)
                 {
-                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_cmd_0"].Value.Value.ToString(), out _commandNumOne);
+                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_cmd_0"].Value.ToString(), out _commandNumOne);
                 }
-                if (readResponse.ResultCollection.Contains("compat_burst_cmd_1") && readResponse.ResultCollection["compat_burst_cmd_1"].Value.Value != null)
+                if (readResponse.ResultCollection.Contains("compat_burst_cmd_1") && readResponse.ResultCollection["compat_burst_cmd_1"].Value != null)
                 {
-                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_cmd_1"].Value.Value.ToString(), out _commandNumTwo);
+                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_cmd_1"].Value.ToString(), out _commandNumTwo);
                 }
-                if (readResponse.ResultCollection.Contains("compat_burst_trig_mode_0") && readResponse.ResultCollection["compat_burst_trig_mode_0"].Value.Value != null)
+                if (readResponse.ResultCollection.Contains("compat_burst_trig_mode_0") && readResponse.ResultCollection["compat_burst_trig_mode_0"].Value != null)
                 {
-                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_trig_mode_0"].Value.Value.ToString(), out _triggerModeOne);
+                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_trig_mode_0"].Value.ToString(), out _triggerModeOne);
                 }
-                if (readResponse.ResultCollection.Contains("compat_burst_trig_mode_1") && readResponse.ResultCollection["compat_burst_trig_mode_1"].Value.Value != null)
+                if (readResponse.ResultCollection.Contains("compat_burst_trig_mode_1") && readResponse.ResultCollection["compat_burst_trig_mode_1"].Value != null)
                 {
-                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_trig_mode_1"].Value.Value.ToString(), out _triggerModeTwo);
+                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_trig_mode_1"].Value.ToString(), out _triggerModeTwo);
                 }
-                if (readResponse.ResultCollection.Contains("compat_burst_vars_0_0") && readResponse.ResultCollection["compat_burst_vars_0_0"].Value.Value != null)
+                if (readResponse.ResultCollection.Contains("compat_burst_vars_0_0") && readResponse.ResultCollection["compat_burst_vars_0_0"].Value != null)
                 {
-                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_vars_0_0"].Value.Value.ToString(), out _burstVar);
+                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_vars_0_0"].Value.ToString(), out _burstVar);
                 }
-                if (readResponse.ResultCollection.Contains("compat_burst_vars_1_0") && readResponse.ResultCollection["compat_burst_vars_1_0"].Value.Value != null)
+                if (readResponse.ResultCollection.Contains("compat_burst_vars_1_0") && readResponse.ResultCollection["compat_burst_vars_1_0"].Value != null)
                 {
-                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_vars_1_0"].Value.Value.ToString(), out _burstVarOne);
+                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_vars_1_0"].Value.ToString(), out _burstVarOne);
                 }
-                if (readResponse.ResultCollection.Contains("compat_burst_vars_2_0") && readResponse.ResultCollection["compat_burst_vars_2_0"].Value.Value != null)
+                if (readResponse.ResultCollection.Contains("compat_burst_vars_2_0") && readResponse.ResultCollection["compat_burst_vars_2_0"].Value != null)
                 {
-                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_vars_2_0"].Value.Value.ToString(), out _burstVarTwo);
+                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_vars_2_0"].Value.ToString(), out _burstVarTwo);
                 }
-                if (readResponse.ResultCollection.Contains("compat_burst_vars_3_0") && readResponse.ResultCollection["compat_burst_vars_3_0"].Value.Value != null)
+                if (readResponse.ResultCollection.Contains("compat_burst_vars_3_0") && readResponse.ResultCollection["compat_burst_vars_3_0"].Value != null)
                 {
-                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_vars_3_0"].Value.Value.ToString(), out _burstVarThree);
+                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_vars_3_0"].Value.ToString(), out _burstVarThree);
                 }
-                if (readResponse.ResultCollection.Contains("compat_burst_vars_4_0") && readResponse.ResultCollection["compat_burst_vars_4_0"].Value.Value != null)
+                if (readResponse.ResultCollection.Contains("compat_burst_vars_4_0") && readResponse.ResultCollection["compat_burst_vars_4_0"].Value != null)
                 {
-                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_vars_4_0"].Value.Value.ToString(), out _burstVarFour);
+                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_vars_4_0"].Value.ToString(), out _burstVarFour);
                 }
-                if (readResponse.ResultCollection.Contains("compat_burst_vars_5_0") && readResponse.ResultCollection["compat_burst_vars_5_0"].Value.Value != null)
+                if (readResponse.ResultCollection.Contains("compat_burst_vars_5_0") && readResponse.ResultCollection["compat_burst_vars_5_0"].Value != null)
                 {
-                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_vars_5_0"].Value.Value.ToString(), out _burstVarFive);
+                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_vars_5_0"].Value.ToString(), out _burstVarFive);
                 }
-                if (readResponse.ResultCollection.Contains("compat_burst_vars_6_0") && readResponse.ResultCollection["compat_burst_vars_6_0"].Value.Value != null)
+                if (readResponse.ResultCollection.Contains("compat_burst_vars_6_0") && readResponse.ResultCollection["compat_burst_vars_6_0"].Value != null)
                 {
-                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_vars_6_0"].Value.Value.ToString(), out _burstVarSix);
+                    isResult = ushort.TryParse(readResponse.ResultCollection["compat_burst_vars_6_0"].Value.ToString(), out _burstVarSix);
                 }
-                if (readResponse.ResultCollection.Contains("event_notification_control_n") && readResponse.ResultCollection["event_notification_control_n"].Value.Value != null)
+                if (readResponse.ResultCollection.Contains("event_notification_control_n") && readResponse.ResultCollection["event_notification_control_n"].Value != null)
                 {
-                    isResult = ushort.TryParse(readResponse.ResultCollection["event_notification_control_n"].Value.Value.ToString(), out _eventNotify);
+                    isResult = ushort.TryParse(readResponse.ResultCollection["event_notification_control_n"].Value.ToString(), out _eventNotify);
                 }
 
                 if (Controller == null)

@@ -79,7 +79,14 @@ namespace SOLRELIO.Data
     }
 
     [Serializable]
-    public class ItemCollection : NamedItemCollection<Item> { }
+    public class ItemCollection : NamedItemCollection<Item>
+    {
+        /// <summary>Adds an item of that name.</summary>
+        public void AddItems(string name)
+        {
+            Add(new Item(name));
+        }
+    }
 
     [Serializable]
     public class ItemValueCollection : NamedItemCollection<ItemValue> { }
