@@ -42,7 +42,6 @@ namespace SOLRELIO.DTM
         /// <summary>The unit, a resource key or a text.</summary>
         public string Unit { get { return _Unit; } }
         public StatusCode Status { get { return _Status; } }
-        public VariableDefinition VariableDefinition { get { return _VariableDefinition; } }
 
         /// <summary>Reads the value; the callback is called once it is set (a failed read calls it with the bad status).</summary>
         public virtual void Read(PrintItemReadDelegate callback)

@@ -50,7 +50,8 @@ namespace SOLRELIO.DTM
                 PrintItem item = Create(element);
                 XmlElement line = document.CreateElement("PrintItem");
                 line.SetAttribute("name", element.Name);
-                string label = element.Label ?? (item != null && item.VariableDefinition != null ? item.VariableDefinition.Label : element.Name);
+                VariableDefinition variable = _Dtm.GetVariableDefinition(element.Name);
+                string label = element.Label ?? (variable != null ? variable.Label : element.Name);
                 line.SetAttribute("label", _Dtm.ResourceProvider.GetString(label));
                 StatusCode status = item == null ? StatusCode.Bad : Read(item);
                 if (item != null)

@@ -13,7 +13,7 @@ namespace SOLRELIO.HARTDTM
 {
     /// <summary>
     /// The device side of a HART DTM: the package's HART configuration, the HART data source on the
-    /// frame's HART channel, the upload of every variable a read command reads, and the frame's
+    /// frame's HART channel, the upload of the dataset's variables a read command reads, and the frame's
     /// device identification request handed to the DTM.
     /// </summary>
     public abstract class HartDeviceDTMBase : DeviceDTMBase
@@ -39,13 +39,16 @@ namespace SOLRELIO.HARTDTM
             return HandleDeviceIdentificationInformation(string.Empty, protocolId);
         }
 
-        /// <summary>The variables a read command reads, in the order of the device configuration.</summary>
+        /// <summary>
+        /// The variables of the dataset that a read command reads, in the order of the device
+        /// configuration; Dynamic ones (measured, status and action values) are no part of the dataset.
+        /// </summary>
         public override ItemCollection GetUploadItemCollection()
         {
             HartConfiguration configuration = (HartConfiguration)FDADeviceConfiguration;
             ItemCollection items = new ItemCollection();
             items.AddRange(configuration.FindAll<VariableDefinition>()
-                .Where(variable => configuration.GetCommand(variable.Name, CommandType.Read) != null)
+                .Where(variable => variable.StorageType != "Dynamic" && configuration.GetCommand(variable.Name, CommandType.Read) != null)
                 .Select(variable => new Item(variable.Name)));
             return items;
         }

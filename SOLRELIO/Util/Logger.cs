@@ -30,6 +30,8 @@ namespace SOLRELIO.Util
                 if (root.HasAttribute("fileName"))
                     fileName = root.GetAttribute("fileName");
             }
+            // a Windows folder (C:\...) is a relative one elsewhere, with this system's separators
+            logFolder = logFolder.Replace('\\', Path.DirectorySeparatorChar);
             Directory.CreateDirectory(logFolder);
             LogFile = Path.Combine(logFolder, fileName);
         }

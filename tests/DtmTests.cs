@@ -1,0 +1,279 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using DTMWPG.Stubs;
+using DTMWPGRev1;
+using SOLRELIO.Client;
+using SOLRELIO.Common;
+using SOLRELIO.Core;
+using SOLRELIO.Data;
+using SOLRELIO.Device;
+using SOLRELIO.DTM;
+using SOLRELIO.HART;
+using Xunit;
+
+namespace DTMWPG.Tests
+{
+    /// <summary>
+    /// The DTM's jobs from its business object as the frame stand-in creates and starts it, on the
+    /// device stand-in with the package's HartDevice.xml.
+    /// </summary>
+    public class DtmTests
+    {
+        private const string NeedsTheBusinessObject = "needs DeviceDORTEVIKConfigDTM's device check; the class enters the build with 003's ActivexBase";
+
+        private static readonly string Folder = AppDomain.CurrentDomain.BaseDirectory;
+
+        /// <summary>
+        /// The frame, started with the business object: the class with its ProgID in DTMWPGRev1.dll,
+        /// as the frame finds it, or TestBusinessObject while that class is not built. The device has
+        /// the package's values, with the (name, value) pairs given changed.
+        /// </summary>
+        internal static FdtFrame StartDtm(params string[] deviceValues)
+        {
+            string dataFile = Path.Combine(Folder, "DTMWPGPackage", "HartDevice.xml");
+            if (deviceValues.Length > 0)
+            {
+                XDocument values = XDocument.Load(dataFile);
+                for (int i = 0; i < deviceValues.Length; i += 2)
+                    values.Descendants("Value").Single(value => (string)value.Attribute("name") == deviceValues[i]).SetAttributeValue("value", deviceValues[i + 1]);
+                dataFile = Path.GetTempFileName();
+                values.Save(dataFile);
+            }
+            FdtFrame frame = new FdtFrame(Folder, dataFile);
+            if (deviceValues.Length > 0)
+                File.Delete(dataFile);
+            Type businessObject = FdtFrame.FindBusinessObject(Path.Combine(Folder, "DTMWPGRev1.dll")) ?? typeof(TestBusinessObject);
+            Assert.True(frame.Start(Activator.CreateInstance(businessObject)));
+            return frame;
+        }
+
+        /// <summary>Another HART master on the same device (a handheld), to change or see the device's values.</summary>
+        private static HartDataSource OtherMaster(FdtFrame frame)
+        {
+            HartConfiguration configuration = new HartConfiguration();
+            configuration.Load(File.OpenRead(Path.Combine(Folder, "DTMWPGPackage", "DeviceConfiguration.xml")));
+            return new HartDataSource(configuration, frame.Device, new TypeLoader(null, new NullLogger()), new NullLogger());
+        }
+
+        private static object DeviceValue(FdtFrame frame, string name)
+        {
+            ItemValueResultCollection values;
+            DiagnosticInfoCollection diagnostics;
+            OtherMaster(frame).Read(new OperationContext { OperationMode = OperationMode.Online }, new ItemCollection { new Item(name) }, out values, out diagnostics);
+            return values[name].Value;
+        }
+
+        /// <summary>A UI device of the test package (as UIDeviceTests build it) on the frame's business object.</summary>
+        private static T CreateUIDevice<T>(SOLRELIOContainer container, FdtFrame frame, OperationMode mode) where T : DTMWPGUIDevice
+        {
+            container.RegisterTypeWithLifetimeManager(typeof(IClientDevice), typeof(T));
+            T device = (T)container.Resolve<IClientDevice>();
+            device.DtmBO = (IWPGDeviceDtm)frame.Dtm;
+            device.OperationMode = mode;
+            return device;
+        }
+
+        [Fact]
+        public void IdentificationOfTheWirelessProtocolCarriesTheDeviceType()
+        {
+            FdtFrame frame = StartDtm();
+
+            XElement deviceType = XDocument.Parse(frame.Identify("DORTEVIK")).Descendants("DeviceType").Single();
+            Assert.Equal("9836", (string)deviceType.Attribute("deviceTypeID"));
+        }
+
+        [Fact]
+        public void OnlineWithTheStandInDeviceIsValid()
+        {
+            FdtFrame frame = StartDtm();
+
+            Assert.True(frame.GoOnline());
+            Assert.Empty(frame.Messages);
+        }
+
+        [Fact(Skip = NeedsTheBusinessObject)]
+        public void DeviceOfAnotherTypeStaysOfflineWithTheResourceMessage()
+        {
+            FdtFrame frame = StartDtm("DevTypeCodeExp", "9999");
+
+            Assert.False(frame.GoOnline());
+            Assert.Equal(new[] { "message: The connected device is not a DORTEVIK wireless pressure gauge." }, frame.Messages);
+        }
+
+        [Fact(Skip = NeedsTheBusinessObject)]
+        public void RevisionOutOfRangeGoesOnlineWithTheResourceMessage()
+        {
+            FdtFrame frame = StartDtm("software_revision", "2");
+
+            Assert.True(frame.GoOnline());
+            Assert.Equal(new[] { "message: The device revision 2 is not supported by this DTM (supported from revision 1)." }, frame.Messages);
+        }
+
+        [Fact]
+        public void CompareIsEqualAfterTheUploadThenTellsTheItemTheDeviceChanged()
+        {
+            FdtFrame frame = StartDtm();
+            Assert.Equal("noConnection", (string)XDocument.Parse(frame.Compare()).Root.Element("CommunicationError").Attribute("communicationError"));
+
+            Assert.True(frame.GoOnline());
+            Assert.True(frame.Upload());
+            XElement equal = XDocument.Parse(frame.Compare()).Root;
+            Assert.Equal("equal", (string)equal.Attribute("statusFlag"));
+            Assert.Empty(equal.Descendants("StatusEntry"));
+
+            ItemResultCollection results;
+            DiagnosticInfoCollection diagnostics;
+            OtherMaster(frame).Write(new OperationContext { OperationMode = OperationMode.Online }, new ItemValueCollection { new ItemValue("Long_Tag", "OTHER TAG") }, out results, out diagnostics);
+            XElement changed = XDocument.Parse(frame.Compare()).Root;
+            Assert.Equal("notEqual", (string)changed.Attribute("statusFlag"));
+            XElement entry = changed.Descendants("StatusEntry").Single();
+            Assert.Equal("Long_Tag", (string)entry.Attribute("name"));
+            Assert.Equal("Dtm value = PRESSURE GAUGE 1, Device value = OTHER TAG", (string)entry.Attribute("text"));
+        }
+
+        [Fact]
+        public void DownloadWritesTheSelectedGroupsOfTheDatasetAndFinishes()
+        {
+            FdtFrame frame = StartDtm();
+            Assert.True(frame.GoOnline());
+            Assert.True(frame.Upload());
+            Assert.True(StatusCode.IsGood(frame.Write(OperationMode.Offline, "Long_Tag", "NEW TAG")));
+            Assert.True(StatusCode.IsGood(frame.Write(OperationMode.Offline, "pressure_units", "7")));
+            Assert.True(StatusCode.IsGood(frame.Write(OperationMode.Offline, "Group2_download", "false")));
+
+            Assert.True(frame.Download());
+
+            Assert.Equal("NEW TAG", DeviceValue(frame, "Long_Tag"));
+            Assert.Equal(6u, DeviceValue(frame, "pressure_units"));
+        }
+
+        [Fact]
+        public void UIDeviceReadsAndWritesTheDeviceThroughTheBusinessObject()
+        {
+            FdtFrame frame = StartDtm();
+            Assert.True(frame.GoOnline());
+            using (SOLRELIOContainer container = UIDeviceTests.CreateContainer())
+            {
+                DTMWPGUIDevice device = CreateUIDevice<DTMWPGUIDevice>(container, frame, OperationMode.Online);
+                OperationContext online = new OperationContext { OperationMode = OperationMode.Online };
+
+                WriteResponse written = null;
+                Assert.True(device.WriteAsync(online, new ItemValueCollection { new ItemValue("Long_Tag", "UI TAG") }, response => written = response).AsyncWaitHandle.WaitOne(5000));
+                ReadResponse read = null;
+                Assert.True(device.ReadAsync(online, new ItemCollection { new Item("Long_Tag"), new Item("pressure_units") }, response => read = response).AsyncWaitHandle.WaitOne(5000));
+
+                Assert.True(StatusCode.IsGood(written.Status));
+                Assert.Equal("UI TAG", DeviceValue(frame, "Long_Tag"));
+                Assert.True(StatusCode.IsGood(read.Status));
+                Assert.Equal("UI TAG", read.ResultCollection["Long_Tag"].Value);
+                Assert.Equal(6u, read.ResultCollection["pressure_units"].Value);
+            }
+        }
+
+        [Fact]
+        public void AuditTrailOfAUIWriteReachesTheFrameAsOneDocument()
+        {
+            FdtFrame frame = StartDtm();
+            using (SOLRELIOContainer container = UIDeviceTests.CreateContainer())
+            {
+                DTMWPGUIDevice device = CreateUIDevice<DTMWPGUIDevice>(container, frame, OperationMode.Offline);
+
+                device.LogAuditTrailVaraibleEvents(new List<VariableAuditTrailData> { new VariableAuditTrailData("Long_Tag", "NEW TAG", "OLD TAG") });
+
+                XElement entry = XDocument.Parse(frame.AuditTrail.Single()).Descendants("VariableEvent").Single();
+                Assert.Equal(new[] { "Long_Tag", "OLD TAG", "NEW TAG" }, new[] { "name", "oldValue", "newValue" }.Select(name => (string)entry.Attribute(name)));
+            }
+        }
+
+        [Fact]
+        public void ChangeCounterMapSavedAtDisposeComesBackAtTheNextInitialize()
+        {
+            FdtFrame frame = StartDtm();
+            Assert.True(frame.GoOnline());
+            using (SOLRELIOContainer container = UIDeviceTests.CreateContainer())
+            {
+                ProbeUIDevice first = CreateUIDevice<ProbeUIDevice>(container, frame, OperationMode.Online);
+                Assert.True(first.Initialize());
+                first.ChangeManager.SetConfigurationData("config_change_counter=4");
+            }
+
+            using (SOLRELIOContainer container = UIDeviceTests.CreateContainer())
+            {
+                ProbeUIDevice next = CreateUIDevice<ProbeUIDevice>(container, frame, OperationMode.Online);
+                Assert.True(next.Initialize());
+                Assert.Equal("config_change_counter=4", next.ChangeManager.GetConfigurationData());
+            }
+        }
+
+        [Fact]
+        public void ReportPrintsThePlainItemFromTheDataset()
+        {
+            FdtFrame frame = StartDtm();
+            Assert.True(StatusCode.IsGood(frame.Write(OperationMode.Offline, "Long_Tag", "PRINTED TAG")));
+
+            XElement item = XDocument.Parse(frame.Print()).Descendants("PrintItem").Single(line => (string)line.Attribute("name") == "Long_Tag");
+
+            Assert.Equal(new[] { "Long tag", "PRINTED TAG", "Good" }, new[] { "label", "value", "status" }.Select(name => (string)item.Attribute(name)));
+        }
+
+        [Fact]
+        public void WithoutConnectionDeviceReadsAreBadAndDownloadFails()
+        {
+            FdtFrame frame = StartDtm();
+
+            ItemValueResultCollection values;
+            Assert.True(StatusCode.IsBad(frame.Read(OperationMode.Online, out values, "Long_Tag")));
+            Assert.True(StatusCode.IsBad(values["Long_Tag"].StatusCode));
+            Assert.False(frame.Download());
+            Assert.Contains("download 1 finished: False", frame.Messages);
+        }
+
+        [Fact]
+        public void DatasetRefusesTextThatIsNoValueOfTheVariable()
+        {
+            FdtFrame frame = StartDtm();
+
+            Assert.True(StatusCode.IsBad(frame.Write(OperationMode.Offline, "pressure_units", "bar")));
+            ItemValueResultCollection values;
+            Assert.True(StatusCode.IsBad(frame.Read(OperationMode.Offline, out values, "pressure_units")));
+        }
+    }
+
+    /// <summary>A UI device that shows its change-counter manager.</summary>
+    public class ProbeUIDevice : DTMWPGUIDevice
+    {
+        public ProbeUIDevice(DeviceDefinition deviceDefiniton, SOLRELIO.UI.IDPIContainer dpiContainer)
+            : base(deviceDefiniton, dpiContainer)
+        {
+        }
+
+        public ConfigChangeManager ChangeManager { get { return _ConfigChangeManager; } }
+    }
+
+    /// <summary>
+    /// The business object of the tests while DeviceDORTEVIKConfigDTM is not built (it waits for 003's
+    /// ActivexBase): its initialization, without its device check and UI events.
+    /// </summary>
+    public class TestBusinessObject : GenericDeviceDTM2, IWPGDeviceDtm
+    {
+        protected override void InitializeLogger()
+        {
+            _Log = new NullLogger();
+        }
+
+        protected override void Initialize()
+        {
+            _DtmBase = new DTMWPGDeviceDTMBase(_Log, new SOLRELIOPackage(GetPackageAssemblyInfo(), _Log), GetType().GUID.ToString(), "DTMWPGRev1.UI.V1");
+            if (!_DtmBase.Initialize(this))
+                throw new InvalidOperationException("TestBusinessObject initialization failed");
+        }
+
+        protected override AssemblyPackageInformation GetPackageAssemblyInfo()
+        {
+            return new AssemblyPackageInformation("DTMWPGPackage", "1.0.2", "fb4907956b3d3671", AppDomain.CurrentDomain.BaseDirectory);
+        }
+    }
+}
