@@ -21,8 +21,9 @@ namespace SOLRELIO.DTM
     /// <summary>
     /// The device side of a DTM business object: its package, device definition and configuration,
     /// the offline dataset, the connection to the device over the frame's communication (with the
-    /// online device on it and the check of the device), the upload, the UIs registered with the
-    /// business object and the FDT state the frame's calls move it through:
+    /// online device on it, which has the device configuration's features, and the check of the
+    /// device), the upload, the UIs registered with the business object and the FDT state the
+    /// frame's calls move it through:
     /// STATE_SETUP until the dataset is new, OfflineReady, OfflineMaintenance once the frame gave a
     /// communication, Online while connected to an accepted device.
     /// Reads and writes whose context is Offline or Unknown (or Standard while not connected) go to
@@ -55,7 +56,6 @@ namespace SOLRELIO.DTM
         private DeviceDefinition _DeviceDefinition;
         private DeviceConfiguration _DeviceConfiguration;
         private ResourceProvider _ResourceProvider;
-        private List<FeatureDefinition> _Features = new List<FeatureDefinition>();
         private IFdtCommunication _Communication;
         private string _CommunicationReference;
         private string _ConnectResponse;
@@ -110,7 +110,6 @@ namespace SOLRELIO.DTM
         public CommunicationStatus ConnectionStatus { get { return _ConnectionStatus; } }
         public DTMState DtmState { get { return _DtmState; } }
         public bool IsPrepareToReleaseCalled { get { return _IsPrepareToReleaseCalled; } }
-        public string ActiveXProgID { get { return _ActiveXProgID; } }
         public string SystemTag { get { return _SystemTag; } }
         public string SchemaPath { get { return _FrameSchemaPath; } }
 
@@ -149,9 +148,8 @@ namespace SOLRELIO.DTM
         #region Initialization
 
         /// <summary>
-        /// Loads the package: the first device of its registry, the device configuration, the
-        /// language file, the features of the UI configuration (when there is one), and starts the
-        /// offline dataset from the default values.
+        /// Loads the package: the first device of its registry, the device configuration and the
+        /// language file, and starts the offline dataset from the default values.
         /// </summary>
         /// <param name="dtm">the business object</param>
         /// <returns>false when the package, its registry or the device configuration can't be read</returns>
@@ -187,10 +185,6 @@ namespace SOLRELIO.DTM
             _ResourceProvider = new ResourceProvider(_Package, _DeviceDefinition.LanguageFolder, _Log);
             if (!_ResourceProvider.Load(DefaultLanguageFile))
                 _Log.Error("DeviceDTMBase::Initialize: the language file could not be read");
-
-            UIConfiguration uiConfiguration = new UIConfiguration();
-            if (!string.IsNullOrEmpty(_DeviceDefinition.UIConfiguration) && uiConfiguration.Load(_Package.GetFileStream(_DeviceDefinition.UIConfiguration)))
-                _Features = uiConfiguration.FindAll<FeatureDefinition>().ToList();
 
             _OfflineDevice = new OfflineDevice(_DeviceConfiguration, _Log);
             return true;
@@ -248,7 +242,7 @@ namespace SOLRELIO.DTM
                     Disconnect(invokeId);
                     return false;
                 }
-                _OnlineDevice = new OnlineDevice(dataSource, _DeviceConfiguration, _Package, _ResourceProvider, _Features, _TypeLoader, _Requests, _Log);
+                _OnlineDevice = new OnlineDevice(dataSource, _DeviceConfiguration, _Package, _ResourceProvider, _DeviceConfiguration.FindAll<FeatureDefinition>(), _TypeLoader, _Requests, _Log);
                 _ConnectionStatus = CommunicationStatus.Connected;
 
                 DeviceValidationResult validation = ValidateDevice();

@@ -209,6 +209,24 @@ namespace DTMWPG.Tests
         }
 
         [Fact]
+        public void PopupsOpenWhileTheDtmIsReadyButNotOnceItIsBeingReleased()
+        {
+            FdtFrame frame = StartDtm();
+            List<string> shown = new List<string>();
+            using (SOLRELIOContainer container = UIDeviceTests.CreateContainer())
+            {
+                DTMWPGUIDevice device = CreateUIDevice<DTMWPGUIDevice>(container, frame, OperationMode.Offline);
+                device.ShowOverlay += popupName => shown.Add(popupName);
+
+                device.LaunchPopup("Ready");
+                ((Jigfdt.Fdt100.IDtm)frame.Dtm).PrepareToRelease();
+                device.LaunchPopup("Releasing");
+            }
+
+            Assert.Equal(new[] { "Ready" }, shown);
+        }
+
+        [Fact]
         public void ReportPrintsThePlainItemFromTheDataset()
         {
             FdtFrame frame = StartDtm();
