@@ -102,15 +102,19 @@ namespace SOLRELIO.DTM
         /// <summary>How long a disconnect waits for the frame's answer, in milliseconds.</summary>
         public int DisConnectionTimeOut { get; set; }
 
+        /// <summary>The texts of the package's language file.</summary>
         public IResourceProvider ResourceProvider { get { return _ResourceProvider; } }
+        /// <summary>The connected device, or null while not connected.</summary>
         public OnlineDevice OnlineDevice { get { return _OnlineDevice; } }
         public OfflineDevice OfflineDevice { get { return _OfflineDevice; } }
+        /// <summary>The device of the package's registry: its identity and supported revisions.</summary>
         public DeviceDefinition DeviceDefinition { get { return _DeviceDefinition; } }
         public DeviceConfiguration FDADeviceConfiguration { get { return _DeviceConfiguration; } }
         public CommunicationStatus ConnectionStatus { get { return _ConnectionStatus; } }
         public DTMState DtmState { get { return _DtmState; } }
         public bool IsPrepareToReleaseCalled { get { return _IsPrepareToReleaseCalled; } }
         public string SystemTag { get { return _SystemTag; } }
+        /// <summary>The frame's schema folder, ending with a separator (empty when the frame gave none).</summary>
         public string SchemaPath { get { return _FrameSchemaPath; } }
 
         /// <summary>The UIs registered with the business object, by invoke ID.</summary>

@@ -175,18 +175,21 @@ namespace SOLRELIO.DTM
 
         #region Business object: UIs and DTM data
 
+        /// <summary>A UI opened for the invoke ID; it is told of the business object's events from now on.</summary>
         public void RegisterActiveX(string invokeID, IDeviceDTMActiveXControl activeXCtrl)
         {
             lock (_DtmBase.ActiveXControlMap)
                 _DtmBase.ActiveXControlMap[invokeID] = activeXCtrl;
         }
 
+        /// <summary>The UI of the invoke ID is closing.</summary>
         public void UnRegisterActiveX(string invokeID)
         {
             lock (_DtmBase.ActiveXControlMap)
                 _DtmBase.ActiveXControlMap.Remove(invokeID);
         }
 
+        /// <summary>The frame's container given at Environment.</summary>
         public IFdtContainer GetFrameContainer()
         {
             return _FrameContainer;
@@ -364,6 +367,7 @@ namespace SOLRELIO.DTM
             return dialog.UserDialog(_SystemTag, msgType, _DtmBase.ResourceProvider.GetString(title), msgContent, msgButtons, msgDefaultButton);
         }
 
+        /// <summary>Starts an audit-trail transaction of the frame; false when the frame keeps no audit trail.</summary>
         public bool StartAuditSequence()
         {
             IDtmAuditTrailEvents audit = AuditTrail();
@@ -372,6 +376,7 @@ namespace SOLRELIO.DTM
             return audit != null;
         }
 
+        /// <summary>Ends the frame's audit-trail transaction; false when the frame keeps no audit trail.</summary>
         public bool EndAuditSequence()
         {
             IDtmAuditTrailEvents audit = AuditTrail();
@@ -380,6 +385,7 @@ namespace SOLRELIO.DTM
             return audit != null;
         }
 
+        /// <summary>Hands an audit-trail document (e.g. of a UI's writes) to the frame.</summary>
         public void AuditTrailEvent(string logEntry)
         {
             IDtmAuditTrailEvents audit = AuditTrail();

@@ -36,7 +36,10 @@ namespace SOLRELIO.DTM
             _FeatureManager = new FeatureManager(this, features, typeLoader, log);
         }
 
+        /// <summary>The data source the device is read and written through.</summary>
         public IDataSource DataSource { get { return _DataSource; } }
+
+        /// <summary>The features of the device configuration, read from this device.</summary>
         public FeatureManager FeatureManager { get { return _FeatureManager; } }
         public IDPIPackage Package { get; private set; }
         public IResourceProvider ResourceProvider { get; private set; }

@@ -36,6 +36,7 @@ namespace SOLRELIO.DTM
             _VariableDefinition = dtm.GetVariableDefinition(name);
         }
 
+        /// <summary>The item's name, its value as text and the status of its read, for the report.</summary>
         public string Name { get { return _Name; } }
         public string Value { get { return _Value; } }
 
