@@ -36,13 +36,13 @@ namespace SOLRELIO.DTM
             _VariableDefinition = dtm.GetVariableDefinition(name);
         }
 
+        /// <summary>The item's name, its value as text and the status of its read, for the report.</summary>
         public string Name { get { return _Name; } }
         public string Value { get { return _Value; } }
 
         /// <summary>The unit, a resource key or a text.</summary>
         public string Unit { get { return _Unit; } }
         public StatusCode Status { get { return _Status; } }
-        public VariableDefinition VariableDefinition { get { return _VariableDefinition; } }
 
         /// <summary>Reads the value; the callback is called once it is set (a failed read calls it with the bad status).</summary>
         public virtual void Read(PrintItemReadDelegate callback)
