@@ -1,0 +1,207 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using SOLRELIO.Common;
+using SOLRELIO.Configuration;
+using SOLRELIO.Controls;
+using SOLRELIO.Core;
+using SOLRELIO.DeviceRegister;
+using SOLRELIO.Feature;
+using SOLRELIO.HART;
+using SOLRELIO.Util;
+using Xunit;
+
+namespace DTMWPG.Tests
+{
+    /// <summary>
+    /// The UI half of the device package read as the DTM reads it (registry, device and UI configuration), and every
+    /// name in it held against the control dictionary, the variables, the language file and the business logic, whose
+    /// classes are inspected as metadata (a page or a mediator touches WPF, which Mono lacks).
+    /// </summary>
+    public class PackageUITests
+    {
+        private static readonly string Folder = AppDomain.CurrentDomain.BaseDirectory;
+        private readonly SOLRELIOPackage _Package = new SOLRELIOPackage(new AssemblyPackageInformation("DTMWPGPackage", "1.0.2", "", Folder), new NullLogger());
+        private readonly HartConfiguration _Device = new HartConfiguration();
+        private readonly UIConfiguration _UI = new UIConfiguration();
+
+        /// <summary>Source text of each 002 class, by class name.</summary>
+        private static readonly Dictionary<string, string> Classes = ReadClasses();
+
+        public PackageUITests()
+        {
+            DeviceRegistry registry = new DeviceRegistry(_Package, new NullLogger());
+            Assert.True(registry.Load());
+            DeviceDefinition device = registry.GetDeviceDefinition("DTMWPG");
+            Assert.True(_Device.Load(_Package.GetFileStream(device.DeviceConfiguration)));
+            // the reader takes the UI definitions from the loaded assemblies
+            Assembly.Load("SOLRELIO.Controls");
+            Assert.True(_UI.Load(_Package.GetFileStream(device.UIConfiguration)));
+        }
+
+        [Fact]
+        public void EveryMenuOpensItsTabsAndEveryMethodHasThePagesItsClassesName()
+        {
+            Section widgets = _UI.GetSection(UIConfiguration.WidgetSection);
+            foreach (string menu in new[] { "fdtOnlineParameterize", "fdtOfflineParameterize" })
+                foreach (MenuItemDefinition item in _UI.GetMenuGroupDefinition(menu).Children)
+                    Assert.All(((TabWidgetDefinition)widgets.GetElement(item.Name)).Children,
+                        tab => Assert.IsAssignableFrom<LayoutDefinition>(((WidgetDefinition)tab).View.Children.Single()));
+
+            foreach (MethodWidgetDefinition method in _UI.FindAll<MethodWidgetDefinition>())
+            {
+                MethodPagesDefinition pages = (MethodPagesDefinition)method.Children[0];
+                Assert.True(pages.ContainsElement(method.DefaultMethodPage), method.Name);
+                Assert.Contains(pages.Children.Cast<MethodPageDefinition>(), page => page.IsCancelPage && page.IsLast);
+                foreach (MethodPageDefinition page in pages.Children)
+                {
+                    MethodPageLayoutDefinition layout = (MethodPageLayoutDefinition)method.View.GetElement(page.Name);
+                    Assert.IsAssignableFrom<LayoutDefinition>(layout.View.Children.Single());
+                    IEnumerable<string> named = page.Type == null ? new string[0] : PagesNamedBy(Classes[page.Type.Substring(9)]);
+                    Assert.All(named.Concat(new[] { page.NextPage }).Where(name => name != null), name => Assert.True(pages.ContainsElement(name), method.Name + ": " + name));
+                }
+            }
+        }
+
+        [Fact]
+        public void EveryControlAndItemTheBusinessLogicUsesIsOnTheWidgetItServes()
+        {
+            foreach (WidgetDefinition widget in _UI.FindAll<WidgetDefinition>().Where(widget => !(widget is TabWidgetDefinition)))
+            {
+                List<IConfigurationElement> elements = Descendants(widget).ToList();
+                HashSet<string> names = new HashSet<string>(elements.Select(element => element.Name));
+                HashSet<string> items = new HashSet<string>(elements.OfType<ControlDefinition>().Select(control => control.DataItem));
+                // a button runs the operations of the event its action names (looked up by element name)
+                Assert.All(elements.OfType<ButtonDefinition>(), button => Assert.NotNull(widget.GetElement("EventSubscription").GetElement(button.Action)));
+                foreach (string type in elements.Select(element => element.Type).Where(type => type != null && type.StartsWith("DTMWPGBL.")))
+                {
+                    string source = Classes[type.Substring(9)];
+                    Assert.All(Literals(source, @"(?:GetControl|HideControl|ShowControl|EnableControl|DisableControl|HideOrShowControl|CheckRadioButton)\(\s*"), name => Assert.Contains(name, names));
+                    Assert.All(Literals(source, @"(?:GetItem|SetValue|GetValue)\(\s*")
+                        .Concat(Regex.Matches(source, @"(\w+)\[\s*""(\w+)""\s*\]").Cast<Match>().Where(m => !m.Groups[1].Value.EndsWith("ResultCollection") && m.Groups[1].Value != "ItemValueCollection").Select(m => m.Groups[2].Value))
+                        .Concat(Regex.Matches(source, @"new string\[\]\s*\{([^}]*)\}").Cast<Match>().SelectMany(m => Literals(m.Groups[1].Value, ""))),
+                        item => Assert.True(items.Contains(item), widget.Name + ": " + item));
+                }
+            }
+        }
+
+        [Fact]
+        public void EveryKeyVariableResourceAndImageIsDefined()
+        {
+            XNamespace xaml = "http://schemas.microsoft.com/winfx/2006/xaml";
+            HashSet<string> keys = new HashSet<string>(XDocument.Load(_Package.GetFileAbsoultePath("Controls.xaml")).Root.Elements().Select(template => (string)template.Attribute(xaml + "Key")));
+            List<ControlDefinition> controls = _UI.FindAll<ControlDefinition>().Where(control => !(control is ViewDefinition) && !(control is TabWidgetDefinition)).ToList();
+            Assert.All(controls, control => Assert.True(keys.Contains(control.TypeOf), control.Name + ": " + control.TypeOf));
+            Assert.All(controls.Where(control => control.DataItem != null), control => Assert.NotNull(_Device.GetVariableDefinition(control.DataItem)));
+            Assert.All(_UI.FindAll<SubscribeItemDefination>(), item => Assert.True(_Device.GetCommand(item.Name, CommandType.Read) != null, item.Name));
+
+            HashSet<string> texts = new HashSet<string>(XDocument.Load(_Package.GetFileAbsoultePath("_1033.Application.lang")).Root.Elements("Resource").Select(text => (string)text.Attribute("key")));
+            string code = string.Concat(Sources("002_DTMWPGBL").Concat(Sources("003_SOLRELIOControls")).Select(File.ReadAllText));
+            IEnumerable<string> used = Literals(code, @"(?:GetString\(|ShowUserDialog\(|DisplayInavlidMessgae\(\w+,)\s*")
+                .Concat(Regex.Matches(code, @"""(res_\w+)""").Cast<Match>().Select(m => m.Groups[1].Value))
+                .Concat(_UI.FindAll<ConfigurationElement>().Select(element => element.Label).Where(label => label != null))
+                .Concat(controls.Where(control => control.DataItem != null).Select(control => _Device.GetVariableDefinition(control.DataItem).Label));
+            Assert.All(used.Distinct(), key => Assert.True(texts.Contains(key), key));
+
+            Assert.All(Regex.Matches(code, @"""([\w.]+\.(?:png|gif|jpg|ico))""").Cast<Match>().Select(m => m.Groups[1].Value).Distinct(),
+                image => Assert.True(File.Exists(_Package.GetFileAbsoultePath(image)), image));
+        }
+
+        [Fact]
+        public void EveryTypeTheFactoriesCreateIsAClassWithTheirConstructorAndEveryClassIsNamed()
+        {
+            // base class of each kind -> constructor the framework calls, by parameter type names
+            Dictionary<string, string> constructors = new Dictionary<string, string>
+            {
+                { "MethodPage", "ILogger" }, { "WidgetMediatorBase", "String,IWidgetController,ILogger" },
+                { "OperationBase", "OperationDefinition,IWidgetController,ILogger" }, { "FeatureBase", "String,String,IDeviceBase,ILogger" },
+                { "FormatterBase", "IDeviceBase,FormatterDefinition,ILogger" }, { "Validator", "IClientDevice,ILogger" },
+                { "PrintItem", "String,DeviceDTMBase,ILogger" }, { "HartCommand", "IDataSource,HartCommandDefinition,HartConfiguration,ILogger" }
+            };
+            Section print = _Device.GetSection("printSection");
+            var named = _UI.FindAll<MethodPageDefinition>().Select(page => Tuple.Create(page.Type, "MethodPage"))
+                .Concat(_UI.FindAll<WidgetMediatorDefinition>().Where(mediator => !(mediator is WidgetMediatorsDefinition)).Select(mediator => Tuple.Create(mediator.Type, "WidgetMediatorBase")))
+                .Concat(_UI.FindAll<OperationDefinition>().Select(operation => Tuple.Create(operation.Type, "OperationBase")))
+                .Concat(_UI.FindAll<FeatureDefinition>().Select(feature => Tuple.Create(feature.Type, "FeatureBase")))
+                .Concat(_Device.Variables.Select(variable => Tuple.Create(variable.Formatter, "FormatterBase")))
+                .Concat(_Device.FindAll<ValidatorDefinition>().Select(validator => Tuple.Create(validator.Type, "Validator")))
+                .Concat(_Device.Commands.Select(command => Tuple.Create(command.Type, "HartCommand")))
+                .Concat(print == null ? new Tuple<string, string>[0] : print.Children.Select(item => Tuple.Create(item.Type, "PrintItem")))
+                .Where(type => type.Item1 != null).Distinct().ToList();
+
+            string[] paths = Directory.GetFiles(Folder, "*.dll").Concat(Directory.GetFiles(Path.GetDirectoryName(typeof(object).Assembly.Location), "*.dll")).ToArray();
+            using (MetadataLoadContext metadata = new MetadataLoadContext(new PathAssemblyResolver(paths), typeof(object).Assembly.GetName().Name))
+            {
+                // the business logic, and the framework's own HART command handlers
+                Assembly[] assemblies = new[] { "DTMWPGBL", "SOLRELIO.HART" }.Select(metadata.LoadFromAssemblyName).ToArray();
+                foreach (var type in named)
+                {
+                    Type found = assemblies.Select(assembly => assembly.GetType(type.Item1)).FirstOrDefault(candidate => candidate != null);
+                    Assert.True(found != null && Bases(found).Contains(type.Item2), type.Item1 + " is no " + type.Item2);
+                    Assert.Contains(constructors[type.Item2], found.GetConstructors().Select(constructor => string.Join(",", constructor.GetParameters().Select(parameter => parameter.ParameterType.Name))));
+                }
+                IEnumerable<Type> classes = assemblies[0].GetTypes().Where(found => !found.IsAbstract && Bases(found).Any(constructors.ContainsKey));
+                Assert.All(classes, found => Assert.Contains(found.FullName, named.Select(type => type.Item1)));
+            }
+        }
+
+        /// <summary>Names of the base classes, as far as the assemblies at hand resolve them (WPF's are not here).</summary>
+        private static List<string> Bases(Type type)
+        {
+            List<string> bases = new List<string>();
+            try
+            {
+                for (Type current = type.BaseType; current != null; current = current.BaseType)
+                    bases.Add(current.Name);
+            }
+            catch (FileNotFoundException)
+            {
+            }
+            return bases;
+        }
+
+        /// <summary>The pages a page class names: next pages, flows, abort and error pages.</summary>
+        private static IEnumerable<string> PagesNamedBy(string source)
+        {
+            return Literals(source, @"(?:AddMethodPage|RemovePage|ProcessAbortMethod|AddAbortMethod|RemoveAbortMethod|callback)\(\s*")
+                .Concat(Regex.Matches(source, @"LoadAbortOrErrorPageAfter\w+\(([^;]*)\)").Cast<Match>().SelectMany(m => Literals(m.Groups[1].Value, "")));
+        }
+
+        private static IEnumerable<string> Literals(string text, string before)
+        {
+            return Regex.Matches(text, before + @"""([A-Za-z_]\w*)""").Cast<Match>().Select(m => m.Groups[1].Value);
+        }
+
+        private static IEnumerable<IConfigurationElement> Descendants(IConfigurationElement element)
+        {
+            return element.Children.SelectMany(child => new[] { child }.Concat(Descendants(child)));
+        }
+
+        private static IEnumerable<string> Sources(string project)
+        {
+            DirectoryInfo folder = new DirectoryInfo(Folder);
+            while (!File.Exists(Path.Combine(folder.FullName, "DTMWPG.sln")))
+                folder = folder.Parent;
+            return Directory.GetFiles(Path.Combine(folder.FullName, project, "src"), "*.cs");
+        }
+
+        private static Dictionary<string, string> ReadClasses()
+        {
+            Dictionary<string, string> classes = new Dictionary<string, string>();
+            foreach (string text in Sources("002_DTMWPGBL").Select(File.ReadAllText))
+            {
+                MatchCollection declarations = Regex.Matches(text, @"\bclass\s+(\w+)");
+                for (int i = 0; i < declarations.Count; i++)
+                {
+                    int end = i + 1 < declarations.Count ? declarations[i + 1].Index : text.Length;
+                    classes[declarations[i].Groups[1].Value] = text.Substring(declarations[i].Index, end - declarations[i].Index);
+                }
+            }
+            return classes;
+        }
+    }
+}
