@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Xml;
 using SOLRELIO.Common;
@@ -12,8 +14,8 @@ namespace SOLRELIO.DTM
     /// (<c>&lt;PrintItem name="…" label="…" type="…"/&gt;</c>; type names a PrintItem class, none means
     /// the plain PrintItem), each read in turn, as
     /// <c>&lt;Report device="…" systemTag="…"&gt;&lt;PrintItem name label value unit status/&gt;…&lt;/Report&gt;</c>
-    /// with labels and units in the DTM's language. An item that does not answer within
-    /// PrintItemTimeOut keeps a Bad status.
+    /// with labels and units in the DTM's language. An item that has not answered PrintItemTimeOut
+    /// after the report started keeps a Bad status.
     /// </summary>
     public class PrintReport
     {
@@ -45,15 +47,21 @@ namespace SOLRELIO.DTM
                 _Log.Error("PrintReport::Build: the device configuration has no print section");
                 return document.OuterXml;
             }
-            foreach (IConfigurationElement element in section.Children)
+            // all items are read at once, so items that never answer cost the timeout once, not each
+            List<IConfigurationElement> elements = section.Children.ToList();
+            List<PrintItem> items = elements.Select(Create).ToList();
+            List<PendingRead> reads = items.Select(item => item == null ? null : new PendingRead(item)).ToList();
+            DateTime deadline = DateTime.Now.AddMilliseconds(PrintItemTimeOut);
+            for (int i = 0; i < elements.Count; i++)
             {
-                PrintItem item = Create(element);
+                IConfigurationElement element = elements[i];
+                PrintItem item = items[i];
                 XmlElement line = document.CreateElement("PrintItem");
                 line.SetAttribute("name", element.Name);
                 VariableDefinition variable = _Dtm.GetVariableDefinition(element.Name);
                 string label = element.Label ?? (variable != null ? variable.Label : element.Name);
                 line.SetAttribute("label", _Dtm.ResourceProvider.GetString(label));
-                StatusCode status = item == null ? StatusCode.Bad : Read(item);
+                StatusCode status = item == null ? StatusCode.Bad : reads[i].Wait(deadline, _Log);
                 if (item != null)
                 {
                     line.SetAttribute("value", item.Value);
@@ -84,19 +92,35 @@ namespace SOLRELIO.DTM
             }
         }
 
-        private StatusCode Read(PrintItem item)
+        /// <summary>A print item's read, started at once and waited for later.</summary>
+        private class PendingRead
         {
-            StatusCode status = StatusCode.Bad;
+            private readonly PrintItem _Item;
             // not disposed: an item may still answer after the wait gave up
-            ManualResetEvent read = new ManualResetEvent(false);
-            item.Read(readStatus =>
+            private readonly ManualResetEvent _Read = new ManualResetEvent(false);
+            private StatusCode _Status = StatusCode.Bad;
+
+            public PendingRead(PrintItem item)
             {
-                status = readStatus;
-                read.Set();
-            });
-            if (!read.WaitOne(PrintItemTimeOut))
-                _Log.Error(string.Format("PrintReport: print item {0} did not answer", item.Name));
-            return status;
+                _Item = item;
+                item.Read(readStatus =>
+                {
+                    _Status = readStatus;
+                    _Read.Set();
+                });
+            }
+
+            /// <summary>The read's status, or Bad when the item has not answered by the deadline.</summary>
+            public StatusCode Wait(DateTime deadline, ILogger log)
+            {
+                TimeSpan left = deadline - DateTime.Now;
+                if (!_Read.WaitOne(left > TimeSpan.Zero ? left : TimeSpan.Zero))
+                {
+                    log.Error(string.Format("PrintReport: print item {0} did not answer", _Item.Name));
+                    return StatusCode.Bad;
+                }
+                return _Status;
+            }
         }
     }
 }
