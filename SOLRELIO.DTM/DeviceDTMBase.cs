@@ -305,7 +305,7 @@ namespace SOLRELIO.DTM
             _DisconnectEvent.Reset();
             if (!_Communication.DisconnectRequest(_CommunicationReference, invokeId) || !_DisconnectEvent.WaitOne(DisConnectionTimeOut))
                 _Log.Error("DeviceDTMBase::Disconnect: the frame did not confirm the disconnect");
-            _Requests.Cancel(null);
+            _Requests.Clear();
             _ConnectionStatus = CommunicationStatus.Disconnected;
             _OnlineDevice = null;
             _CommunicationReference = null;
@@ -389,7 +389,7 @@ namespace SOLRELIO.DTM
         /// <summary>Queues a read (see Read); the callback gets its response on the worker thread.</summary>
         public IAsyncResult ReadAsync(OperationContext context, ItemCollection itemsToRead, DeviceReadCallback callback)
         {
-            return _Requests.Enqueue(context, () =>
+            return _Requests.Enqueue(context, false, () =>
             {
                 ItemValueResultCollection values;
                 DiagnosticInfoCollection diagnostics;
@@ -402,7 +402,7 @@ namespace SOLRELIO.DTM
         /// <summary>Drops the queued reads of the session.</summary>
         public void CancelRequests(string sessionID)
         {
-            _Requests.Cancel(sessionID);
+            _Requests.Cancel(sessionID, false);
         }
 
         private bool IsOffline(OperationContext context)
@@ -535,7 +535,7 @@ namespace SOLRELIO.DTM
         {
             if (_ConnectionStatus == CommunicationStatus.Connected)
                 Disconnect(string.Empty);
-            _Requests.Cancel(null);
+            _Requests.Clear();
         }
 
         #endregion

@@ -68,7 +68,7 @@ namespace SOLRELIO.DTM
         /// <summary>Queues a read; the callback gets its response on the worker thread.</summary>
         public IAsyncResult ReadAsync(OperationContext context, ItemCollection itemsToRead, DeviceReadCallback callback)
         {
-            return _Requests.Enqueue(context, () =>
+            return _Requests.Enqueue(context, false, () =>
             {
                 ItemValueResultCollection values;
                 DiagnosticInfoCollection diagnostics;

@@ -50,8 +50,7 @@ namespace SOLRELIO
         private readonly Dictionary<string, IVariable> _Variables = new Dictionary<string, IVariable>();
         private readonly Dictionary<string, IValidator> _Validators = new Dictionary<string, IValidator>();
         private readonly Dictionary<string, IFormatter> _Formatters = new Dictionary<string, IFormatter>();
-        private readonly List<DeviceRequest> _Requests = new List<DeviceRequest>();
-        private bool _Running;
+        private readonly RequestQueue _Requests;
 
         public ClientDevice(DeviceDefinition deviceDefinition, IDPIContainer dpiContainer)
         {
@@ -61,6 +60,7 @@ namespace SOLRELIO
             _Package = dpiContainer.Resolve<IDPIPackage>();
             _TypeLoader = dpiContainer.Resolve<ITypeLoader>();
             _ResourceProvider = new ResourceProvider(_Package, deviceDefinition.LanguageFolder, _Log);
+            _Requests = new RequestQueue(_Log);
         }
 
         #region Properties
@@ -186,7 +186,7 @@ namespace SOLRELIO
         /// <summary>Queues a read; the callback gets its response on the worker thread.</summary>
         public IAsyncResult ReadAsync(OperationContext context, ItemCollection itemsToRead, DeviceReadCallback callback)
         {
-            return Enqueue(context, false, () =>
+            return _Requests.Enqueue(context, false, () =>
             {
                 ItemValueResultCollection values;
                 DiagnosticInfoCollection diagnostics;
@@ -199,7 +199,7 @@ namespace SOLRELIO
         /// <summary>Queues a write; the callback gets its response on the worker thread.</summary>
         public IAsyncResult WriteAsync(OperationContext context, ItemValueCollection itemsToWrite, DeviceWriteCallback callback)
         {
-            return Enqueue(context, true, () =>
+            return _Requests.Enqueue(context, true, () =>
             {
                 ItemResultCollection results;
                 DiagnosticInfoCollection diagnostics;
@@ -215,73 +215,7 @@ namespace SOLRELIO
         /// </summary>
         public virtual void CancelRequests(string sessionID, bool ignoreWriteRequests = true)
         {
-            List<DeviceRequest> cancelled;
-            lock (_Requests)
-            {
-                cancelled = _Requests.Where(r => r.SessionID == sessionID && !(ignoreWriteRequests && r.IsWrite)).ToList();
-                _Requests.RemoveAll(cancelled.Contains);
-            }
-            foreach (DeviceRequest request in cancelled)
-                request.Result.IsCompleted = true;
-        }
-
-        private IAsyncResult Enqueue(OperationContext context, bool isWrite, Action run)
-        {
-            DeviceRequest request = new DeviceRequest
-            {
-                Priority = context == null ? Priorities.Normal : context.Priority,
-                SessionID = context == null ? null : context.SessionID,
-                IsWrite = isWrite,
-                Run = run,
-                Result = new DeviceReadWriteAsyncResult()
-            };
-            lock (_Requests)
-            {
-                int index = _Requests.FindIndex(r => r.Priority < request.Priority);
-                _Requests.Insert(index < 0 ? _Requests.Count : index, request);
-                if (!_Running)
-                {
-                    _Running = true;
-                    ThreadPool.QueueUserWorkItem(RunRequests);
-                }
-            }
-            return request.Result;
-        }
-
-        private void RunRequests(object state)
-        {
-            while (true)
-            {
-                DeviceRequest request;
-                lock (_Requests)
-                {
-                    if (_Requests.Count == 0)
-                    {
-                        _Running = false;
-                        return;
-                    }
-                    request = _Requests[0];
-                    _Requests.RemoveAt(0);
-                }
-                try
-                {
-                    request.Run();
-                }
-                catch (Exception ex)
-                {
-                    _Log.Exception("ClientDevice::RunRequests: a request failed", ex);
-                }
-                request.Result.IsCompleted = true;
-            }
-        }
-
-        private class DeviceRequest
-        {
-            public Priorities Priority;
-            public string SessionID;
-            public bool IsWrite;
-            public Action Run;
-            public DeviceReadWriteAsyncResult Result;
+            _Requests.Cancel(sessionID, ignoreWriteRequests);
         }
 
         #endregion
@@ -533,14 +467,7 @@ namespace SOLRELIO
                 _ConfigChangeManager.Dispose();
             lock (_Subscriptions)
                 _Subscriptions.Dispose();
-            List<DeviceRequest> dropped;
-            lock (_Requests)
-            {
-                dropped = _Requests.ToList();
-                _Requests.Clear();
-            }
-            foreach (DeviceRequest request in dropped)
-                request.Result.IsCompleted = true;
+            _Requests.Clear();
         }
 
         #endregion

@@ -2,18 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using SOLRELIO.Client;
 using SOLRELIO.Common;
 using SOLRELIO.Core;
 using SOLRELIO.Util;
 
-namespace SOLRELIO.DTM
+namespace SOLRELIO.Client
 {
     /// <summary>
-    /// The asynchronous requests of the business object: they wait in one queue, highest priority
-    /// first, and run one at a time on a worker thread.
+    /// The asynchronous requests of a device: they wait in one queue, highest priority first, and
+    /// run one at a time on a worker thread.
     /// </summary>
-    internal class RequestQueue
+    public class RequestQueue
     {
         private readonly List<Request> _Requests = new List<Request>();
         private readonly ILogger _Log;
@@ -25,12 +24,13 @@ namespace SOLRELIO.DTM
         }
 
         /// <summary>Queues the request; its handle completes after it ran, or when it is dropped.</summary>
-        public IAsyncResult Enqueue(OperationContext context, Action run)
+        public IAsyncResult Enqueue(OperationContext context, bool isWrite, Action run)
         {
             Request request = new Request
             {
                 Priority = context == null ? Priorities.Normal : context.Priority,
                 SessionID = context == null ? null : context.SessionID,
+                IsWrite = isWrite,
                 Run = run,
                 Result = new DeviceReadWriteAsyncResult()
             };
@@ -47,13 +47,27 @@ namespace SOLRELIO.DTM
             return request.Result;
         }
 
-        /// <summary>Drops the queued requests of the session (all of them when sessionID is null); a running one finishes.</summary>
-        public void Cancel(string sessionID)
+        /// <summary>
+        /// Drops the queued requests of the session (only its reads when ignoreWriteRequests); they
+        /// complete without a callback. A request already running finishes.
+        /// </summary>
+        public void Cancel(string sessionID, bool ignoreWriteRequests)
+        {
+            Drop(r => r.SessionID == sessionID && !(ignoreWriteRequests && r.IsWrite));
+        }
+
+        /// <summary>Drops every queued request; a running one finishes.</summary>
+        public void Clear()
+        {
+            Drop(r => true);
+        }
+
+        private void Drop(Predicate<Request> match)
         {
             List<Request> dropped;
             lock (_Requests)
             {
-                dropped = _Requests.Where(r => sessionID == null || r.SessionID == sessionID).ToList();
+                dropped = _Requests.FindAll(match);
                 _Requests.RemoveAll(dropped.Contains);
             }
             foreach (Request request in dropped)
@@ -91,6 +105,7 @@ namespace SOLRELIO.DTM
         {
             public Priorities Priority;
             public string SessionID;
+            public bool IsWrite;
             public Action Run;
             public DeviceReadWriteAsyncResult Result;
         }
