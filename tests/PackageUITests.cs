@@ -49,7 +49,7 @@ namespace DTMWPG.Tests
             Section widgets = _UI.GetSection(UIConfiguration.WidgetSection);
             foreach (string menu in new[] { "fdtOnlineParameterize", "fdtOfflineParameterize" })
                 foreach (MenuItemDefinition item in _UI.GetMenuGroupDefinition(menu).Children)
-                    Assert.All(((TabWidgetDefinition)widgets.GetElement(item.Name)).Children,
+                    Assert.All(((TabWidgetDefinition)widgets.GetElement(item.Name)).Children.Where(tab => !(tab is AlertWidgetDefinition)),
                         tab => Assert.IsAssignableFrom<LayoutDefinition>(((WidgetDefinition)tab).View.Children.Single()));
 
             foreach (MethodWidgetDefinition method in _UI.FindAll<MethodWidgetDefinition>())
@@ -94,7 +94,7 @@ namespace DTMWPG.Tests
         {
             XNamespace xaml = "http://schemas.microsoft.com/winfx/2006/xaml";
             HashSet<string> keys = new HashSet<string>(XDocument.Load(_Package.GetFileAbsoultePath("Controls.xaml")).Root.Elements().Select(template => (string)template.Attribute(xaml + "Key")));
-            List<ControlDefinition> controls = _UI.FindAll<ControlDefinition>().Where(control => !(control is ViewDefinition) && !(control is TabWidgetDefinition)).ToList();
+            List<ControlDefinition> controls = _UI.FindAll<ControlDefinition>().Where(control => !(control is ViewDefinition) && !(control is TabWidgetDefinition) && !(control is AlertGroupDefinition)).ToList();
             Assert.All(controls, control => Assert.True(keys.Contains(control.TypeOf), control.Name + ": " + control.TypeOf));
             Assert.All(controls.Where(control => control.DataItem != null), control => Assert.NotNull(_Device.GetVariableDefinition(control.DataItem)));
             Assert.All(_UI.FindAll<SubscribeItemDefination>(), item => Assert.True(_Device.GetCommand(item.Name, CommandType.Read) != null, item.Name));
@@ -104,11 +104,49 @@ namespace DTMWPG.Tests
             IEnumerable<string> used = Literals(code, @"(?:GetString\(|ShowUserDialog\(|DisplayInavlidMessgae\(\w+,)\s*")
                 .Concat(Regex.Matches(code, @"""(res_\w+)""").Cast<Match>().Select(m => m.Groups[1].Value))
                 .Concat(_UI.FindAll<ConfigurationElement>().Select(element => element.Label).Where(label => label != null))
+                // an alert group's name is the key of its heading
+                .Concat(_UI.FindAll<AlertGroupDefinition>().Select(group => group.Name))
                 .Concat(controls.Where(control => control.DataItem != null).Select(control => _Device.GetVariableDefinition(control.DataItem).Label));
             Assert.All(used.Distinct(), key => Assert.True(texts.Contains(key), key));
 
             Assert.All(Regex.Matches(code, @"""([\w.]+\.(?:png|gif|jpg|ico))""").Cast<Match>().Select(m => m.Groups[1].Value).Distinct(),
                 image => Assert.True(File.Exists(_Package.GetFileAbsoultePath(image)), image));
+        }
+
+        [Fact]
+        public void EveryMethodOpensFromAStatusImageOrAnAlertOverItemsItsWidgetReads()
+        {
+            List<string> opened = new List<string>();
+            Section expressions = _Device.GetSection("ExpressionSection");
+            foreach (WidgetDefinition widget in _UI.FindAll<WidgetDefinition>().Where(widget => !(widget is TabWidgetDefinition) && !(widget is AlertGroupDefinition)))
+            {
+                List<IConfigurationElement> elements = Descendants(widget).ToList();
+                HashSet<string> read = new HashSet<string>(elements.OfType<SubscribeItemDefination>().Select(item => item.Name));
+                // an image shows the item of its variable's enumeration that has the value, and opens the method it names
+                foreach (ImageStateDefinition image in elements.OfType<ImageStateDefinition>())
+                {
+                    Assert.Contains(image.DataItem, read);
+                    EnumerationDefinition states = _Device.GetEnumeration(_Device.GetVariableDefinition(image.DataItem).Enum);
+                    Assert.All(states.Items.Where(state => state.ImageSource != null), state => Assert.True(File.Exists(_Package.GetFileAbsoultePath(state.ImageSource)), state.ImageSource));
+                    Assert.True(!states.Items.Any(state => state.ImageSource != null) || states.GetItemMatchingName(image.DefaultState) != null, image.Name);
+                    ExprCommandDefinition expression = expressions.GetElement(image.DataItem) as ExprCommandDefinition;
+                    if (expression != null)
+                        Assert.All(expression.Children.Cast<DeviceStateDefinition>(), state => Assert.NotNull(states.GetItemMatchingValue(state.Value)));
+                    opened.AddRange(states.Items.Select(state => state.NavigationWidget));
+                }
+                // an alert shows by its item: a flag, or a condition over items that read 1
+                foreach (AlertDefinition alert in elements.OfType<AlertDefinition>())
+                {
+                    Assert.Contains(alert.Name, read);
+                    if (alert.IncludeIf == null)
+                        Assert.Equal("Bool", _Device.GetVariableDefinition(alert.Name).DataType);
+                    else
+                        Assert.All(new ExpressionParser(alert.IncludeIf).FeatureList, item => Assert.Contains(item, read));
+                    opened.AddRange(alert.Children.OfType<AlertLinkDefinition>().Select(link => link.WidgetLink));
+                }
+            }
+            Assert.All(opened.Where(name => name != null), name => Assert.IsType<MethodWidgetDefinition>(_UI.GetWidgetDefinition(name)));
+            Assert.All(_UI.FindAll<MethodWidgetDefinition>(), method => Assert.Contains(method.Name, opened));
         }
 
         [Fact]
