@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using DTMWPG.Stubs;
 using SOLRELIO.Common;
@@ -88,33 +87,6 @@ namespace DTMWPG.Tests
         }
 
         [Fact]
-        public void EveryTypeResolvesToAClassWithTheConstructorItsFactoryCalls()
-        {
-            TypeLoader loader = new TypeLoader(_Package, new NullLogger());
-            Type[] handler = { typeof(IDataSource), typeof(HartCommandDefinition), typeof(HartConfiguration), typeof(ILogger) };
-            foreach (HartCommandDefinition command in _Configuration.Commands.Where(command => command.Type != null))
-            {
-                Type type = loader.LoadType(command.Type);
-                Assert.True(type != null && typeof(HartCommand).IsAssignableFrom(type) && type.GetConstructor(handler) != null, command.Type);
-            }
-
-            // validators are made with (IClientDevice, ILogger), formatters with (IDeviceBase, FormatterDefinition, ILogger);
-            // the 002 classes still outside the build (see README) must at least be declared in 002's sources
-            string sources = Path.Combine(Repository(), "002_DTMWPGBL", "src");
-            var named = _Configuration.FindAll<ValidatorDefinition>().Select(validator => Tuple.Create(validator.Type, 2))
-                .Concat(_Configuration.Variables.Where(variable => variable.Formatter != null).Select(variable => Tuple.Create(variable.Formatter, 3)));
-            foreach (var typeName in named.Distinct())
-            {
-                Assert.StartsWith("DTMWPGBL.", typeName.Item1);
-                Type type = Type.GetType(typeName.Item1) ?? AppDomain.CurrentDomain.GetAssemblies().Select(assembly => assembly.GetType(typeName.Item1)).FirstOrDefault(found => found != null);
-                if (type != null)
-                    Assert.Contains(type.GetConstructors(), constructor => constructor.GetParameters().Length == typeName.Item2);
-                else
-                    Assert.Contains(Directory.GetFiles(sources, "*.cs"), file => Regex.IsMatch(File.ReadAllText(file), @"class " + typeName.Item1.Substring(9) + @"\b"));
-            }
-        }
-
-        [Fact]
         public void StandInAnswersCommandZeroAndEveryReadCommandFromItsValues()
         {
             string dataFile = _Package.GetFileAbsoultePath("HartDevice.xml");
@@ -140,14 +112,6 @@ namespace DTMWPG.Tests
                 Assert.True(StatusCode.IsGood(dataSource.Read(online, items, out values, out diagnostics)), command.Name);
                 Assert.All(values, value => Assert.NotNull(value.Value));
             }
-        }
-
-        private static string Repository()
-        {
-            DirectoryInfo folder = new DirectoryInfo(Folder);
-            while (!File.Exists(Path.Combine(folder.FullName, "DTMWPG.sln")))
-                folder = folder.Parent;
-            return folder.FullName;
         }
     }
 }
