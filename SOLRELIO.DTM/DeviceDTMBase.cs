@@ -389,14 +389,7 @@ namespace SOLRELIO.DTM
         /// <summary>Queues a read (see Read); the callback gets its response on the worker thread.</summary>
         public IAsyncResult ReadAsync(OperationContext context, ItemCollection itemsToRead, DeviceReadCallback callback)
         {
-            return _Requests.Enqueue(context, false, () =>
-            {
-                ItemValueResultCollection values;
-                DiagnosticInfoCollection diagnostics;
-                StatusCode status = Read(context, itemsToRead, out values, out diagnostics);
-                if (callback != null)
-                    callback(new ReadResponse(status, values, diagnostics));
-            });
+            return _Requests.EnqueueRead(context, itemsToRead, Read, callback);
         }
 
         /// <summary>Drops the queued reads of the session.</summary>

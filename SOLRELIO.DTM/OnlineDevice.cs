@@ -68,14 +68,7 @@ namespace SOLRELIO.DTM
         /// <summary>Queues a read; the callback gets its response on the worker thread.</summary>
         public IAsyncResult ReadAsync(OperationContext context, ItemCollection itemsToRead, DeviceReadCallback callback)
         {
-            return _Requests.Enqueue(context, false, () =>
-            {
-                ItemValueResultCollection values;
-                DiagnosticInfoCollection diagnostics;
-                StatusCode status = Read(context, itemsToRead, out values, out diagnostics);
-                if (callback != null)
-                    callback(new ReadResponse(status, values, diagnostics));
-            });
+            return _Requests.EnqueueRead(context, itemsToRead, Read, callback);
         }
 
         /// <summary>Drops the cached device values, so that the next cached read asks the device.</summary>

@@ -4,10 +4,15 @@ using System.Linq;
 using System.Threading;
 using SOLRELIO.Common;
 using SOLRELIO.Core;
+using SOLRELIO.Data;
+using SOLRELIO.Delegates;
 using SOLRELIO.Util;
 
 namespace SOLRELIO.Client
 {
+    /// <summary>A device's synchronous read, which a queued read runs.</summary>
+    public delegate StatusCode DeviceRead(OperationContext context, ItemCollection itemsToRead, out ItemValueResultCollection values, out DiagnosticInfoCollection diagnostics);
+
     /// <summary>
     /// The asynchronous requests of a device: they wait in one queue, highest priority first, and
     /// run one at a time on a worker thread.
@@ -45,6 +50,19 @@ namespace SOLRELIO.Client
                 }
             }
             return request.Result;
+        }
+
+        /// <summary>Queues a read through the device's synchronous read; the callback gets its response on the worker thread.</summary>
+        public IAsyncResult EnqueueRead(OperationContext context, ItemCollection itemsToRead, DeviceRead read, DeviceReadCallback callback)
+        {
+            return Enqueue(context, false, () =>
+            {
+                ItemValueResultCollection values;
+                DiagnosticInfoCollection diagnostics;
+                StatusCode status = read(context, itemsToRead, out values, out diagnostics);
+                if (callback != null)
+                    callback(new ReadResponse(status, values, diagnostics));
+            });
         }
 
         /// <summary>
