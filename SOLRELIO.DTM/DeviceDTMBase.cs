@@ -356,8 +356,7 @@ namespace SOLRELIO.DTM
             OnlineDevice device = _OnlineDevice;
             if (device != null)
                 return device.Read(context, itemsToRead, out values, out diagnosticInfoCollection);
-            values = new ItemValueResultCollection();
-            values.AddRange(itemsToRead.Select(item => new ItemValueResult(item.Name, null, StatusCode.Bad)));
+            values = BadValues(itemsToRead);
             diagnosticInfoCollection = NotConnected();
             return StatusCode.Bad;
         }
@@ -370,8 +369,7 @@ namespace SOLRELIO.DTM
             OnlineDevice device = _OnlineDevice;
             if (device != null)
                 return device.Write(context, itemsToWrite, out resultCollection, out diagnosticInfoCollection);
-            resultCollection = new ItemResultCollection();
-            resultCollection.AddRange(itemsToWrite.Select(item => new ItemResult(new ItemIdentifier(item.Name)) { StatusCode = StatusCode.Bad }));
+            resultCollection = BadResults(itemsToWrite);
             diagnosticInfoCollection = NotConnected();
             return StatusCode.Bad;
         }
@@ -392,10 +390,32 @@ namespace SOLRELIO.DTM
             return _Requests.EnqueueRead(context, itemsToRead, Read, callback);
         }
 
-        /// <summary>Drops the queued reads of the session.</summary>
-        public void CancelRequests(string sessionID)
+        /// <summary>Queues a write (see Write); the callback gets its response on the worker thread.</summary>
+        public IAsyncResult WriteAsync(OperationContext context, ItemValueCollection itemsToWrite, DeviceWriteCallback callback)
         {
-            _Requests.Cancel(sessionID, false);
+            return _Requests.EnqueueWrite(context, itemsToWrite, Write, callback);
+        }
+
+        /// <summary>Drops the queued requests of the session (only its reads when ignoreWriteRequests).</summary>
+        public void CancelRequests(string sessionID, bool ignoreWriteRequests)
+        {
+            _Requests.Cancel(sessionID, ignoreWriteRequests);
+        }
+
+        /// <summary>A Bad value for each item, for reads that reached no device.</summary>
+        internal static ItemValueResultCollection BadValues(ItemCollection items)
+        {
+            ItemValueResultCollection values = new ItemValueResultCollection();
+            values.AddRange(items.Select(item => new ItemValueResult(item.Name, null, StatusCode.Bad)));
+            return values;
+        }
+
+        /// <summary>A Bad result for each item, for writes that reached no device.</summary>
+        internal static ItemResultCollection BadResults(ItemValueCollection items)
+        {
+            ItemResultCollection results = new ItemResultCollection();
+            results.AddRange(items.Select(item => new ItemResult(new ItemIdentifier(item.Name)) { StatusCode = StatusCode.Bad }));
+            return results;
         }
 
         private bool IsOffline(OperationContext context)

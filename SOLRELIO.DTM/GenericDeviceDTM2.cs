@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Xml;
 using Jigfdt.Fdt100;
+using SOLRELIO.Client;
 using SOLRELIO.Common;
 using SOLRELIO.Core;
 using SOLRELIO.Data;
@@ -280,7 +281,8 @@ namespace SOLRELIO.DTM
 
         /// <summary>
         /// Reads for a UI: the context and items come as Serializer strings, the values and
-        /// diagnostics go back the same way; the result is the status code as an int.
+        /// diagnostics go back the same way; the result is the status code as an int. The read waits
+        /// in the business object's queue; cancelled there, its items are Bad.
         /// </summary>
         public int Read(string context, string itemsToRead, out string result, out string diagInfo)
         {
@@ -293,15 +295,15 @@ namespace SOLRELIO.DTM
                 _Log.Error("GenericDeviceDTM2::Read: the request could not be read");
                 return (int)StatusCode.Bad;
             }
-            ItemValueResultCollection values;
-            DiagnosticInfoCollection diagnostics;
-            StatusCode status = _DtmBase.Read(operationContext, items, out values, out diagnostics);
-            result = Serializer<ItemValueResultCollection>.Serialize(values);
-            diagInfo = Serializer<DiagnosticInfoCollection>.Serialize(diagnostics);
-            return (int)status;
+            ReadResponse response = null;
+            _DtmBase.ReadAsync(operationContext, items, readResponse => response = readResponse).AsyncWaitHandle.WaitOne();
+            response = response ?? new ReadResponse(StatusCode.Bad, DeviceDTMBase.BadValues(items), Cancelled());
+            result = Serializer<ItemValueResultCollection>.Serialize(response.ResultCollection);
+            diagInfo = Serializer<DiagnosticInfoCollection>.Serialize(response.DiagnosticInfoColleciton);
+            return (int)response.Status;
         }
 
-        /// <summary>Writes for a UI, with Serializer strings as Read.</summary>
+        /// <summary>Writes for a UI, with Serializer strings and the queue as Read.</summary>
         public int Write(string context, string itemsToWrite, out string results, out string diagInfo)
         {
             results = null;
@@ -313,18 +315,23 @@ namespace SOLRELIO.DTM
                 _Log.Error("GenericDeviceDTM2::Write: the request could not be read");
                 return (int)StatusCode.Bad;
             }
-            ItemResultCollection written;
-            DiagnosticInfoCollection diagnostics;
-            StatusCode status = _DtmBase.Write(operationContext, items, out written, out diagnostics);
-            results = Serializer<ItemResultCollection>.Serialize(written);
-            diagInfo = Serializer<DiagnosticInfoCollection>.Serialize(diagnostics);
-            return (int)status;
+            WriteResponse response = null;
+            _DtmBase.WriteAsync(operationContext, items, writeResponse => response = writeResponse).AsyncWaitHandle.WaitOne();
+            response = response ?? new WriteResponse(StatusCode.Bad, DeviceDTMBase.BadResults(items), Cancelled());
+            results = Serializer<ItemResultCollection>.Serialize(response.ResultCollection);
+            diagInfo = Serializer<DiagnosticInfoCollection>.Serialize(response.DiagnosticInfoColleciton);
+            return (int)response.Status;
         }
 
-        /// <summary>Drops the business object's queued reads of the session; writes are never queued here.</summary>
+        /// <summary>Drops the UIs' requests of the session that wait in the business object's queue (only its reads when ignoreWriteRequests).</summary>
         public void CancelRequests(string sessionID, bool ignoreWriteRequests = true)
         {
-            _DtmBase.CancelRequests(sessionID);
+            _DtmBase.CancelRequests(sessionID, ignoreWriteRequests);
+        }
+
+        private static DiagnosticInfoCollection Cancelled()
+        {
+            return new DiagnosticInfoCollection { new DiagnosticInfo { Message = "the request was cancelled" } };
         }
 
         /// <summary>Drops the device values cached while online (offline there is no cache).</summary>

@@ -9,7 +9,8 @@ namespace SOLRELIO.DTM
 
     /// <summary>
     /// An item of the printed report, named in the package's print section. The plain item prints
-    /// the value of the variable of its name from the offline dataset; business-logic classes
+    /// the value of the variable of its name from the offline dataset (the text of its enumeration's
+    /// item for a variable with an enumeration); business-logic classes
     /// derive from it and read, compute and set their value and unit themselves, then call back.
     /// </summary>
     public class PrintItem
@@ -53,7 +54,10 @@ namespace SOLRELIO.DTM
             {
                 ItemValueResult result = readResponse.ResultCollection == null ? null : readResponse.ResultCollection[_Name];
                 if (result != null && result.Value != null)
-                    SetValue(result.Value.ToString());
+                {
+                    string label = _Dtm.FDADeviceConfiguration.GetEnumLabel(_Name, result.Value.ToString());
+                    SetValue(label == null ? result.Value.ToString() : _Dtm.ResourceProvider.GetString(label));
+                }
                 _Status = result == null ? StatusCode.Bad : result.StatusCode;
                 callback(_Status);
             });

@@ -22,9 +22,9 @@ namespace SOLRELIO
     /// <summary>
     /// The device of a UI. It is built from a device definition of the package's registry and takes
     /// the package, type loader and logger from the UI's container. Its asynchronous reads and writes
-    /// wait in one queue, highest priority first, and run one at a time on a worker thread through
-    /// the synchronous Read and Write that a subclass supplies (the UI device passes them on to the
-    /// DTM business object).
+    /// run each on a thread of its own through the synchronous Read and Write that a subclass
+    /// supplies, and wait where that subclass queues them (the UI device passes them on to the DTM
+    /// business object, whose queue runs them one at a time and cancels them by session).
     /// </summary>
     public abstract class ClientDevice : IClientDevice
     {
@@ -50,7 +50,6 @@ namespace SOLRELIO
         private readonly Dictionary<string, IVariable> _Variables = new Dictionary<string, IVariable>();
         private readonly Dictionary<string, IValidator> _Validators = new Dictionary<string, IValidator>();
         private readonly Dictionary<string, IFormatter> _Formatters = new Dictionary<string, IFormatter>();
-        private readonly RequestQueue _Requests;
 
         public ClientDevice(DeviceDefinition deviceDefinition, IDPIContainer dpiContainer)
         {
@@ -60,7 +59,6 @@ namespace SOLRELIO
             _Package = dpiContainer.Resolve<IDPIPackage>();
             _TypeLoader = dpiContainer.Resolve<ITypeLoader>();
             _ResourceProvider = new ResourceProvider(_Package, deviceDefinition.LanguageFolder, _Log);
-            _Requests = new RequestQueue(_Log);
         }
 
         #region Properties
@@ -173,42 +171,60 @@ namespace SOLRELIO
 
         #region Data access
 
-        /// <summary>Reads from the device or its cache; called on the worker thread.</summary>
+        /// <summary>Reads from the device or its cache; called on the request's thread.</summary>
         protected abstract StatusCode Read(OperationContext context, ItemCollection itemsToRead, out ItemValueResultCollection values, out DiagnosticInfoCollection diagnosticInfoCollection);
 
-        /// <summary>Writes to the device or its dataset; called on the worker thread.</summary>
+        /// <summary>Writes to the device or its dataset; called on the request's thread.</summary>
         protected abstract StatusCode Write(OperationContext context, ItemValueCollection itemsToWrite, out ItemResultCollection resultCollection, out DiagnosticInfoCollection diagnosticInfoCollection);
 
         public abstract bool ExpireCache();
 
         public abstract bool ExpireCacheParameters(List<string> parameters);
 
-        /// <summary>Queues a read; the callback gets its response on the worker thread.</summary>
+        /// <summary>
+        /// Starts a read; the callback gets its response on the request's thread. A request without
+        /// a mode takes the device's OperationMode.
+        /// </summary>
         public IAsyncResult ReadAsync(OperationContext context, ItemCollection itemsToRead, DeviceReadCallback callback)
         {
-            return _Requests.EnqueueRead(context, itemsToRead, Read, callback);
+            return Start(RequestQueue.ReadRequest(WithMode(context), itemsToRead, Read, callback));
         }
 
-        /// <summary>Queues a write; the callback gets its response on the worker thread.</summary>
+        /// <summary>Starts a write, as ReadAsync.</summary>
         public IAsyncResult WriteAsync(OperationContext context, ItemValueCollection itemsToWrite, DeviceWriteCallback callback)
         {
-            return _Requests.Enqueue(context, true, () =>
-            {
-                ItemResultCollection results;
-                DiagnosticInfoCollection diagnostics;
-                StatusCode status = Write(context, itemsToWrite, out results, out diagnostics);
-                if (callback != null)
-                    callback(new WriteResponse(status, results, diagnostics));
-            });
+            return Start(RequestQueue.WriteRequest(WithMode(context), itemsToWrite, Write, callback));
         }
 
         /// <summary>
-        /// Drops the queued requests of the session (only its reads when ignoreWriteRequests); they
-        /// complete without a callback. A request already running finishes.
+        /// Drops the waiting requests of the session (only its reads when ignoreWriteRequests) where
+        /// the subclass queues them. A request already running finishes.
         /// </summary>
-        public virtual void CancelRequests(string sessionID, bool ignoreWriteRequests = true)
+        public abstract void CancelRequests(string sessionID, bool ignoreWriteRequests = true);
+
+        private OperationContext WithMode(OperationContext context)
         {
-            _Requests.Cancel(sessionID, ignoreWriteRequests);
+            return context == null || context.OperationMode != OperationMode.Unknown ? context
+                : new OperationContext { Priority = context.Priority, OperationMode = OperationMode, SessionID = context.SessionID };
+        }
+
+        /// <summary>Runs the request on a thread of its own, as it may wait long in the queue it is handed to.</summary>
+        private IAsyncResult Start(Action request)
+        {
+            DeviceReadWriteAsyncResult result = new DeviceReadWriteAsyncResult();
+            new Thread(() =>
+            {
+                try
+                {
+                    request();
+                }
+                catch (Exception ex)
+                {
+                    _Log.Exception("ClientDevice: a request failed", ex);
+                }
+                result.IsCompleted = true;
+            }) { IsBackground = true }.Start();
+            return result;
         }
 
         #endregion
@@ -451,7 +467,7 @@ namespace SOLRELIO
             GC.SuppressFinalize(this);
         }
 
-        /// <summary>Stops the change manager and the subscriptions and drops the queued requests.</summary>
+        /// <summary>Stops the change manager and the subscriptions.</summary>
         protected virtual void Dispose(bool disposable)
         {
             if (!disposable)
@@ -460,7 +476,6 @@ namespace SOLRELIO
                 _ConfigChangeManager.Dispose();
             lock (_Subscriptions)
                 _Subscriptions.Dispose();
-            _Requests.Clear();
         }
 
         #endregion

@@ -5,14 +5,12 @@ using System.Reflection;
 using System.Threading;
 using DTMWPG.Stubs;
 using DTMWPGBL;
-using SOLRELIO;
+using DTMWPGRev1;
 using SOLRELIO.Client;
 using SOLRELIO.Common;
 using SOLRELIO.Core;
 using SOLRELIO.Data;
 using SOLRELIO.Device;
-using SOLRELIO.HART;
-using SOLRELIO.UI;
 using SOLRELIO.Util;
 using SOLRELIO.Validators;
 using Xunit;
@@ -20,9 +18,10 @@ using Xunit;
 namespace DTMWPG.Tests
 {
     /// <summary>
-    /// The business logic of 002 as a client device of the package 004_DTMWPGRev1/DTMWPGPackage creates it:
-    /// formatters and validators that the variables name, features that the UI configuration names,
-    /// reading and writing the device stand-in (values of the package's HartDevice.xml).
+    /// The business logic of 002 on the UI device of the package 004_DTMWPGRev1/DTMWPGPackage, built as the UI
+    /// control builds it and online on the frame's business object over the device stand-in (values of the
+    /// package's HartDevice.xml): formatters and validators that the variables name, features that the UI
+    /// configuration names.
     /// </summary>
     public class BusinessLogicTests
     {
@@ -34,23 +33,24 @@ namespace DTMWPG.Tests
             Assembly.Load("DTMWPGBL");
         }
 
-        private static SOLRELIOContainer CreateContainer()
+        internal static SOLRELIOContainer CreateContainer()
         {
             return UIDeviceTests.CreateContainer(new SOLRELIOPackage(new AssemblyPackageInformation("DTMWPGPackage", "1.0.2", "", AppDomain.CurrentDomain.BaseDirectory), new NullLogger()), "DTMWPG");
         }
 
-        private static StandInDevice CreateDevice(SOLRELIOContainer container)
+        internal static DTMWPGUIDevice CreateDevice(SOLRELIOContainer container, FdtFrame frame = null)
         {
-            container.RegisterTypeWithLifetimeManager(typeof(IClientDevice), typeof(StandInDevice));
-            StandInDevice device = (StandInDevice)container.Resolve<IClientDevice>();
+            frame = frame ?? DtmTests.StartDtm();
+            Assert.True(frame.GoOnline());
+            DTMWPGUIDevice device = DtmTests.CreateUIDevice<DTMWPGUIDevice>(container, frame, OperationMode.Online);
             Assert.True(device.Initialize());
             return device;
         }
 
-        /// <summary>Waits until the requests queued so far, and those their callbacks queued, have run.</summary>
-        private static void Settle(IClientDevice device)
+        /// <summary>Whether the condition comes true within 5 s, while the device's requests run.</summary>
+        internal static bool Eventually(Func<bool> condition)
         {
-            Assert.True(device.ReadAsync(new OperationContext { Priority = Priorities.Background }, new ItemCollection { new Item("module_range") }, null).AsyncWaitHandle.WaitOne(5000));
+            return SpinWait.SpinUntil(condition, 5000);
         }
 
         private static void Write(IClientDevice device, string name, object value)
@@ -65,14 +65,11 @@ namespace DTMWPG.Tests
         {
             using (SOLRELIOContainer container = CreateContainer())
             {
-                StandInDevice device = CreateDevice(container);
+                DTMWPGUIDevice device = CreateDevice(container);
                 string formatter = device.GetVariableDefinition("pressure_value").Formatter;
 
                 // the first use creates the formatter, which reads module_range 3 and pressure_units 6
-                device.GetFormattedText(formatter, 1f, null);
-                Settle(device);
-
-                Assert.Equal("123.5", device.GetFormattedText(formatter, 123.456f, null));
+                Assert.True(Eventually(() => device.GetFormattedText(formatter, 123.456f, null) == "123.5"));
             }
         }
 
@@ -81,7 +78,7 @@ namespace DTMWPG.Tests
         {
             using (SOLRELIOContainer container = CreateContainer())
             {
-                StandInDevice device = CreateDevice(container);
+                DTMWPGUIDevice device = CreateDevice(container);
                 ValidatorDefinition definition = device.GetVariableDefinition("update_rate").Children.OfType<ValidatorDefinition>().Single();
 
                 IValidator validator = device.GetValidator(definition.Type);
@@ -94,11 +91,11 @@ namespace DTMWPG.Tests
         }
 
         [Fact]
-        public void FeaturesFollowTheDeviceAndPowerModeIsReadAgainOnceExpired()
+        public void FeaturesReadTheDeviceThroughTheUIDevicesModeAndAgainOnceExpired()
         {
             using (SOLRELIOContainer container = CreateContainer())
             {
-                StandInDevice device = CreateDevice(container);
+                DTMWPGUIDevice device = CreateDevice(container);
                 ManualResetEvent allRead = new ManualResetEvent(false);
                 device.FeatureManager.AllFeaturesReadComplete += () => allRead.Set();
 
@@ -108,12 +105,12 @@ namespace DTMWPG.Tests
                 Assert.False(device.IsFeatureSetMatch("IsPowerModeHigh"));
                 Assert.True(device.IsFeatureSetMatch("IsPrimaryScaleVisible && !IsSecondaryScaleVisible && !IsTertiaryScaleVisible"));
 
+                // the features read without a mode: online, that is the device's value, not the dataset's
                 Write(device, "power_mode", 1u);
+                Write(device, "dial_secondary_scale_variable", 2u);
                 device.FeatureManager.Expire();
-                device.RefreshFeatures(new List<string> { "IsPowerModeHigh" });
-                Settle(device);
-                Assert.True(device.FeatureManager.GetFeature("IsPowerModeHigh").IsInitialized);
-                Assert.True(device.IsFeatureSetMatch("IsPowerModeHigh"));
+                device.RefreshFeatures(new List<string> { "IsPowerModeHigh && IsSecondaryScaleVisible" });
+                Assert.True(Eventually(() => device.IsFeatureSetMatch("IsPowerModeHigh && IsSecondaryScaleVisible")));
             }
         }
 
@@ -122,14 +119,13 @@ namespace DTMWPG.Tests
         {
             using (SOLRELIOContainer container = CreateContainer())
             {
-                StandInDevice device = CreateDevice(container);
+                DTMWPGUIDevice device = CreateDevice(container);
 
                 // a custom scale ending at 5.5 shows four decimals
                 Write(device, "custom_point_1_y", 5.5f);
                 CustomScaleDisplayPrecision.StringFormat = string.Empty;
                 device.GetFormattedText("DTMWPGBL.CustomScaleDisplayPrecision", 1f, null);
-                Settle(device);
-                Assert.Equal("{0:0.0000}", CustomScaleDisplayPrecision.StringFormat);
+                Assert.True(Eventually(() => CustomScaleDisplayPrecision.StringFormat == "{0:0.0000}"));
 
                 // a thousands separator or an exponent parses as a float but is no input the mask allows
                 ValidatorDefinition definition = device.GetVariableDefinition("custom_point_1_y").Children.OfType<ValidatorDefinition>().Single();
@@ -142,35 +138,5 @@ namespace DTMWPG.Tests
             }
 
         }
-    }
-
-    /// <summary>A client device of the package whose reads and writes go to the HART data source over the device stand-in.</summary>
-    public class StandInDevice : ClientDevice
-    {
-        private readonly HartDataSource _DataSource;
-
-        public StandInDevice(DeviceDefinition deviceDefinition, IDPIContainer dpiContainer)
-            : base(deviceDefinition, dpiContainer)
-        {
-            HartConfiguration configuration = new HartConfiguration();
-            configuration.Load(_Package.GetFileStream(deviceDefinition.DeviceConfiguration));
-            _DataSource = new HartDataSource(configuration, new HartDevice(configuration, _Package.GetFileAbsoultePath("HartDevice.xml")), _TypeLoader, _Log);
-        }
-
-        protected override StatusCode Read(OperationContext context, ItemCollection itemsToRead, out ItemValueResultCollection values, out DiagnosticInfoCollection diagnosticInfoCollection)
-        {
-            return _DataSource.Read(context, itemsToRead, out values, out diagnosticInfoCollection);
-        }
-
-        protected override StatusCode Write(OperationContext context, ItemValueCollection itemsToWrite, out ItemResultCollection resultCollection, out DiagnosticInfoCollection diagnosticInfoCollection)
-        {
-            return _DataSource.Write(context, itemsToWrite, out resultCollection, out diagnosticInfoCollection);
-        }
-
-        public override bool ExpireCache() { return true; }
-        public override bool ExpireCacheParameters(List<string> parameters) { return true; }
-        public override bool IsObserver() { return false; }
-        public override void LogAuditTrailVaraibleEvents(List<VariableAuditTrailData> auditTrailCollection) { }
-        public override MessageBoxResult ShowUserDialog(string msgContent, string title, MessageButtons msgBoxBtn, MessageType msgType, MessageDefault defaultBtn, bool localizedString = false) { return MessageBoxResult.OK; }
     }
 }

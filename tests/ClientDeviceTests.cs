@@ -31,36 +31,6 @@ namespace DTMWPG.Tests
             return device;
         }
 
-        private static OperationContext Context(Priorities priority, string sessionID)
-        {
-            return new OperationContext { Priority = priority, SessionID = sessionID };
-        }
-
-        [Fact]
-        public void QueuedRequestsRunHighestPriorityFirstAndCancelDropsOnlyTheSessionsReads()
-        {
-            using (SOLRELIOContainer container = UIDeviceTests.CreateContainer())
-            {
-                TestDevice device = CreateDevice(container);
-                device.Gate.Reset();
-                device.ReadAsync(Context(Priorities.Normal, "A"), new ItemCollection { new Item("running") }, null);
-                Assert.True(device.Entered.WaitOne(5000));
-
-                bool cancelledCalledBack = false;
-                IAsyncResult low = device.ReadAsync(Context(Priorities.Low, "A"), new ItemCollection { new Item("lowA") }, r => cancelledCalledBack = true);
-                device.ReadAsync(Context(Priorities.High, "B"), new ItemCollection { new Item("highB") }, null);
-                IAsyncResult write = device.WriteAsync(Context(Priorities.Normal, "A"), new ItemValueCollection { new ItemValue("writeA", 1) }, null);
-                IAsyncResult normal = device.ReadAsync(Context(Priorities.Normal, "A"), new ItemCollection { new Item("normalA") }, r => cancelledCalledBack = true);
-                device.CancelRequests("A");
-                Assert.True(low.IsCompleted && normal.IsCompleted);
-
-                device.Gate.Set();
-                Assert.True(write.AsyncWaitHandle.WaitOne(5000));
-                Assert.Equal(new List<string> { "running", "highB", "writeA" }, device.Done);
-                Assert.False(cancelledCalledBack);
-            }
-        }
-
         [Fact]
         public void SubscriptionReadsAtItsIntervalUntilRemovedAndOnlyOnceWhenUpdateOnce()
         {
@@ -162,13 +132,10 @@ namespace DTMWPG.Tests
         }
     }
 
-    /// <summary>A client device over a table of values; a gate holds its reads to let requests queue up.</summary>
+    /// <summary>A client device over a table of values.</summary>
     public class TestDevice : ClientDevice
     {
         public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
-        public readonly List<string> Done = new List<string>();
-        public readonly ManualResetEvent Entered = new ManualResetEvent(false);
-        public readonly ManualResetEvent Gate = new ManualResetEvent(true);
         public int ExpireCalls;
 
         public TestDevice(DeviceDefinition deviceDefinition, IDPIContainer dpiContainer)
@@ -183,10 +150,6 @@ namespace DTMWPG.Tests
 
         protected override StatusCode Read(OperationContext context, ItemCollection itemsToRead, out ItemValueResultCollection values, out DiagnosticInfoCollection diagnosticInfoCollection)
         {
-            Entered.Set();
-            Gate.WaitOne();
-            lock (Done)
-                Done.Add(itemsToRead[0].Name);
             values = new ItemValueResultCollection();
             foreach (Item item in itemsToRead)
                 values.Add(new ItemValueResult(item.Name, Values.ContainsKey(item.Name) ? Values[item.Name] : null, StatusCode.Good));
@@ -196,13 +159,12 @@ namespace DTMWPG.Tests
 
         protected override StatusCode Write(OperationContext context, ItemValueCollection itemsToWrite, out ItemResultCollection resultCollection, out DiagnosticInfoCollection diagnosticInfoCollection)
         {
-            lock (Done)
-                Done.Add(itemsToWrite[0].Name);
             resultCollection = new ItemResultCollection();
             diagnosticInfoCollection = new DiagnosticInfoCollection();
             return StatusCode.Good;
         }
 
+        public override void CancelRequests(string sessionID, bool ignoreWriteRequests = true) { }
         public override bool ExpireCache() { Interlocked.Increment(ref ExpireCalls); return true; }
         public override bool ExpireCacheParameters(List<string> parameters) { return true; }
         public override bool IsObserver() { return false; }

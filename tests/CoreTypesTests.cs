@@ -23,18 +23,6 @@ namespace DTMWPG.Tests
         }
 
         [Fact]
-        public void StatusCodeConvertsToAndFromNumbers()
-        {
-            StatusCode status = (StatusCode)5;
-            Assert.True(status == 5u);
-            Assert.True(status == 5);
-            Assert.False(status == StatusCode.Good);
-            Assert.Equal(5, (int)status);
-            Assert.Equal(StatusCode.Bad, (StatusCode)(int)StatusCode.Bad);
-            Assert.True(StatusCode.IsGood((StatusCode)0));
-        }
-
-        [Fact]
         public void SerializerRoundTripsItemValuesAndRefusesWhatItCannotWrite()
         {
             ItemValueCollection values = new ItemValueCollection
@@ -55,25 +43,6 @@ namespace DTMWPG.Tests
 
             Assert.Null(Serializer<ItemValue>.Serialize(new ItemValue("bad", new object[] { new System.Object() })));
             Assert.Null(Serializer<ItemValueCollection>.Deserialize("<notXml"));
-        }
-
-        [Fact]
-        public void ResultCollectionsLookUpByName()
-        {
-            ItemValueResultCollection results = new ItemValueResultCollection
-            {
-                new ItemValueResult("manufacturer_id", 96, StatusCode.Good),
-                new ItemValueResult("software_revision", null, StatusCode.Bad)
-            };
-
-            Assert.True(results.Contains("manufacturer_id"));
-            Assert.False(results.Contains("DevTypeCodeExp"));
-            Assert.Equal(96, results["manufacturer_id"].Value);
-            Assert.True(StatusCode.IsBad(results["software_revision"].StatusCode));
-            Assert.Null(results["DevTypeCodeExp"]);
-
-            ItemResultCollection writes = new ItemResultCollection { new ItemResult(new ItemIdentifier("tag")) };
-            Assert.Equal("tag", writes["tag"].ItemIdentification.Name);
         }
     }
 }

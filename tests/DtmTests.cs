@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 using DTMWPG.Stubs;
 using DTMWPGRev1;
@@ -12,6 +13,7 @@ using SOLRELIO.Data;
 using SOLRELIO.Device;
 using SOLRELIO.DTM;
 using SOLRELIO.HART;
+using SOLRELIO.Network;
 using Xunit;
 
 namespace DTMWPG.Tests
@@ -65,7 +67,7 @@ namespace DTMWPG.Tests
         }
 
         /// <summary>A UI device of the test package (as UIDeviceTests build it) on the frame's business object.</summary>
-        private static T CreateUIDevice<T>(SOLRELIOContainer container, FdtFrame frame, OperationMode mode) where T : DTMWPGUIDevice
+        internal static T CreateUIDevice<T>(SOLRELIOContainer container, FdtFrame frame, OperationMode mode) where T : DTMWPGUIDevice
         {
             container.RegisterTypeWithLifetimeManager(typeof(IClientDevice), typeof(T));
             T device = (T)container.Resolve<IClientDevice>();
@@ -172,6 +174,56 @@ namespace DTMWPG.Tests
         }
 
         [Fact]
+        public void UIRequestsWaitInTheBusinessObjectsQueueWhereCancelDropsTheSessionsReads()
+        {
+            FdtFrame frame = StartDtm();
+            HeldChannel channel = new HeldChannel(frame.Device);
+            Assert.True(((Jigfdt.Fdt100.IDtm)frame.Dtm).SetCommunication(new FrameCommunication(channel)));
+            Assert.True(frame.GoOnline());
+            using (SOLRELIOContainer container = UIDeviceTests.CreateContainer())
+            {
+                DTMWPGUIDevice device = CreateUIDevice<DTMWPGUIDevice>(container, frame, OperationMode.Online);
+                Func<string, Priorities, OperationContext> context = (session, priority) => new OperationContext { SessionID = session, Priority = priority, OperationMode = OperationMode.Online };
+                channel.Open.Reset();
+                channel.Commands.Clear();
+                List<IAsyncResult> requests = new List<IAsyncResult> { device.ReadAsync(context("S0", Priorities.Normal), new ItemCollection { new Item("pressure_units") }, null) };
+                Assert.True(channel.Entered.WaitOne(5000));
+
+                List<ReadResponse> dropped = new List<ReadResponse>();
+                for (int i = 0; i < 5; i++)
+                    requests.Add(device.ReadAsync(context("S1", Priorities.Normal), new ItemCollection { new Item("Long_Tag") }, response => { lock (dropped) dropped.Add(response); }));
+                requests.Add(device.WriteAsync(context("S1", Priorities.Normal), new ItemValueCollection { new ItemValue("Long_Tag", "KEPT") }, null));
+                requests.Add(device.ReadAsync(context("S2", Priorities.High), new ItemCollection { new Item("module_range") }, null));
+                // each request reaches the business object on a thread of its own
+                Thread.Sleep(1000);
+                device.CancelRequests("S1");
+                channel.Open.Set();
+
+                Assert.True(requests.All(request => request.AsyncWaitHandle.WaitOne(5000)));
+                // read_units, read_device_info (High first), write_long_tag; no read_long_tag
+                Assert.Equal(new[] { 130, 132, 129 }, channel.Commands);
+                Assert.Equal(5, dropped.Count(response => StatusCode.IsBad(response.Status) && StatusCode.IsBad(response.ResultCollection["Long_Tag"].StatusCode)));
+            }
+        }
+
+        [Fact]
+        public void OnlineWriteOfAValueItsFieldCannotHoldIsBadAndSendsNothing()
+        {
+            FdtFrame frame = StartDtm();
+            Assert.True(frame.GoOnline());
+
+            Assert.True(StatusCode.IsBad(frame.Write(OperationMode.Online, "pressure_units", "bar")));
+            Assert.True(StatusCode.IsBad(frame.Write(OperationMode.Online, "pressure_units", "999")));
+            Assert.True(StatusCode.IsBad(frame.Write(OperationMode.Online, "dial_primary_scale_urv", "1e40")));
+            Assert.True(StatusCode.IsBad(frame.Write(OperationMode.Online, "Long_Tag", new string('T', 33))));
+
+            Assert.Equal(6u, DeviceValue(frame, "pressure_units"));
+            Assert.Equal(100f, DeviceValue(frame, "dial_primary_scale_urv"));
+            Assert.Equal("PRESSURE GAUGE 1", DeviceValue(frame, "Long_Tag"));
+            Assert.True(StatusCode.IsGood(frame.Write(OperationMode.Online, "pressure_units", "7")));
+        }
+
+        [Fact]
         public void AuditTrailOfAUIWriteReachesTheFrameAsOneDocument()
         {
             FdtFrame frame = StartDtm();
@@ -225,14 +277,17 @@ namespace DTMWPG.Tests
         }
 
         [Fact]
-        public void ReportPrintsThePlainItemFromTheDataset()
+        public void ReportPrintsThePlainItemFromTheDatasetAndAnEnumeratedOneAsItsText()
         {
             FdtFrame frame = StartDtm();
             Assert.True(StatusCode.IsGood(frame.Write(OperationMode.Offline, "Long_Tag", "PRINTED TAG")));
+            Assert.True(StatusCode.IsGood(frame.Write(OperationMode.Offline, "pressure_units", "7")));
 
-            XElement item = XDocument.Parse(frame.Print()).Descendants("PrintItem").Single(line => (string)line.Attribute("name") == "Long_Tag");
+            XDocument report = XDocument.Parse(frame.Print());
+            Func<string, XElement> line = name => report.Descendants("PrintItem").Single(item => (string)item.Attribute("name") == name);
 
-            Assert.Equal(new[] { "Long tag", "PRINTED TAG", "Good" }, new[] { "label", "value", "status" }.Select(name => (string)item.Attribute(name)));
+            Assert.Equal(new[] { "Long tag", "PRINTED TAG", "Good" }, new[] { "label", "value", "status" }.Select(name => (string)line("Long_Tag").Attribute(name)));
+            Assert.Equal("bar", (string)line("pressure_units").Attribute("value"));
         }
 
         [Fact]
@@ -255,6 +310,29 @@ namespace DTMWPG.Tests
             Assert.True(StatusCode.IsBad(frame.Write(OperationMode.Offline, "pressure_units", "bar")));
             ItemValueResultCollection values;
             Assert.True(StatusCode.IsBad(frame.Read(OperationMode.Offline, out values, "pressure_units")));
+        }
+    }
+
+    /// <summary>The frame's channel to the device, held while Open is reset; it lists the commands that passed.</summary>
+    public class HeldChannel : IHartChannel
+    {
+        public readonly ManualResetEvent Open = new ManualResetEvent(true);
+        public readonly ManualResetEvent Entered = new ManualResetEvent(false);
+        public readonly List<int> Commands = new List<int>();
+        private readonly IHartChannel _Device;
+
+        public HeldChannel(IHartChannel device)
+        {
+            _Device = device;
+        }
+
+        public byte[] SendCommand(int command, byte[] request)
+        {
+            Entered.Set();
+            Open.WaitOne();
+            lock (Commands)
+                Commands.Add(command);
+            return _Device.SendCommand(command, request);
         }
     }
 

@@ -103,7 +103,17 @@ namespace SOLRELIO.HART
                 ItemResultCollection groupResults = null;
                 DiagnosticInfoCollection groupDiagnostics = null;
                 HartCommand command = CreateCommand(group.Key);
-                StatusCode groupStatus = command == null ? StatusCode.Bad : command.Write(context, values, out groupResults, out groupDiagnostics);
+                StatusCode groupStatus;
+                try
+                {
+                    groupStatus = command == null ? StatusCode.Bad : command.Write(context, values, out groupResults, out groupDiagnostics);
+                }
+                catch (Exception ex) when (ex is FormatException || ex is OverflowException || ex is InvalidCastException)
+                {
+                    // a value that does not convert to its field: the command is not sent
+                    _Log.Exception(string.Format("HartDataSource::Write: {0} is not sent", group.Key), ex);
+                    groupStatus = StatusCode.Bad;
+                }
                 status = Worse(status, groupStatus);
                 diagnosticInfo.AddRange(groupDiagnostics ?? new DiagnosticInfoCollection());
                 foreach (ItemValue value in values)

@@ -8,8 +8,10 @@ namespace SOLRELIO.HART
 {
     /// <summary>
     /// Converts parameter values to and from HART command data bytes: integers and floats big
-    /// endian, bit flags under a mask, 6-bit packed ASCII padded with spaces, and ISO Latin-1
-    /// strings padded with NUL.
+    /// endian, bit flags under a mask, 6-bit packed ASCII padded with spaces, ISO Latin-1 strings
+    /// padded with NUL, and dates (day, month, year - 1900; read as text yyyy-MM-dd, written from
+    /// a date text of the current culture). A value that does not convert to its field's data type
+    /// and size throws a FormatException, OverflowException or InvalidCastException.
     /// </summary>
     public static class HartEncoding
     {
@@ -65,10 +67,16 @@ namespace SOLRELIO.HART
             {
                 case "Unsigned":
                 case "Enum":
-                    WriteUnsigned(data, offset, definition.Size, Convert.ToUInt64(value, CultureInfo.InvariantCulture));
+                    ulong number = Convert.ToUInt64(value, CultureInfo.InvariantCulture);
+                    if (definition.Size < 8 && number >> (8 * definition.Size) != 0)
+                        throw new OverflowException(string.Format("HartEncoding: {0} does not fit the {1} bytes of {2}", number, definition.Size, definition.Name));
+                    WriteUnsigned(data, offset, definition.Size, number);
                     break;
                 case "Float":
-                    WriteUnsigned(data, offset, 4, BitConverter.ToUInt32(BitConverter.GetBytes(Convert.ToSingle(value, CultureInfo.InvariantCulture)), 0));
+                    float real = Convert.ToSingle(value, CultureInfo.InvariantCulture);
+                    if (float.IsInfinity(real))
+                        throw new OverflowException(string.Format("HartEncoding: {0} is no float for {1}", value, definition.Name));
+                    WriteUnsigned(data, offset, 4, BitConverter.ToUInt32(BitConverter.GetBytes(real), 0));
                     break;
                 case "Bit":
                     if (Convert.ToBoolean(value, CultureInfo.InvariantCulture))
@@ -76,6 +84,8 @@ namespace SOLRELIO.HART
                     break;
                 case "PackedASCII":
                     string text = Convert.ToString(value, CultureInfo.InvariantCulture).ToUpperInvariant();
+                    if (text.Length > definition.Size * 8 / 6 || text.Any(character => character < 0x20 || character > 0x5F))
+                        throw new FormatException(string.Format("HartEncoding: {0} is no packed ASCII of {1} characters for {2}", text, definition.Size * 8 / 6, definition.Name));
                     for (int bit = 0; bit < definition.Size * 8; bit++)
                     {
                         int character = bit / 6 < text.Length ? text[bit / 6] : ' ';
@@ -84,8 +94,19 @@ namespace SOLRELIO.HART
                     }
                     break;
                 case "Latin1":
-                    byte[] bytes = _Latin1.GetBytes(Convert.ToString(value, CultureInfo.InvariantCulture));
-                    Array.Copy(bytes, 0, data, offset, Math.Min(bytes.Length, definition.Size));
+                    string latin1 = Convert.ToString(value, CultureInfo.InvariantCulture);
+                    byte[] bytes = _Latin1.GetBytes(latin1);
+                    if (bytes.Length > definition.Size || _Latin1.GetString(bytes) != latin1)
+                        throw new FormatException(string.Format("HartEncoding: {0} is no Latin-1 text of {1} bytes for {2}", latin1, definition.Size, definition.Name));
+                    Array.Copy(bytes, 0, data, offset, bytes.Length);
+                    break;
+                case "Date":
+                    DateTime date = DateTime.Parse(Convert.ToString(value, CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
+                    if (date.Year < 1900 || date.Year > 2155)
+                        throw new OverflowException(string.Format("HartEncoding: {0} is no HART date for {1}", value, definition.Name));
+                    data[offset] = (byte)date.Day;
+                    data[offset + 1] = (byte)date.Month;
+                    data[offset + 2] = (byte)(date.Year - 1900);
                     break;
                 default:
                     throw new NotSupportedException(string.Format("HartEncoding: data type {0} of {1}", definition.DataType, definition.Name));
@@ -115,6 +136,8 @@ namespace SOLRELIO.HART
                     return text.ToString().TrimEnd(' ');
                 case "Latin1":
                     return _Latin1.GetString(data, offset, definition.Size).TrimEnd('\0');
+                case "Date":
+                    return string.Format(CultureInfo.InvariantCulture, "{0:0000}-{1:00}-{2:00}", 1900 + data[offset + 2], data[offset + 1], data[offset]);
                 default:
                     throw new NotSupportedException(string.Format("HartEncoding: data type {0} of {1}", definition.DataType, definition.Name));
             }

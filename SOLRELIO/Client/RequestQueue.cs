@@ -13,6 +13,9 @@ namespace SOLRELIO.Client
     /// <summary>A device's synchronous read, which a queued read runs.</summary>
     public delegate StatusCode DeviceRead(OperationContext context, ItemCollection itemsToRead, out ItemValueResultCollection values, out DiagnosticInfoCollection diagnostics);
 
+    /// <summary>A device's synchronous write, which a queued write runs.</summary>
+    public delegate StatusCode DeviceWrite(OperationContext context, ItemValueCollection itemsToWrite, out ItemResultCollection results, out DiagnosticInfoCollection diagnostics);
+
     /// <summary>
     /// The asynchronous requests of a device: they wait in one queue, highest priority first, and
     /// run one at a time on a worker thread.
@@ -55,14 +58,39 @@ namespace SOLRELIO.Client
         /// <summary>Queues a read through the device's synchronous read; the callback gets its response on the worker thread.</summary>
         public IAsyncResult EnqueueRead(OperationContext context, ItemCollection itemsToRead, DeviceRead read, DeviceReadCallback callback)
         {
-            return Enqueue(context, false, () =>
+            return Enqueue(context, false, ReadRequest(context, itemsToRead, read, callback));
+        }
+
+        /// <summary>Queues a write through the device's synchronous write; the callback gets its response on the worker thread.</summary>
+        public IAsyncResult EnqueueWrite(OperationContext context, ItemValueCollection itemsToWrite, DeviceWrite write, DeviceWriteCallback callback)
+        {
+            return Enqueue(context, true, WriteRequest(context, itemsToWrite, write, callback));
+        }
+
+        /// <summary>A read through the device's synchronous read that gives the callback its response.</summary>
+        public static Action ReadRequest(OperationContext context, ItemCollection itemsToRead, DeviceRead read, DeviceReadCallback callback)
+        {
+            return () =>
             {
                 ItemValueResultCollection values;
                 DiagnosticInfoCollection diagnostics;
                 StatusCode status = read(context, itemsToRead, out values, out diagnostics);
                 if (callback != null)
                     callback(new ReadResponse(status, values, diagnostics));
-            });
+            };
+        }
+
+        /// <summary>A write through the device's synchronous write that gives the callback its response.</summary>
+        public static Action WriteRequest(OperationContext context, ItemValueCollection itemsToWrite, DeviceWrite write, DeviceWriteCallback callback)
+        {
+            return () =>
+            {
+                ItemResultCollection results;
+                DiagnosticInfoCollection diagnostics;
+                StatusCode status = write(context, itemsToWrite, out results, out diagnostics);
+                if (callback != null)
+                    callback(new WriteResponse(status, results, diagnostics));
+            };
         }
 
         /// <summary>

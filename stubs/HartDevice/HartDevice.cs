@@ -28,7 +28,7 @@ namespace DTMWPG.Stubs
         /// Creates the device from the package's HART configuration and its data file.
         /// </summary>
         /// <param name="configuration">the package's HART configuration: the commands and their data</param>
-        /// <param name="dataFile">XML file <c>&lt;HartDevice commands="…"&gt;&lt;Value name="…" value="…"/&gt;…</c> (see HartDevice.xml)</param>
+        /// <param name="dataFile">XML file <c>&lt;HartDevice commands="…"&gt;&lt;Value name="…" value="…"/&gt;…</c> (see the package's HartDevice.xml)</param>
         public HartDevice(HartConfiguration configuration, string dataFile)
         {
             _Configuration = configuration;
