@@ -115,6 +115,26 @@ namespace DTMWPG.Tests
         }
 
         [Fact]
+        public void BurstTriggerLevelAndDateOfTheDeviceShowThroughTheFormattersTheirVariablesName()
+        {
+            using (SOLRELIOContainer container = CreateContainer())
+            {
+                DTMWPGUIDevice device = CreateDevice(container);
+                ReadResponse read = null;
+                Assert.True(device.ReadAsync(Online, new ItemCollection { new Item("compat_burst_trig_level_1"), new Item("device_date") }, r => read = r).AsyncWaitHandle.WaitOne(5000));
+                Func<string, string> shown = name =>
+                {
+                    VariableDefinition variable = device.GetVariableDefinition(name);
+                    return device.GetFormattedText(variable.Formatter, read.ResultCollection[name].Value, variable.FormatString);
+                };
+
+                // burst message 2 publishes command 48: its trigger level 12.3456 shows two decimals once the formatter read that
+                Assert.True(Eventually(() => shown("compat_burst_trig_level_1") == "12.35"));
+                Assert.Equal(new DateTime(2024, 3, 15).ToString("d"), shown("device_date"));
+            }
+        }
+
+        [Fact]
         public void FormatRulesTakeFractionalEndPointsAndRejectTextThatIsNoPlainNumber()
         {
             using (SOLRELIOContainer container = CreateContainer())

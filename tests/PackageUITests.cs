@@ -165,7 +165,7 @@ namespace DTMWPG.Tests
                 .Concat(_UI.FindAll<WidgetMediatorDefinition>().Where(mediator => !(mediator is WidgetMediatorsDefinition)).Select(mediator => Tuple.Create(mediator.Type, "WidgetMediatorBase")))
                 .Concat(_UI.FindAll<OperationDefinition>().Select(operation => Tuple.Create(operation.Type, "OperationBase")))
                 .Concat(_UI.FindAll<FeatureDefinition>().Select(feature => Tuple.Create(feature.Type, "FeatureBase")))
-                .Concat(_Device.Variables.Select(variable => Tuple.Create(variable.Formatter, "FormatterBase")))
+                .Concat(_Device.Variables.Where(variable => !_Device.FindAll<FormatterDefinition>().Any(formatter => formatter.Name == variable.Formatter)).Select(variable => Tuple.Create(variable.Formatter, "FormatterBase")))
                 .Concat(_Device.FindAll<FormatterDefinition>().Select(formatter => Tuple.Create(formatter.Type, "FormatterBase")))
                 .Concat(_Device.FindAll<ValidatorDefinition>().Select(validator => Tuple.Create(validator.Type, "Validator")))
                 .Concat(_Device.Commands.Select(command => Tuple.Create(command.Type, "HartCommand")))

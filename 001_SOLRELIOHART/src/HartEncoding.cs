@@ -101,6 +101,9 @@ namespace SOLRELIO.HART
                     Array.Copy(bytes, 0, data, offset, bytes.Length);
                     break;
                 case "Date":
+                    // no value leaves the date's bytes 0, as it does a number's
+                    if (value == null)
+                        break;
                     DateTime date = DateTime.Parse(Convert.ToString(value, CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
                     if (date.Year < 1900 || date.Year > 2155)
                         throw new OverflowException(string.Format("HartEncoding: {0} is no HART date for {1}", value, definition.Name));
