@@ -97,6 +97,12 @@ namespace SOLRELIO.Controls
       remove { _WidgetHotStateChanged -= value; }
     }
 
+    event SelectionChangedEventHandler IWidget.SelectionChanged
+    {
+      add { SelectionChanged += value; }
+      remove { SelectionChanged -= value; }
+    }
+
     public WidgetDefinition WidgetDefinition
     {
       get { return Definition as WidgetDefinition; }

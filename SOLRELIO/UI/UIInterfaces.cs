@@ -59,6 +59,9 @@ namespace SOLRELIO.UI
 
         event WidgetHotStateChangeDelegate WidgetHotStateChanged;
 
+        /// <summary>The selection of the widget changed (a tab widget's tab); WPF's event type, the one WPF member of SOLRELIO.UI.</summary>
+        event System.Windows.Controls.SelectionChangedEventHandler SelectionChanged;
+
         void ActivateWidget();
         void DeactivateWidget();
         void SetEnableState(bool state);
