@@ -121,6 +121,7 @@ namespace SOLRELIO.DTM
         public IDictionary<string, IDeviceDTMActiveXControl> ActiveXControlMap { get { return _ActiveXControlMap; } }
 
         internal ITypeLoader TypeLoader { get { return _TypeLoader; } }
+        internal string ActiveXProgID { get { return _ActiveXProgID; } }
 
         #endregion
 

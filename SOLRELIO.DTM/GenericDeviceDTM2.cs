@@ -18,7 +18,7 @@ namespace SOLRELIO.DTM
     /// GetPackageAssemblyInfo names; the calls are then handed to the device side.
     /// </summary>
     [ComVisible(true)]
-    public abstract class GenericDeviceDTM2 : IDtm, IDtmInformation2, IDtmOnlineDiagnosis, IDtmOnlineParameter, IDtmDocumentation, IDeviceDtm
+    public abstract class GenericDeviceDTM2 : IDtm, IDtmInformation2, IDtmOnlineDiagnosis, IDtmOnlineParameter, IDtmDocumentation, IDtmActiveXInformation, IDeviceDtm
     {
         /// <summary>Function ID of a function call that connects to the device.</summary>
         public const string GoOnlineFunction = "GoOnline";
@@ -169,6 +169,16 @@ namespace SOLRELIO.DTM
         string IDtmDocumentation.GetDocumentation(string functionCall)
         {
             return _DtmBase == null ? string.Empty : new PrintReport(_DtmBase, _Log).Build();
+        }
+
+        #endregion
+
+        #region FDT: user interface
+
+        /// <summary>The ProgID of the DTM's UI class, the one UI for every function call.</summary>
+        string IDtmActiveXInformation.GetActiveXProgId(string functionCall)
+        {
+            return _DtmBase == null ? string.Empty : _DtmBase.ActiveXProgID;
         }
 
         #endregion

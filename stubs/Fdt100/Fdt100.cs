@@ -53,6 +53,13 @@ namespace Jigfdt.Fdt100
         string GetDocumentation(string functionCall);
     }
 
+    /// <summary>The DTM's user interface as the frame learns it from the business object.</summary>
+    public interface IDtmActiveXInformation
+    {
+        /// <summary>The ProgID of the user interface the frame creates for the function call (XML with the attribute applicationId).</summary>
+        string GetActiveXProgId(string functionCall);
+    }
+
     /// <summary>A DTM user interface that the frame embeds.</summary>
     public interface IDtmActiveXControl
     {
