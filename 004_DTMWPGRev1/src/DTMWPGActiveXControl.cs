@@ -21,7 +21,7 @@ namespace DTMWPGRev1
     [Guid("8845718B-B85F-4ABF-92CB-F5B4DF7F40E8")]
     [ComVisible(true)]
     [ProgId("DTMWPGRev1.UI.V1")]
-    public class DTMWPGActiveXControl : ActivexBase, IDTMWPGActiveXControl, IDeviceDTMActiveXControl
+    public class DTMWPGActiveXControl : ActivexBase, IDTMWPGActiveXControl, IDeviceDTMActiveXControl, IDtmActiveXControl
     {
         #region Member Variables
 
