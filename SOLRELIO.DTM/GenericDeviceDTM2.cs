@@ -211,7 +211,7 @@ namespace SOLRELIO.DTM
         /// ChangeCounterMap, MethodProgress, SchemaPath, ResourceFileName (the path of the resource
         /// named by extendedData), ParameterLabel (the text of the resource key extendedData) and
         /// ActiveXViewDefinition (for the function call XML extendedData: ApplicationID and Menu are its
-        /// attribute applicationId, Mode is Online while the DTM is online, else Offline).
+        /// attribute applicationId, Mode is Online for fdtOnlineParameterize, else Offline).
         /// Empty for an unknown name.
         /// </summary>
         public string GetDTMData(string parameterName, string extendedData = "")
@@ -247,7 +247,7 @@ namespace SOLRELIO.DTM
                     {
                         ApplicationID = call.GetAttribute("applicationId"),
                         Menu = call.GetAttribute("applicationId"),
-                        Mode = _DtmBase.ConnectionStatus == CommunicationStatus.Connected ? OperationMode.Online : OperationMode.Offline
+                        Mode = call.GetAttribute("applicationId") == "fdtOnlineParameterize" ? OperationMode.Online : OperationMode.Offline
                     });
             }
             _Log.Error(string.Format("GenericDeviceDTM2::GetDTMData: no value for {0} ({1})", parameterName, extendedData));

@@ -4,7 +4,11 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using DTMWPG.Stubs;
+using DTMWPGRev1;
 using Jigfdt.Fdt100;
+using SOLRELIO.Common;
+using SOLRELIO.Core;
+using SOLRELIO.Util;
 using Xunit;
 
 namespace DTMWPG.Tests
@@ -28,6 +32,18 @@ namespace DTMWPG.Tests
                 Type control = metadata.LoadFromAssemblyName("DTMWPGRev1").GetTypes().Single(type => type.GetCustomAttributesData()
                     .Any(attribute => attribute.Constructor.DeclaringType.Name == nameof(ProgIdAttribute) && (string)attribute.ConstructorArguments[0].Value == progId));
                 Assert.Contains(typeof(IDtmActiveXControl).FullName, control.GetInterfaces().Select(type => type.FullName));
+            }
+        }
+
+        [Fact]
+        public void TheViewOfTheOfflineParameterisationEditsTheDatasetWhileTheDtmIsOnline()
+        {
+            FdtFrame frame = DtmTests.StartDtm();
+            Assert.True(frame.GoOnline());
+            foreach (Tuple<string, OperationMode> application in new[] { Tuple.Create("fdtOfflineParameterize", OperationMode.Offline), Tuple.Create("fdtOnlineParameterize", OperationMode.Online) })
+            {
+                string view = ((IWPGDeviceDtm)frame.Dtm).GetDTMData("ActiveXViewDefinition", "<FunctionCall applicationId=\"" + application.Item1 + "\" />");
+                Assert.Equal(application.Item2, ((ActiveXViewDefinition)Serializer<ActiveXViewDefinition>.Deserialize(view)).Mode);
             }
         }
     }
