@@ -185,11 +185,16 @@ namespace SOLRELIO.DTM
 
         #region Business object: UIs and DTM data
 
-        /// <summary>A UI opened for the invoke ID; it is told of the business object's events from now on.</summary>
+        /// <summary>
+        /// A UI opened for the invoke ID; it is told of the business object's events from now on, and at once
+        /// that the DTM is online when it is (it missed that event).
+        /// </summary>
         public void RegisterActiveX(string invokeID, IDeviceDTMActiveXControl activeXCtrl)
         {
             lock (_DtmBase.ActiveXControlMap)
                 _DtmBase.ActiveXControlMap[invokeID] = activeXCtrl;
+            if (_DtmBase.DtmState == DTMState.Online)
+                activeXCtrl.NotifyDTMBOEvent("OnlineStateChanged", true.ToString());
         }
 
         /// <summary>The UI of the invoke ID is closing.</summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -8,6 +9,7 @@ using DTMWPGRev1;
 using Jigfdt.Fdt100;
 using SOLRELIO.Common;
 using SOLRELIO.Core;
+using SOLRELIO.DTM;
 using SOLRELIO.Util;
 using Xunit;
 
@@ -44,6 +46,33 @@ namespace DTMWPG.Tests
             {
                 string view = ((IWPGDeviceDtm)frame.Dtm).GetDTMData("ActiveXViewDefinition", "<FunctionCall applicationId=\"" + application.Item1 + "\" />");
                 Assert.Equal(application.Item2, ((ActiveXViewDefinition)Serializer<ActiveXViewDefinition>.Deserialize(view)).Mode);
+            }
+        }
+
+        /// <summary>Its client device is online only once told so (the wizards wait for it); a UI opened on an online DTM missed the event.</summary>
+        [Fact]
+        public void AUIOpenedOnAnOnlineDtmIsToldItIsOnline()
+        {
+            FdtFrame frame = DtmTests.StartDtm();
+            GenericDeviceDTM2 dtm = (GenericDeviceDTM2)frame.Dtm;
+            UI offline = new UI();
+            dtm.RegisterActiveX("1", offline);
+            // (the business object's own event goes to its UI class only, which touches WPF)
+            dtm.UnRegisterActiveX("1");
+            Assert.True(frame.GoOnline());
+            UI online = new UI();
+            dtm.RegisterActiveX("2", online);
+            Assert.Empty(offline.Events);
+            Assert.Equal(new[] { "OnlineStateChanged True" }, online.Events);
+        }
+
+        private class UI : IDeviceDTMActiveXControl
+        {
+            public readonly List<string> Events = new List<string>();
+
+            public void NotifyDTMBOEvent(string eventName, string eventParameter)
+            {
+                Events.Add(eventName + " " + eventParameter);
             }
         }
     }
