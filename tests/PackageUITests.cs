@@ -97,7 +97,9 @@ namespace DTMWPG.Tests
             List<ControlDefinition> controls = _UI.FindAll<ControlDefinition>().Where(control => !(control is ViewDefinition) && !(control is TabWidgetDefinition) && !(control is AlertGroupDefinition)).ToList();
             Assert.All(controls, control => Assert.True(keys.Contains(control.TypeOf), control.Name + ": " + control.TypeOf));
             Assert.All(controls.Where(control => control.DataItem != null), control => Assert.NotNull(_Device.GetVariableDefinition(control.DataItem)));
-            Assert.All(_UI.FindAll<SubscribeItemDefination>(), item => Assert.True(_Device.GetCommand(item.Name, CommandType.Read) != null, item.Name));
+            // a screen subscribes items the device reads; a wizard page its own items (WizardPagesSubscribeTheirItems)
+            Assert.All(_UI.FindAll<WidgetDefinition>().Where(widget => !(widget is MethodWidgetDefinition)).SelectMany(Descendants).OfType<SubscribeItemDefination>(),
+                item => Assert.True(_Device.GetCommand(item.Name, CommandType.Read) != null, item.Name));
 
             HashSet<string> texts = new HashSet<string>(XDocument.Load(_Package.GetFileAbsoultePath("_1033.Application.lang")).Root.Elements("Resource").Select(text => (string)text.Attribute("key")));
             string code = string.Concat(Sources("002_DTMWPGBL").Concat(Sources("003_SOLRELIOControls")).Select(File.ReadAllText));
@@ -147,6 +149,22 @@ namespace DTMWPG.Tests
             }
             Assert.All(opened.Where(name => name != null), name => Assert.IsType<MethodWidgetDefinition>(_UI.GetWidgetDefinition(name)));
             Assert.All(_UI.FindAll<MethodWidgetDefinition>(), method => Assert.Contains(method.Name, opened));
+        }
+
+        /// <summary>
+        /// Creating a page's bound items disables the wizard (Next, Back, the page) until every subscription of its
+        /// controller has updated once: each page that binds items reads them once through its own subscription.
+        /// </summary>
+        [Fact]
+        public void WizardPagesSubscribeTheirItems()
+        {
+            foreach (MethodPageLayoutDefinition page in _UI.FindAll<MethodPageLayoutDefinition>())
+            {
+                List<string> items = Descendants(page.View).OfType<ControlDefinition>().Select(control => control.DataItem).Where(item => item != null).Distinct().ToList();
+                SubscriptionDefinition subscription = page.Subscriptions == null ? null : page.Subscriptions.Children.Cast<SubscriptionDefinition>().SingleOrDefault();
+                Assert.True(items.Count == 0 || (subscription != null && subscription.UpdateOnce), page.Name);
+                Assert.Equal(items, subscription == null ? new List<string>() : subscription.Children.Select(item => item.Name).ToList());
+            }
         }
 
         [Fact]

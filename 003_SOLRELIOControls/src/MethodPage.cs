@@ -63,7 +63,6 @@ namespace SOLRELIO.Controls
         /// </summary>
         public virtual void Enter()
         {
-            InitializeMethodPageSubscriptions();
             InitializeMethodPageMediators();
         }
 
@@ -199,9 +198,9 @@ namespace SOLRELIO.Controls
         }
 
         /// <summary>
-        /// Initialize method page subscriptions.
+        /// Initialize method page subscriptions; the wizard runs it before Enter, which a page may override.
         /// </summary>
-        private void InitializeMethodPageSubscriptions()
+        internal void InitializeMethodPageSubscriptions()
         {
             if (PageDefinition == null)
             {

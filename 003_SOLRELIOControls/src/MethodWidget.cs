@@ -632,6 +632,7 @@ namespace SOLRELIO.Controls
                 pageNode.Value.Page.Wizard = this;
                 pageNode.Value.Page.Controller = Controller;
                 pageNode.Value.Page.PageDefinition = pageNode.Value.PageLayoutDefinition;
+                (pageNode.Value.Page as MethodPage)?.InitializeMethodPageSubscriptions();
                 pageNode.Value.Page.Enter();
             }
             else
