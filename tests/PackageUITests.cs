@@ -167,6 +167,19 @@ namespace DTMWPG.Tests
             }
         }
 
+        /// <summary>An offline screen whose mediators convert the refresh read's values subscribes nothing that would read them raw again.</summary>
+        [Fact]
+        public void OfflineScreensThatConvertTheirReadSubscribeNothing()
+        {
+            Section widgets = _UI.GetSection(UIConfiguration.WidgetSection);
+            List<WidgetDefinition> converting = _UI.GetMenuGroupDefinition("fdtOfflineParameterize").Children
+                .SelectMany(item => widgets.GetElement(item.Name).Children.OfType<WidgetDefinition>())
+                .Where(screen => Descendants(screen).OfType<WidgetMediatorDefinition>().Any(mediator => mediator.Type != null && Classes[mediator.Type.Substring(9)].Contains("override void AfterReadItems")))
+                .ToList();
+            Assert.NotEmpty(converting);
+            Assert.All(converting, screen => Assert.Empty(Descendants(screen).OfType<SubscribeItemDefination>()));
+        }
+
         [Fact]
         public void EveryTypeTheFactoriesCreateIsAClassWithTheirConstructorAndEveryClassIsNamed()
         {
