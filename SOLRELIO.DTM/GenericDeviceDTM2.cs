@@ -19,7 +19,7 @@ namespace SOLRELIO.DTM
     /// GetPackageAssemblyInfo names; the calls are then handed to the device side.
     /// </summary>
     [ComVisible(true)]
-    public abstract class GenericDeviceDTM2 : IDtm, IDtmInformation2, IDtmOnlineDiagnosis, IDtmOnlineParameter, IDtmDocumentation, IDeviceDtm
+    public abstract class GenericDeviceDTM2 : IDtm, IDtmInformation2, IDtmOnlineDiagnosis, IDtmOnlineParameter, IDtmDocumentation, IDtmActiveXInformation, IDeviceDtm
     {
         /// <summary>Function ID of a function call that connects to the device.</summary>
         public const string GoOnlineFunction = "GoOnline";
@@ -174,13 +174,28 @@ namespace SOLRELIO.DTM
 
         #endregion
 
+        #region FDT: user interface
+
+        /// <summary>The ProgID of the DTM's UI class, the one UI for every function call.</summary>
+        string IDtmActiveXInformation.GetActiveXProgId(string functionCall)
+        {
+            return _DtmBase == null ? string.Empty : _DtmBase.ActiveXProgID;
+        }
+
+        #endregion
+
         #region Business object: UIs and DTM data
 
-        /// <summary>A UI opened for the invoke ID; it is told of the business object's events from now on.</summary>
+        /// <summary>
+        /// A UI opened for the invoke ID; it is told of the business object's events from now on, and at once
+        /// that the DTM is online when it is (it missed that event).
+        /// </summary>
         public void RegisterActiveX(string invokeID, IDeviceDTMActiveXControl activeXCtrl)
         {
             lock (_DtmBase.ActiveXControlMap)
                 _DtmBase.ActiveXControlMap[invokeID] = activeXCtrl;
+            if (_DtmBase.DtmState == DTMState.Online)
+                activeXCtrl.NotifyDTMBOEvent("OnlineStateChanged", true.ToString());
         }
 
         /// <summary>The UI of the invoke ID is closing.</summary>
@@ -202,7 +217,7 @@ namespace SOLRELIO.DTM
         /// ChangeCounterMap, MethodProgress, SchemaPath, ResourceFileName (the path of the resource
         /// named by extendedData), ParameterLabel (the text of the resource key extendedData) and
         /// ActiveXViewDefinition (for the function call XML extendedData: ApplicationID and Menu are its
-        /// attribute applicationId, Mode is Online while the DTM is online, else Offline).
+        /// attribute applicationId, Mode is Online for fdtOnlineParameterize, else Offline).
         /// Empty for an unknown name.
         /// </summary>
         public string GetDTMData(string parameterName, string extendedData = "")
@@ -238,7 +253,7 @@ namespace SOLRELIO.DTM
                     {
                         ApplicationID = call.GetAttribute("applicationId"),
                         Menu = call.GetAttribute("applicationId"),
-                        Mode = _DtmBase.ConnectionStatus == CommunicationStatus.Connected ? OperationMode.Online : OperationMode.Offline
+                        Mode = call.GetAttribute("applicationId") == "fdtOnlineParameterize" ? OperationMode.Online : OperationMode.Offline
                     });
             }
             _Log.Error(string.Format("GenericDeviceDTM2::GetDTMData: no value for {0} ({1})", parameterName, extendedData));
