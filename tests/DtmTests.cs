@@ -184,7 +184,11 @@ namespace DTMWPG.Tests
             {
                 DTMWPGUIDevice device = CreateUIDevice<DTMWPGUIDevice>(container, frame, OperationMode.Online);
                 Func<string, Priorities, OperationContext> context = (session, priority) => new OperationContext { SessionID = session, Priority = priority, OperationMode = OperationMode.Online };
+                // a write and a read first, so that the requests below reach the queue quickly (the serializers are made)
+                Assert.True(device.WriteAsync(context("S0", Priorities.Normal), new ItemValueCollection { new ItemValue("Long_Tag", "KEPT") }, null).AsyncWaitHandle.WaitOne(5000));
+                Assert.True(device.ReadAsync(context("S0", Priorities.Normal), new ItemCollection { new Item("Long_Tag") }, null).AsyncWaitHandle.WaitOne(5000));
                 channel.Open.Reset();
+                channel.Entered.Reset();
                 channel.Commands.Clear();
                 List<IAsyncResult> requests = new List<IAsyncResult> { device.ReadAsync(context("S0", Priorities.Normal), new ItemCollection { new Item("pressure_units") }, null) };
                 Assert.True(channel.Entered.WaitOne(5000));
