@@ -127,6 +127,8 @@ namespace DTMWPG.Tests
                 // an image shows the item of its variable's enumeration that has the value, and opens the method it names
                 foreach (ImageStateDefinition image in elements.OfType<ImageStateDefinition>())
                 {
+                    // ImageState.Initialize sizes the image and shows its default state only for a definition with a type
+                    Assert.Equal("image", image.Type);
                     Assert.Contains(image.DataItem, read);
                     EnumerationDefinition states = _Device.GetEnumeration(_Device.GetVariableDefinition(image.DataItem).Enum);
                     Assert.All(states.Items.Where(state => state.ImageSource != null), state => Assert.True(File.Exists(_Package.GetFileAbsoultePath(state.ImageSource)), state.ImageSource));
