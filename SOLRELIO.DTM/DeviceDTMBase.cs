@@ -327,6 +327,15 @@ namespace SOLRELIO.DTM
 
         #region Data access
 
+        /// <summary>The names of the menu groups of the package's UI configuration: the frame applicationIds that have a view.</summary>
+        public IEnumerable<string> GetMenuGroupNames()
+        {
+            UIConfiguration configuration = new UIConfiguration();
+            if (!configuration.Load(_Package.GetFileStream(_DeviceDefinition.UIConfiguration)))
+                return new string[0];
+            return configuration.FindAll<MenuGroupDefinition>().Select(menu => menu.Name).ToList();
+        }
+
         /// <summary>The definition of a variable of the device configuration, or null.</summary>
         public VariableDefinition GetVariableDefinition(string name)
         {

@@ -27,6 +27,9 @@ namespace SOLRELIO.DTM
         /// <summary>Function ID of a function call that disconnects from the device.</summary>
         public const string GoOfflineFunction = "GoOffline";
 
+        /// <summary>Function ID of the DTM function that opens the About view.</summary>
+        public const string AboutFunction = "About";
+
         #region Fields
 
         protected string _DTMPath = string.Empty;
@@ -120,6 +123,22 @@ namespace SOLRELIO.DTM
                 return false;
             _DtmBase.SetCommunication(communication);
             return true;
+        }
+
+        /// <summary>
+        /// The functions the frame offers for the DTM, in every operation state: a StandardFunction (applicationId)
+        /// for each menu group of the package and the Function (functionId) About, in DtmFunctions.
+        /// </summary>
+        string IDtm.GetFunctions(string operationState)
+        {
+            if (_DtmBase == null)
+                return string.Empty;
+            XmlDocument document = new XmlDocument();
+            XmlElement functions = (XmlElement)document.AppendChild(document.CreateElement("DtmFunctions"));
+            foreach (string application in _DtmBase.GetMenuGroupNames())
+                ((XmlElement)functions.AppendChild(document.CreateElement("StandardFunction"))).SetAttribute("applicationId", application);
+            ((XmlElement)functions.AppendChild(document.CreateElement("Function"))).SetAttribute("functionId", AboutFunction);
+            return document.OuterXml;
         }
 
         /// <summary>Runs the functions GoOnline and GoOffline; the result tells whether the DTM got there.</summary>
@@ -217,7 +236,7 @@ namespace SOLRELIO.DTM
         /// ChangeCounterMap, MethodProgress, SchemaPath, ResourceFileName (the path of the resource
         /// named by extendedData), ParameterLabel (the text of the resource key extendedData) and
         /// ActiveXViewDefinition (for the function call XML extendedData: ApplicationID and Menu are its
-        /// attribute applicationId, Mode is Online for fdtOnlineParameterize, else Offline).
+        /// attribute applicationId, or functionId for a DTM function, Mode is Online for fdtOnlineParameterize, else Offline).
         /// Empty for an unknown name.
         /// </summary>
         public string GetDTMData(string parameterName, string extendedData = "")
@@ -246,14 +265,15 @@ namespace SOLRELIO.DTM
                 case "ParameterLabel":
                     return _DtmBase.ResourceProvider.GetString(extendedData);
                 case "ActiveXViewDefinition":
-                    XmlElement call = LoadXml(extendedData, "applicationId");
+                    XmlElement call = LoadXml(extendedData, "applicationId") ?? LoadXml(extendedData, "functionId");
                     if (call == null)
                         break;
+                    string application = call.HasAttribute("applicationId") ? call.GetAttribute("applicationId") : call.GetAttribute("functionId");
                     return Serializer<ActiveXViewDefinition>.Serialize(new ActiveXViewDefinition
                     {
-                        ApplicationID = call.GetAttribute("applicationId"),
-                        Menu = call.GetAttribute("applicationId"),
-                        Mode = call.GetAttribute("applicationId") == "fdtOnlineParameterize" ? OperationMode.Online : OperationMode.Offline
+                        ApplicationID = application,
+                        Menu = application,
+                        Mode = application == "fdtOnlineParameterize" ? OperationMode.Online : OperationMode.Offline
                     });
             }
             _Log.Error(string.Format("GenericDeviceDTM2::GetDTMData: no value for {0} ({1})", parameterName, extendedData));

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Xml.Linq;
 using DTMWPG.Stubs;
 using DTMWPGRev1;
 using Jigfdt.Fdt100;
@@ -37,16 +38,25 @@ namespace DTMWPG.Tests
             }
         }
 
+        /// <summary>The frame calls each function the DTM lists with its applicationId or functionId; the view of the offline one edits the dataset while online.</summary>
         [Fact]
-        public void TheViewOfTheOfflineParameterisationEditsTheDatasetWhileTheDtmIsOnline()
+        public void EachFunctionTheDtmListsOpensItsView()
         {
             FdtFrame frame = DtmTests.StartDtm();
             Assert.True(frame.GoOnline());
-            foreach (Tuple<string, OperationMode> application in new[] { Tuple.Create("fdtOfflineParameterize", OperationMode.Offline), Tuple.Create("fdtOnlineParameterize", OperationMode.Online) })
+            Dictionary<string, string> views = new Dictionary<string, string>();
+            foreach (XAttribute function in XElement.Parse(((IDtm)frame.Dtm).GetFunctions("")).Elements().Select(element => element.Attributes().Single()))
             {
-                string view = ((IWPGDeviceDtm)frame.Dtm).GetDTMData("ActiveXViewDefinition", "<FunctionCall applicationId=\"" + application.Item1 + "\" />");
-                Assert.Equal(application.Item2, ((ActiveXViewDefinition)Serializer<ActiveXViewDefinition>.Deserialize(view)).Mode);
+                string view = ((IWPGDeviceDtm)frame.Dtm).GetDTMData("ActiveXViewDefinition", new XElement("FunctionCall", function).ToString());
+                ActiveXViewDefinition definition = (ActiveXViewDefinition)Serializer<ActiveXViewDefinition>.Deserialize(view);
+                views[function.Name + " " + function.Value] = definition.ApplicationID + " " + definition.Mode;
             }
+            Assert.Equal(new Dictionary<string, string>
+            {
+                { "applicationId fdtOnlineParameterize", "fdtOnlineParameterize Online" },
+                { "applicationId fdtOfflineParameterize", "fdtOfflineParameterize Offline" },
+                { "functionId About", "About Offline" }
+            }, views);
         }
 
         /// <summary>Its client device is online only once told so (the wizards wait for it); a UI opened on an online DTM missed the event.</summary>

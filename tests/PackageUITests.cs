@@ -154,6 +154,21 @@ namespace DTMWPG.Tests
         }
 
         /// <summary>
+        /// A screen shows a value through its variable's formatter only with a formatString or dynamicPrecision; a PV
+        /// control shows the variable that the variable-code item names (notUsed: none), as for each code the stand-in has.
+        /// </summary>
+        [Fact]
+        public void ScreensFormatWithEveryFormatterAndPVControlsFindTheVariableOfEachCode()
+        {
+            Assert.All(_Device.FindAll<VariableDefinition>().Where(variable => variable.Formatter != null),
+                variable => Assert.False(string.IsNullOrEmpty(variable.FormatString) && string.IsNullOrEmpty(variable.DynamicPrecision), variable.Name));
+            EnumerationDefinition codes = _Device.GetEnumeration("device_variable_code_enum");
+            Assert.Equal("notUsed", codes.GetItemMatchingValue("250").Name);
+            foreach (XElement code in XElement.Load(_Package.GetFileAbsoultePath("HartDevice.xml")).Elements().Where(value => ((string)value.Attribute("name")).EndsWith("ary_variable_code")))
+                Assert.NotNull(_Device.GetVariableDefinition(codes.GetItemMatchingValue((string)code.Attribute("value")).Name));
+        }
+
+        /// <summary>
         /// Creating a page's bound items disables the wizard (Next, Back, the page) until every subscription of its
         /// controller has updated once: each page that binds items reads them once through its own subscription.
         /// </summary>

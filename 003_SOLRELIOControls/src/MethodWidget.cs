@@ -1312,6 +1312,9 @@ namespace SOLRELIO.Controls
                 if (hasGUI)
                 {
                     AddPageAfter(_CurrentPage.Value.PageLayoutDefinition.Name, name);
+                    // Cancel left the widget and its buttons disabled: the page can be left by Next
+                    SetEnableState(true);
+                    SetActionButtonState(MethodPageButtonState.Enter);
                     Load(_CurrentPage.Next);
                     callback(false);
                 }

@@ -866,7 +866,7 @@ namespace SOLRELIO.Controls
             this._WidgetStack.Clear();
             if (this._MenuSelected != null)
             {
-                TreeView treeView = e.Source as TreeView;
+                TreeView treeView = sender as TreeView;
                 if (treeView != null && treeView.SelectedItem != null && this.ViewModel != null && this._CheckNavigation == false)
                 {
                     MenuDefinitionData menu = treeView.SelectedItem as MenuDefinitionData;

@@ -21,6 +21,9 @@ namespace Jigfdt.Fdt100
         /// <summary>Gives the DTM the frame's communication to its device.</summary>
         bool SetCommunication(IFdtCommunication communication);
 
+        /// <summary>The functions the DTM offers: standard functions by applicationId, its own by functionId (XML).</summary>
+        string GetFunctions(string operationState);
+
         /// <summary>Runs a function of the DTM named by the function call XML (attribute functionId).</summary>
         bool InvokeFunctionRequest(string invokeId, string functionCall);
 
