@@ -27,7 +27,8 @@ namespace SOLRELIO.DTM
     /// STATE_SETUP until the dataset is new, OfflineReady, OfflineMaintenance once the frame gave a
     /// communication, Online while connected to an accepted device.
     /// Reads and writes whose context is Offline or Unknown (or Standard while not connected) go to
-    /// the offline dataset, the others to the device. A protocol's subclass supplies the
+    /// the offline dataset, the others to the device, except the DTM's own items (those that no
+    /// command of the device reads or writes), which stay in the dataset. A protocol's subclass supplies the
     /// configuration, the data source and the identification; the DTM's subclass the download and
     /// the compare.
     /// </summary>
@@ -358,27 +359,51 @@ namespace SOLRELIO.DTM
             return _Package.GetFileAbsoultePath(resource.File);
         }
 
-        /// <summary>Reads from the offline dataset or the device, as the context says; without a connection the device's items are Bad.</summary>
+        /// <summary>Reads from the offline dataset or the device, as the context says (the DTM's own items from the dataset); without a connection the device's items are Bad.</summary>
         public StatusCode Read(OperationContext context, ItemCollection itemsToRead, out ItemValueResultCollection values, out DiagnosticInfoCollection diagnosticInfoCollection)
         {
             if (IsOffline(context))
                 return _OfflineDevice.Read(context, itemsToRead, out values, out diagnosticInfoCollection);
             OnlineDevice device = _OnlineDevice;
             if (device != null)
-                return device.Read(context, itemsToRead, out values, out diagnosticInfoCollection);
+            {
+                ItemCollection ownItems = new ItemCollection();
+                ItemCollection deviceItems = new ItemCollection();
+                foreach (Item item in itemsToRead)
+                    (IsOwnItem(device, item) ? ownItems : deviceItems).Add(item);
+                ItemValueResultCollection ownValues;
+                DiagnosticInfoCollection ownDiagnostics;
+                StatusCode ownStatus = _OfflineDevice.Read(context, ownItems, out ownValues, out ownDiagnostics);
+                StatusCode status = device.Read(context, deviceItems, out values, out diagnosticInfoCollection);
+                values.AddRange(ownValues);
+                diagnosticInfoCollection.AddRange(ownDiagnostics);
+                return StatusCode.IsGood(ownStatus) ? status : ownStatus;
+            }
             values = BadValues(itemsToRead);
             diagnosticInfoCollection = NotConnected();
             return StatusCode.Bad;
         }
 
-        /// <summary>Writes to the offline dataset or the device, as the context says.</summary>
+        /// <summary>Writes to the offline dataset or the device, as the context says (the DTM's own items to the dataset).</summary>
         public StatusCode Write(OperationContext context, ItemValueCollection itemsToWrite, out ItemResultCollection resultCollection, out DiagnosticInfoCollection diagnosticInfoCollection)
         {
             if (IsOffline(context))
                 return _OfflineDevice.Write(context, itemsToWrite, out resultCollection, out diagnosticInfoCollection);
             OnlineDevice device = _OnlineDevice;
             if (device != null)
-                return device.Write(context, itemsToWrite, out resultCollection, out diagnosticInfoCollection);
+            {
+                ItemValueCollection ownItems = new ItemValueCollection();
+                ItemValueCollection deviceItems = new ItemValueCollection();
+                foreach (ItemValue item in itemsToWrite)
+                    (IsOwnItem(device, item) ? ownItems : deviceItems).Add(item);
+                ItemResultCollection ownResults;
+                DiagnosticInfoCollection ownDiagnostics;
+                StatusCode ownStatus = _OfflineDevice.Write(context, ownItems, out ownResults, out ownDiagnostics);
+                StatusCode status = device.Write(context, deviceItems, out resultCollection, out diagnosticInfoCollection);
+                resultCollection.AddRange(ownResults);
+                diagnosticInfoCollection.AddRange(ownDiagnostics);
+                return StatusCode.IsGood(ownStatus) ? status : ownStatus;
+            }
             resultCollection = BadResults(itemsToWrite);
             diagnosticInfoCollection = NotConnected();
             return StatusCode.Bad;
@@ -426,6 +451,14 @@ namespace SOLRELIO.DTM
             ItemResultCollection results = new ItemResultCollection();
             results.AddRange(items.Select(item => new ItemResult(new ItemIdentifier(item.Name)) { StatusCode = StatusCode.Bad }));
             return results;
+        }
+
+        /// <summary>An item of the DTM's own: no command of the device reads or writes it.</summary>
+        private static bool IsOwnItem(OnlineDevice device, Item item)
+        {
+            ItemCollection items = new ItemCollection { item };
+            return device.DataSource.GroupVariablesByCommand(items, CommandType.Read).Count == 0
+                && device.DataSource.GroupVariablesByCommand(items, CommandType.Write).Count == 0;
         }
 
         private bool IsOffline(OperationContext context)

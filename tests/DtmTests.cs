@@ -66,6 +66,16 @@ namespace DTMWPG.Tests
             return values[name].Value;
         }
 
+        /// <summary>The DTM online, on the device through a held channel.</summary>
+        private static FdtFrame StartOnline(out HeldChannel channel)
+        {
+            FdtFrame frame = StartDtm();
+            channel = new HeldChannel(frame.Device);
+            Assert.True(((Jigfdt.Fdt100.IDtm)frame.Dtm).SetCommunication(new FrameCommunication(channel)));
+            Assert.True(frame.GoOnline());
+            return frame;
+        }
+
         /// <summary>A UI device of the test package (as UIDeviceTests build it) on the frame's business object.</summary>
         internal static T CreateUIDevice<T>(SOLRELIOContainer container, FdtFrame frame, OperationMode mode) where T : DTMWPGUIDevice
         {
@@ -173,13 +183,40 @@ namespace DTMWPG.Tests
             }
         }
 
+        /// <summary>Online, a wizard's choice (no command reads or writes it) is the dataset's, with its type; the device is not asked.</summary>
+        [Fact]
+        public void UIDeviceReadsAndWritesTheDtmsOwnItemsInTheDatasetOnline()
+        {
+            HeldChannel channel;
+            FdtFrame frame = StartOnline(out channel);
+            using (SOLRELIOContainer container = UIDeviceTests.CreateContainer())
+            {
+                DTMWPGUIDevice device = CreateUIDevice<DTMWPGUIDevice>(container, frame, OperationMode.Online);
+                OperationContext online = new OperationContext { OperationMode = OperationMode.Online };
+                channel.Commands.Clear();
+
+                WriteResponse written = null;
+                Assert.True(device.WriteAsync(online, new ItemValueCollection { new ItemValue("YesOptimize", true) }, response => written = response).AsyncWaitHandle.WaitOne(5000));
+                ReadResponse read = null;
+                Assert.True(device.ReadAsync(online, new ItemCollection { new Item("YesOptimize"), new Item("Attempttojoin"), new Item("pressure_units") }, response => read = response).AsyncWaitHandle.WaitOne(5000));
+
+                Assert.True(StatusCode.IsGood(written.Status));
+                Assert.True(StatusCode.IsGood(read.Status));
+                Assert.Equal(true, read.ResultCollection["YesOptimize"].Value);
+                Assert.Equal(false, read.ResultCollection["Attempttojoin"].Value);
+                Assert.Equal(6u, read.ResultCollection["pressure_units"].Value);
+                Assert.Equal(new[] { 130 }, channel.Commands);
+                ItemValueResultCollection dataset;
+                Assert.True(StatusCode.IsGood(frame.Read(OperationMode.Offline, out dataset, "YesOptimize")));
+                Assert.Equal(true, dataset["YesOptimize"].Value);
+            }
+        }
+
         [Fact]
         public void UIRequestsWaitInTheBusinessObjectsQueueWhereCancelDropsTheSessionsReads()
         {
-            FdtFrame frame = StartDtm();
-            HeldChannel channel = new HeldChannel(frame.Device);
-            Assert.True(((Jigfdt.Fdt100.IDtm)frame.Dtm).SetCommunication(new FrameCommunication(channel)));
-            Assert.True(frame.GoOnline());
+            HeldChannel channel;
+            FdtFrame frame = StartOnline(out channel);
             using (SOLRELIOContainer container = UIDeviceTests.CreateContainer())
             {
                 DTMWPGUIDevice device = CreateUIDevice<DTMWPGUIDevice>(container, frame, OperationMode.Online);

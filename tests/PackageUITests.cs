@@ -129,6 +129,8 @@ namespace DTMWPG.Tests
                 {
                     // ImageState.Initialize sizes the image and shows its default state only for a definition with a type
                     Assert.Equal("image", image.Type);
+                    // its canvas holds the transparent 90x20 button at (88,45) that opens the method
+                    Assert.True(image.Width >= 88 + 90 && image.Height >= 45 + 20, image.Name);
                     Assert.Contains(image.DataItem, read);
                     EnumerationDefinition states = _Device.GetEnumeration(_Device.GetVariableDefinition(image.DataItem).Enum);
                     Assert.All(states.Items.Where(state => state.ImageSource != null), state => Assert.True(File.Exists(_Package.GetFileAbsoultePath(state.ImageSource)), state.ImageSource));

@@ -96,9 +96,9 @@ namespace DTMWPGBL
                 return;
             }
             dialLowerCalibrationLayout.Visible = true;
-            // Buttons return to Normal only when both layouts were found; any lookup failure
+            // Buttons go to Default, with Adjust, only when both layouts were found; any lookup failure
             // leaves them Busy.
-            Wizard.SetActionButtonState(MethodPageButtonState.Normal);
+            Wizard.SetActionButtonState(MethodPageButtonState.Default);
         }
 
         /// <summary>

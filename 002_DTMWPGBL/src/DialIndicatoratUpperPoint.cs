@@ -89,7 +89,7 @@ namespace DTMWPGBL
                 _Log.Error("DialIndicatoratUpperPoint :: OnTimerElapsed : Unable to get the DialAdjustWait1Layout is Null.", LogType.Info);
                 return;
             }
-            Wizard.SetActionButtonState(MethodPageButtonState.Normal);
+            Wizard.SetActionButtonState(MethodPageButtonState.Default);
         }
 
 

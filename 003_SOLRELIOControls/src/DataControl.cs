@@ -282,7 +282,7 @@ namespace SOLRELIO.Controls
         {
         }
 
-        /// <summary>Called after each read of the data item.</summary>
+        /// <summary>Called on the UI thread after each read of the data item.</summary>
         protected virtual void OnDataItemRead()
         {
         }
@@ -314,7 +314,11 @@ namespace SOLRELIO.Controls
 
         private void DataItemReadCompleted(object sender, DataItemEventArgs e)
         {
-            OnDataItemRead();
+            // Reads complete on the device's thread; the controls' read hooks touch WPF elements.
+            if (Dispatcher.CheckAccess())
+                OnDataItemRead();
+            else
+                Dispatcher.BeginInvoke(new Action(OnDataItemRead));
         }
 
         /// <summary>Stops following the data item and the limit items.</summary>

@@ -175,11 +175,13 @@ namespace SOLRELIO.Controls
         }
 
         /// <summary>
-        /// Raises the user value changed event.
+        /// Stores the typed value as the user value and raises the user value changed event. No
+        /// Text notification is raised, so a box being typed in is not re-formatted.
         /// </summary>
         /// <param name="value">Changed value</param>
         public virtual void SetUserChangedValue(object value)
         {
+            _UserValue = value;
             OnUserValueChanged(this, new DataItemEventArgs(this));
         }
 

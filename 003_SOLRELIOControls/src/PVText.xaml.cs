@@ -182,7 +182,9 @@ namespace SOLRELIO.Controls
                         {
                             // The value is only formatted when a formatter type exists;
                             // GetFormatterType always returns one, with "Generic" as fallback.
-                            _LabelDataItem.Value = this.Device.GetFormattedText(formatterType, readResponse.ResultCollection[_LabelDataItem.Name].Value, precision);
+                            string formattedValue = this.Device.GetFormattedText(formatterType, readResponse.ResultCollection[_LabelDataItem.Name].Value, precision);
+                            _LabelDataItem.Value = formattedValue;
+                            Dispatcher.BeginInvoke(new Action(() => { Text.Text = formattedValue; }));
                         }
                     }
                     // Update Unit.

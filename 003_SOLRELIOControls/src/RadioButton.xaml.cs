@@ -38,6 +38,11 @@ namespace SOLRELIO.Controls
         /// </summary>
         private bool _IsControlEnabled = true;
 
+        /// <summary>
+        /// True while the radio shows its item's value, which is not a user change.
+        /// </summary>
+        private bool _ShowingValue;
+
         #endregion
         public RadioButton()
             :base()
@@ -203,6 +208,7 @@ namespace SOLRELIO.Controls
                     }
                 }
             }
+            ShowValue();
             DataItem.Status = SOLRELIO.Core.IOStatus.Normal;
             Device.ResourceProvider.LanguageChanged += OnCultureChanged;//To handle Culture
 
@@ -502,13 +508,26 @@ namespace SOLRELIO.Controls
             {
                 if (Dispatcher.CheckAccess())
                 {
-                    DataItem.Checked = Convert.ToBoolean(DataItem.Value);
+                    ShowValue();
                 }
                 else
                 {
                     Dispatcher.Invoke(() => { DataItemPropertyChanged(sender, e); });
                 }
             }
+        }
+
+        /// <summary>
+        /// The radio shows its item's value, without counting it as a user change.
+        /// </summary>
+        private void ShowValue()
+        {
+            if (DataItem == null || DataItem.Value == null)
+                return;
+            DataItem.Checked = Convert.ToBoolean(DataItem.Value);
+            _ShowingValue = true;
+            radiobutton.IsChecked = DataItem.Checked;
+            _ShowingValue = false;
         }
 
         /// <summary>
@@ -598,7 +617,8 @@ namespace SOLRELIO.Controls
         /// <param name="e"></param>
         private void OnUnchecked(object sender, RoutedEventArgs e)
         {
-            OnDataChanged();
+            if (!_ShowingValue)
+                OnDataChanged();
         }
 
         /// <summary>
@@ -608,7 +628,8 @@ namespace SOLRELIO.Controls
         /// <param name="e"></param>
         private void OnChecked(object sender, RoutedEventArgs e)
         {
-            OnDataChanged();
+            if (!_ShowingValue)
+                OnDataChanged();
         }
 
         #endregion

@@ -270,6 +270,7 @@ namespace SOLRELIO.Controls
             if (DataItem != null)
                 DataItem.Status = IOStatus.Pending;
             SetStyleSelector();
+            ShowEnumItems();
             SetTooltip();
             this.DataItem.PropertyChanged += DataItemPropertyChanged;
             SetMargin(this.Definition);
@@ -598,6 +599,16 @@ namespace SOLRELIO.Controls
             }
         }
 
+        /// <summary>
+        /// The combo lists the data item's visible enumeration entries.
+        /// </summary>
+        private void ShowEnumItems()
+        {
+            var enumItem = this.DataItem as EnumDataItem;
+            if (enumItem != null && enumItem.Enumeration != null)
+                Combo.ItemsSource = enumItem.Enumeration.Where(EI => EI.EnumItemDefinition.Visible).ToList();
+        }
+
         public void SetCurrentEnumItem(EnumItem enumItem)
         {
             if (this.Dispatcher.CheckAccess())
@@ -659,6 +670,8 @@ namespace SOLRELIO.Controls
             {
                 case "Enumeration":
                 case "Value":
+                    if (e.PropertyName == "Enumeration")
+                        ShowEnumItems();
                     SetStyleSelector();
                     this.SetCurrentEnumItem(d.CurrentEnumDataValue);
                     break;

@@ -212,8 +212,8 @@ namespace SOLRELIO.UI
 
     /// <summary>
     /// What a method page asks of the wizard's buttons. The wizard acts on the states it knows
-    /// (Default, Enter, Load, ExecuteEnd, Complete, NextTransition, TransitionPage); the others
-    /// and their combinations leave the buttons as they are.
+    /// (Default, Enter, Load, ExecuteEnd, Complete, NextTransition, TransitionPage); Next is
+    /// Enter. The others and their combinations leave the buttons as they are.
     /// </summary>
     [Flags]
     public enum MethodPageButtonState : long
@@ -228,7 +228,7 @@ namespace SOLRELIO.UI
         TransitionPage = 1L << 6,
         Normal = 1L << 7,
         Initial = 1L << 8,
-        Next = 1L << 9,
+        Next = Enter,
         Back = 1L << 10,
         Cancel = 1L << 11,
         Finish = 1L << 12,
