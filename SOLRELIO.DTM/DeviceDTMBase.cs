@@ -28,9 +28,9 @@ namespace SOLRELIO.DTM
     /// communication, Online while connected to an accepted device.
     /// Reads and writes whose context is Offline or Unknown (or Standard while not connected) go to
     /// the offline dataset, the others to the device, except the DTM's own items (those that no
-    /// command of the device reads or writes), which stay in the dataset. A protocol's subclass supplies the
-    /// configuration, the data source and the identification; the DTM's subclass the download and
-    /// the compare.
+    /// command of the device reads or writes), which stay in the dataset. A protocol's subclass
+    /// supplies the configuration, the data source and the identification; the DTM's subclass the
+    /// download and the compare.
     /// </summary>
     public abstract class DeviceDTMBase : IDownloadDtm, IFdtCommunicationEvents, IDisposable
     {

@@ -593,7 +593,7 @@ namespace SOLRELIO.Controls
             if (enumItem != null)
             {
                 enumItem.SetDataItemValue(segment);
-                Combo.ItemsSource = enumItem.Enumeration.Where(EI => EI.EnumItemDefinition.Visible).ToList();
+                ShowEnumItems();
                 Combo.Text = segment;
                 Combo.ForceCursor = true;
             }
