@@ -73,6 +73,18 @@ namespace DTMWPG.Tests
             }
         }
 
+        /// <summary>The unit a PV control shows: the item of the enumeration of the variable that its variable's unit names.</summary>
+        [Fact]
+        public void UnitTextOfAVariableComesFromTheEnumerationOfItsUnitVariable()
+        {
+            using (SOLRELIOContainer container = CreateContainer())
+            {
+                DTMWPGUIDevice device = CreateDevice(container);
+                Assert.Equal("res_degC", device.FDADeviceConfiguration.GetUnitText("drilled_sensor_temperature_value", 32));
+                Assert.Null(device.FDADeviceConfiguration.GetUnitText("Long_Tag", 32));
+            }
+        }
+
         [Fact]
         public void RangeValidatorOfAVariableRejectsAValueOutsideItsLimits()
         {

@@ -49,8 +49,12 @@ namespace DTMWPG.Tests
             Section widgets = _UI.GetSection(UIConfiguration.WidgetSection);
             foreach (string menu in new[] { "fdtOnlineParameterize", "fdtOfflineParameterize" })
                 foreach (MenuItemDefinition item in _UI.GetMenuGroupDefinition(menu).Children)
+                {
                     Assert.All(((TabWidgetDefinition)widgets.GetElement(item.Name)).Children.Where(tab => !(tab is AlertWidgetDefinition)),
                         tab => Assert.IsAssignableFrom<LayoutDefinition>(((WidgetDefinition)tab).View.Children.Single()));
+                    // a screen's text fields show their captions and units: the Wave style, not the Plain one
+                    Assert.Empty(Descendants(widgets.GetElement(item.Name)).OfType<TextDefinition>());
+                }
 
             foreach (MethodWidgetDefinition method in _UI.FindAll<MethodWidgetDefinition>())
             {
@@ -100,6 +104,9 @@ namespace DTMWPG.Tests
             // a screen subscribes items the device reads; a wizard page its own items (WizardPagesSubscribeTheirItems)
             Assert.All(_UI.FindAll<WidgetDefinition>().Where(widget => !(widget is MethodWidgetDefinition)).SelectMany(Descendants).OfType<SubscribeItemDefination>(),
                 item => Assert.True(_Device.GetCommand(item.Name, CommandType.Read) != null, item.Name));
+            // a tag and a custom unit take the Latin-1 characters of their commands, not only letters and digits
+            Assert.All(new[] { "Long_Tag", "custom_scale_unit_string" },
+                name => Assert.Equal("ascii", _Device.GetVariableDefinition(name).Children.OfType<FormatValidatorDefinition>().Single().format));
 
             HashSet<string> texts = new HashSet<string>(XDocument.Load(_Package.GetFileAbsoultePath("_1033.Application.lang")).Root.Elements("Resource").Select(text => (string)text.Attribute("key")));
             string code = string.Concat(Sources("002_DTMWPGBL").Concat(Sources("003_SOLRELIOControls")).Select(File.ReadAllText));

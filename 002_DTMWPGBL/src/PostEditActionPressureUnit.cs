@@ -39,8 +39,8 @@ namespace DTMWPGBL
         }
 
         /// <summary>
-        /// Reads the three dial scale variables and units each time the user changes a value, then
-        /// checks them against the new pressure unit.
+        /// Reads the three dial scale variables and units each time the user changes the pressure
+        /// unit, then checks them against the new pressure unit.
         /// </summary>
         public override void UserValueChanged(object sender, DataItemEventArgs eventArgs)
         {
@@ -50,6 +50,8 @@ namespace DTMWPGBL
                 _Log.Info("PostEditActionPressureUnit : UserValueChanged : eventArgs is null", LogType.Error);
                 return;
             }
+            if (eventArgs.Item.Name != "pressure_units")
+                return;
             SOLRELIO.Data.ItemCollection itemCollection = new SOLRELIO.Data.ItemCollection();
             itemCollection.Add(new SOLRELIO.Data.Item("dial_primary_scale_variable"));
             itemCollection.Add(new SOLRELIO.Data.Item("dial_secondary_scale_variable"));

@@ -87,7 +87,7 @@ namespace SOLRELIO.Controls
         public object UpperLimitDataItemValue { get; set; }
 
         /// <summary>
-        /// Binds the data item of the definition, when it names one.
+        /// Binds the data item of the definition, when it names one, and applies the labels.
         /// </summary>
         public override void Initialize()
         {
@@ -95,6 +95,7 @@ namespace SOLRELIO.Controls
             if (Definition != null && !string.IsNullOrEmpty(Definition.DataItem))
             {
                 SetDataItem(Definition.DataItem);
+                ApplyLabels();
             }
         }
 

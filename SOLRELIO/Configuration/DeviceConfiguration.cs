@@ -49,10 +49,14 @@ namespace SOLRELIO.Configuration
             return item == null ? null : item.Label;
         }
 
-        /// <summary>The label of the unit of this code, from the unit variable's enumeration.</summary>
-        public string GetUnitText(string unitVariableName, int code)
+        /// <summary>
+        /// The label of the unit of this code, from the enumeration of the variable that the named
+        /// variable's unit names; null for a variable without a unit.
+        /// </summary>
+        public string GetUnitText(string variableName, int code)
         {
-            return GetEnumLabel(unitVariableName, code.ToString(CultureInfo.InvariantCulture));
+            VariableDefinition variable = GetVariableDefinition(variableName);
+            return variable == null ? null : GetEnumLabel(variable.Unit, code.ToString(CultureInfo.InvariantCulture));
         }
     }
 
