@@ -73,26 +73,30 @@ namespace SOLRELIO.HART
                     {
                         ItemValueResultCollection readItemResults = null;
                         DiagnosticInfoCollection readItemDiagnosticInfo = null;
-                        // This overwrites returnStatus, and the command below still runs after a
-                        // failed read, with the unread parameters left as they were.
-                        returnStatus = _DataSource.Read(context, itemsToRead, out readItemResults, out readItemDiagnosticInfo);
-                        if (StatusCode.IsGood(returnStatus))
+                        // A read that fails with an error is reported and the command for this
+                        // transaction is skipped; a warning still carries the values read.
+                        StatusCode readStatus = _DataSource.Read(context, itemsToRead, out readItemResults, out readItemDiagnosticInfo);
+                        if (StatusCode.IsError(readStatus))
                         {
-                            foreach (IParameter requestParameter in transactionReqestParameter)
+                            returnStatus = readStatus;
+                            continue;
+                        }
+                        foreach (IParameter requestParameter in transactionReqestParameter)
+                        {
+                            // Only parameters the read returned are filled in, so a partial
+                            // read leaves the rest unchanged.
+                            if (readItemResults.Contains(requestParameter.Name))
                             {
-                                // Only parameters the read returned are filled in, so a partial
-                                // read leaves the rest unchanged.
-                                if (readItemResults.Contains(requestParameter.Name))
-                                {
-                                    requestParameter.Value = readItemResults[requestParameter.Name].Value;
-                                }
+                                requestParameter.Value = readItemResults[requestParameter.Name].Value;
                             }
-                        } 
+                        }
                     }
-                    // The request set is replaced for each matching transaction, so with several
-                    // matches the status returned is that of the last command executed.
+                    // The request set is replaced for each matching transaction; once a command
+                    // fails, its status is kept and returned.
                     _Requests = transactionReqestParameter;
-                    returnStatus = ExecuteCommand();
+                    StatusCode commandStatus = ExecuteCommand();
+                    if (StatusCode.IsGood(returnStatus))
+                        returnStatus = commandStatus;
                 }
             }
             return returnStatus;
