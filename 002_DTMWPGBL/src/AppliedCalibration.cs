@@ -20,8 +20,8 @@ namespace DTMWPGBL
     class AppliedCalibration : MethodPage
     {
         /// <summary>
-        /// Set only by OnCancel; once true, a failed or empty unit read in the OnNext callback no
-        /// longer aborts and falls through to the unit lookup instead.
+        /// Set only by OnCancel; once true, a failed unit read in the OnNext callback no longer
+        /// aborts and falls through to the unit lookup instead, and an empty one just returns.
         /// </summary>
         private bool _IsCalcelButtonClicked = false;
         /// <summary>
@@ -276,8 +276,8 @@ namespace DTMWPGBL
                                 return;
                             }
                         }
-                        // If Cancel was clicked and Value is null, the ToString call in the loop
-                        // below throws.
+                        // If Cancel was clicked and Value is null, the callback returns without
+                        // opening another abort page.
                         if (((ItemValue)readResponse.ResultCollection["drilled_pressure_units"]).Value == null)
                         {
                             _Log.Error("AppliedCalibration :: OnNext : ReadAsync or  ReadAsync.ResultCollection is Null.");
@@ -289,6 +289,7 @@ namespace DTMWPGBL
                                 });
                                 return;
                             }
+                            return;
                         }
                         if (Controller == null || Controller.Device == null)
                         {
