@@ -50,15 +50,15 @@ namespace DTMWPGBL
         /// </summary>
         public override void Enter()
         {
-            // Next and Cancel are enabled before the asynchronous write starts, so the buttons are
-            // usable while the device operation is pending.
+            // Cancel is enabled before the asynchronous write starts; Next stays disabled while
+            // the device operation is pending.
             Wizard.IsWidgetEnabled = true;
 
             // Disabling finish button
             Wizard.SetActionButtonState(MethodPageButtonState.FinishDisabled);
 
-            // Enabling Next and Cancel button
-            Wizard.SetActionButtonState(MethodPageButtonState.NextCancelEnabled);
+            // Enabling Cancel button; Next is enabled once the outcome of the write is known
+            Wizard.SetActionButtonState(MethodPageButtonState.Load);
 
             // Write burst mode parameters
             ConfigureVelledexConfiguration();
@@ -108,9 +108,9 @@ namespace DTMWPGBL
             // the generic preset.
             valuesToWrite.Add(new ItemValue("compat_burst_cmd_0", ConfigureUpdateRate.COMMAND_NUMBER));
             valuesToWrite.Add(new ItemValue("compat_burst_mode_0", ConfigureUpdateRate.WIRELESS_HART_ENABLED));
-            // The read below starts without waiting for this callback. The flags it sets only
-            // affect the read callback if this callback runs first.
-            Controller.WriteAsync(new OperationContext(), valuesToWrite, (writeResponse) =>
+            // The read below starts only after this callback has set its flags.
+            Action readBack = null;
+            Action startWrite = () => Controller.WriteAsync(new OperationContext(), valuesToWrite, (writeResponse) =>
             {
                 if ((writeResponse == null) || (writeResponse.ResultCollection == null))
                 {
@@ -126,6 +126,7 @@ namespace DTMWPGBL
                     if (writeResponse.Status == OperationBlockedStatus)
                     {
                         this._isDisplayError = true;
+                        readBack();
                     }
                     else
                     {
@@ -205,10 +206,12 @@ namespace DTMWPGBL
                         }
                         staticTextBlock.SetLabelText(displayMessage);
                         _errorMessage = 1;
+                        Wizard.SetActionButtonState(MethodPageButtonState.Enter);
                     }
                     return;
                 }
                 _isDisplay = true;
+                readBack();
             });
 
             // read after configured
@@ -233,7 +236,7 @@ namespace DTMWPGBL
             readItemCollection.Add(new Item("compat_burst_vars_5_0"));
             readItemCollection.Add(new Item("compat_burst_vars_6_0"));
             readItemCollection.Add(new Item("event_notification_control_n"));
-            Controller.ReadAsync(new OperationContext(), readItemCollection, (readResponse) =>
+            readBack = () => Controller.ReadAsync(new OperationContext(), readItemCollection, (readResponse) =>
             {
                 if ((readResponse == null) || (readResponse.ResultCollection == null))
                 {
@@ -250,6 +253,7 @@ namespace DTMWPGBL
                     Wizard.ProcessAbortMethod("OperationCancelled", true, (abortCallback) => { return; });
                     return;
                 }
+                Wizard.SetActionButtonState(MethodPageButtonState.Enter);
 
                 if (this._isDisplayError)
                 {
@@ -295,6 +299,7 @@ namespace DTMWPGBL
                     burstrateOne.Visible = true;
                 }
             });
+            startWrite();
         }
 
         #endregion
