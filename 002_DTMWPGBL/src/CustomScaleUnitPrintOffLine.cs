@@ -47,9 +47,10 @@ namespace DTMWPGBL
                 }
 
                 // This casts the subscription event to ResultValueItemsEventArgs, so any other
-                // event type throws InvalidCastException inside the callback. It checks the
-                // subscription response, not readResponse.
-                if (((ResultValueItemsEventArgs)eventArgs).Response == null || ((ResultValueItemsEventArgs)eventArgs).Response.ResultCollection == null)
+                // event type throws InvalidCastException inside the callback. It checks
+                // readResponse as well as the subscription response.
+                if (readResponse == null || readResponse.ResultCollection == null ||
+                    ((ResultValueItemsEventArgs)eventArgs).Response == null || ((ResultValueItemsEventArgs)eventArgs).Response.ResultCollection == null)
                 {
                     _Log.Error("CustomScaleUnitPrintOffLine :: AfterSubscribe : ResultCollection is null.", LogType.Normal);
                     return;
