@@ -151,11 +151,12 @@ namespace DTMWPGBL
 
 
                         result.Value = stateDef.Value;
-                        // The status of the batch read is copied in only when a state matches;
-                        // with no active state the value stays "Good" and the status stays Bad.
+                        // The status of the batch read is copied in when a state matches;
+                        // with no active state the value stays "Good" and takes the status below.
                         result.StatusCode = status;
                         return status;
                     }
+                    result.StatusCode = status;
                 }
                 return status;
 
