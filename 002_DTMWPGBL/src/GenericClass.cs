@@ -45,6 +45,7 @@ namespace DTMWPGBL
         /// </summary>
         public void VerifyFeatureRead(ResultCallback callback, List<String> features)
         {
+            ClearFeatures();
             _Callback = callback;
             if (features == null)
             {
@@ -60,12 +61,14 @@ namespace DTMWPGBL
 
            
             // Process Features
+            List<string> pendingReads = new List<string>();
             foreach (string feature in features)
             {
                 SOLRELIO.Feature.IFeature confFeature = _Controller.Device.FeatureManager.GetFeature(feature);
                 if (confFeature == null)
                 {
                     // Feature not available. Reject.
+                    ClearFeatures();
                     callback(false);
                     return;
                 }
@@ -76,7 +79,7 @@ namespace DTMWPGBL
                     // read is not missed.
                     _Features.Add(confFeature);
                     confFeature.OnFeatureRead += new FeatureReadDelegate(Feature_OnFeatureRead);
-                    _Controller.Device.FeatureManager.ReadFeature(feature);
+                    pendingReads.Add(feature);
                 }
             }
 
@@ -85,6 +88,22 @@ namespace DTMWPGBL
             {
                 callback(true);
             }
+            else
+            {
+                foreach (string feature in pendingReads)
+                {
+                    _Controller.Device.FeatureManager.ReadFeature(feature);
+                }
+            }
+        }
+
+        private void ClearFeatures()
+        {
+            foreach (SOLRELIO.Feature.IFeature f in _Features)
+            {
+                f.OnFeatureRead -= new FeatureReadDelegate(Feature_OnFeatureRead);
+            }
+            _Features.Clear();
         }
 
         /// <summary>
