@@ -86,14 +86,16 @@ namespace DTMWPGBL
             // callback delegate.
             _Dtm.ReadAsync( ctxt, itemCollection, delegate(ReadResponse readResponse)
             {
-                // If _Dtm is null, or if the response, the type code or either parse is bad, the
-                // method returns without ever invoking callback.
+                // If _Dtm is null, the method returns without ever invoking callback.
                 if (_Dtm == null)
                     return;
 
                 if ((readResponse == null) || (readResponse.ResultCollection == null))
                 {
                     _Log.Error("MacAddressPrintItem :: Read :  readResponse or readResponse.ResultCollection is Null", LogType.Error);
+                    if (readResponse != null)
+                        _Status = readResponse.Status;
+                    callback.Invoke(_Status);
                     return;
                 }
 
@@ -102,10 +104,14 @@ namespace DTMWPGBL
                 if (!readResponse.ResultCollection.Contains("DevTypeCodeExp") || (readResponse.ResultCollection["DevTypeCodeExp"].Value == null))
                 {
                     _Log.Error("MacAddressPrintItem :: Read : DevTypeCodeExp value is Null", LogType.Error);
+                    _Status = readResponse.Status;
+                    callback.Invoke(readResponse.Status);
                     return;
                 }
                 if (!(ushort.TryParse(readResponse.ResultCollection["DevTypeCodeExp"].Value.ToString(), out deviceTypeCode))) {
                     _Log.Error("MacAddressPrintItem :: Read : TryParse for DevTypeCodeExp value is Null", LogType.Error);
+                    _Status = readResponse.Status;
+                    callback.Invoke(readResponse.Status);
                     return;
                 }
                             //#start 1-byte Or 2-nd Device ID  Conversion 
@@ -190,6 +196,8 @@ namespace DTMWPGBL
                         if (!(int.TryParse(readResponse.ResultCollection["device_id"].Value.ToString(), out deviceId)))
                         {
                             _Log.Error("MacAddressPrintItem :: Read : TryParse for device_id value is Null", LogType.Error);
+                            _Status = readResponse.Status;
+                            callback.Invoke(readResponse.Status);
                             return;
                         }
 
