@@ -114,19 +114,21 @@ namespace DTMWPGBL
                 {
                     ItemValueResultCollection result;
                     DiagnosticInfoCollection diagCollection;
-                    // Missing values are filled from the caller's context, and only after a good
-                    // read; a failed read leaves those requests without values.
+                    // Missing values are read with the caller's context; a read that fails with an
+                    // error stops the write and its status is returned, a warning still carries the
+                    // values read.
                     status = _DataSource.Read(context, tagCollection, out result, out diagCollection);
-
-                    if (StatusCode.IsGood(status))
+                    if (StatusCode.IsError(status))
                     {
-                        foreach (var parameter in _Requests)
+                        return status;
+                    }
+
+                    foreach (var parameter in _Requests)
+                    {
+                        var parametrs = (Parameter)parameter;
+                        if (parametrs != null && result.Contains(parametrs.Name))
                         {
-                            var parametrs = (Parameter)parameter;
-                            if (parametrs != null && result.Contains(parametrs.Name))
-                            {
-                                parametrs.Value = result[parametrs.Name].Value;
-                            }
+                            parametrs.Value = result[parametrs.Name].Value;
                         }
                     }
                 }
@@ -147,9 +149,13 @@ namespace DTMWPGBL
                 #endregion
                 #region Execute Command
 
-                // Only the status of the last transaction is returned, so a failure in an earlier
-                // transaction is hidden when a later one succeeds.
+                // The first transaction that fails with an error stops the write and its status is
+                // returned.
                 status = ExecuteCommand();
+                if (StatusCode.IsError(status))
+                {
+                    return status;
+                }
 
                 #endregion
             }
