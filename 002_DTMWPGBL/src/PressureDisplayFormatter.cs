@@ -24,6 +24,8 @@ namespace DTMWPGBL
         /// writes to the same field, so the last callback to finish sets the format everywhere.
         /// </summary>
         private static string stringFormat = string.Empty;
+        private static readonly object formatLock = new object();
+        private string deviceFormat = string.Empty;
         public static string StringFormat
         {
             get
@@ -104,6 +106,8 @@ namespace DTMWPGBL
                                                  // 1 with unit 7 gives "{0:0.0000}", so 0.0123 shows
                                                  // as "0.0123". Range 5 with unit 7 gives "{0:0.0}",
                                                  // so the same reading shows as "0.0".
+                                                 lock (formatLock)
+                                                 {
                                                  switch (moduleRange)
                                                  {
                                                      #region ModuleType 1-06
@@ -590,11 +594,13 @@ namespace DTMWPGBL
                                                          stringFormat = "{0:0.000000}";
                                                          break;
                                                  }
+                                                 deviceFormat = stringFormat;
+                                                 }
                                              }));
         }
 
         /// <summary>
-        /// The caller's formatString is replaced by the shared static format. Each call starts a
+        /// The caller's formatString is replaced by this instance's format. Each call starts a
         /// new read, but this call uses the format from an earlier one.
         /// </summary>
         public override string Format(object value, string formatString)
@@ -602,7 +608,7 @@ namespace DTMWPGBL
             string formatedValue = string.Empty;
 
             ReadFormatterValues();
-            formatString = stringFormat;
+            formatString = deviceFormat;
 
             if (value == null)
             {
@@ -613,7 +619,7 @@ namespace DTMWPGBL
             formatedValue = value.ToString();
 
             // An empty format, before the first successful read, returns the raw ToString() text.
-            if (String.IsNullOrEmpty(stringFormat))
+            if (String.IsNullOrEmpty(formatString))
             {
                 _Log.Debug("DynamicPrecisionFormatter::Format: Failed to format. FormatString is Empty, Returning a String without Formatting");
                 return formatedValue;
