@@ -34,6 +34,7 @@ namespace DTMWPGBL
                      if (readResponse == null || readResponse.ResultCollection == null)
                      {
                          _Log.Error("UpdateRatePrintItem :: ReadAsync :  readResponse or readResponse.ResultCollection is Null", LogType.ERROR);
+                         callback.Invoke(readResponse == null ? _Status : readResponse.Status);
                          return;
                      }
                      
@@ -43,6 +44,7 @@ namespace DTMWPGBL
                         if (readResponse.ResultCollection["compat_update_per_0"].Value == null)
                      {
                          _Log.Error("UpdateRatePrintItem :: ReadAsync :  Compat Update Rate Value is Null", LogType.ERROR);
+                         callback.Invoke(readResponse.Status);
                          return;
                      }
                      // If parsing fails, no value is set, but the unit, status and callback below
@@ -61,8 +63,8 @@ namespace DTMWPGBL
                          SetUnit((userUnitDef as FixedUnitVariableDefinition).Label);
                      }
                      _Status = readResponse.Status;
-                     // The callback is skipped on the earlier null returns, so a caller waiting on
-                     // it gets no status in those cases.
+                     // The earlier null returns also invoke the callback, so a caller waiting on
+                     // it always gets a status.
                      callback.Invoke(readResponse.Status);
                  });
         }
