@@ -228,7 +228,7 @@ namespace SOLRELIO.Controls
                     // The stream is disposed when the using block ends, so the bitmap must be
                     // fully decoded inside EndInit before that happens.
                     _Image.BeginInit();
-                    _Image.CacheOption = BitmapCacheOption.None; 
+                    _Image.CacheOption = BitmapCacheOption.OnLoad; 
                     _Image.StreamSource = imageStreamSource;
                     _Image.EndInit();
                     // Freezing lets the image be used from threads other than the one that created
