@@ -171,71 +171,30 @@ namespace SOLRELIO.Controls
             ExpressionParser expressionParser = new ExpressionParser(expressionString);
             string[] prefixArray = expressionParser.PrefixArray;
             Expression<Func<string, bool>> expression0 = (string name) => IsAlertActive(name);
-            Stack<string> strs = new Stack<string>();
             Stack<Expression> expressions = new Stack<Expression>();
             string[] strArrays = prefixArray;
-            for (int i = 0; i < (int)strArrays.Length; i++)
+            // Prefix tokens are read right to left, so each operator takes the operands just
+            // built for it and nested groups combine in the written order. Too few operands for an
+            // operator, or an empty token list, makes Pop throw InvalidOperationException.
+            for (int i = (int)strArrays.Length - 1; i >= 0; i--)
             {
                 string str = strArrays[i];
                 if (!(str == "And") && !(str == "Or") && !(str == "Not"))
                 {
-                    // A "Not" at the top of the stack applies straight to the next operand. It is
-                    // popped so it is not applied again in the fold below.
-                    if (strs.Count <= 0 || !(strs.Peek() == "Not"))
-                    {
-                        Expression[] expressionArray1 = new Expression[1];
-                        expressionArray1[0] = Expression.Constant(str);
-                        expressions.Push(Expression.Invoke(expression0, expressionArray1));
-                    }
-                    else
-                    {
-                        strs.Pop();
-                        Expression[] constant = new Expression[1];
-                        constant[0] = Expression.Constant(str);
-                        Expression expression = Expression.Not(Expression.Invoke(expression0, constant));
-                        expressions.Push(expression);
-                    }
+                    Expression[] expressionArray1 = new Expression[1];
+                    expressionArray1[0] = Expression.Constant(str);
+                    expressions.Push(Expression.Invoke(expression0, expressionArray1));
+                }
+                else if (str == "Not")
+                {
+                    expressions.Push(Expression.Not(expressions.Pop()));
                 }
                 else
                 {
-                    strs.Push(str);
-                }
-            }
-            // Remaining operators are applied in last-pushed-first order. Too few operands for an
-            // operator, or an empty token list, makes Pop throw InvalidOperationException.
-            while (strs.Count != 0)
-            {
-                string str1 = strs.Pop();
-                string str2 = str1;
-                if (str1 != null)
-                {
-                    string str3 = str2;
-                    string str4 = str3;
-                    if (str4 == "And")
-                    {
-                        Expression expression1 = expressions.Pop();
-                        Expression expression2 = expressions.Pop();
-                        // The second pop is the left operand, which keeps the written order.
-                        // AndAlso and OrElse short-circuit, so later items may not be looked up.
-                        Expression expression3 = Expression.AndAlso(expression2, expression1);
-                        expressions.Push(expression3);
-                        continue;
-                    }
-                    else if (str4 == "Or")
-                    {
-                        Expression expression4 = expressions.Pop();
-                        Expression expression5 = expressions.Pop();
-                        Expression expression6 = Expression.OrElse(expression5, expression4);
-                        expressions.Push(expression6);
-                        continue;
-                    }
-                    else if (str4 == "Not")
-                    {
-                        Expression expression7 = expressions.Pop();
-                        Expression expression8 = Expression.Not(expression7);
-                        expressions.Push(expression8);
-                        continue;
-                    }
+                    Expression left = expressions.Pop();
+                    Expression right = expressions.Pop();
+                    // AndAlso and OrElse short-circuit, so later items may not be looked up.
+                    expressions.Push(str == "And" ? Expression.AndAlso(left, right) : Expression.OrElse(left, right));
                 }
             }
             Expression expression9 = expressions.Pop();

@@ -9,9 +9,7 @@ namespace SOLRELIO.Util
     /// Parses a condition such as "A And Not (B Or C)" (also written with &amp;&amp;, || and !):
     /// PrefixArray is the condition in prefix order with the operators And, Or and Not (Not binds
     /// tightest, then And, then Or), FeatureList the names in it, each once, in order. Of the two
-    /// operands of And and Or, a plain name (or negated name) is written first, since the
-    /// evaluator of the prefix order (AlertExpression.Resolve) applies the operators to the
-    /// operands from the right.
+    /// operands of And and Or, a plain name (or negated name) is written first.
     /// </summary>
     public class ExpressionParser
     {
