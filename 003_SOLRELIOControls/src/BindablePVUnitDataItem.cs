@@ -157,6 +157,11 @@ namespace SOLRELIO.Controls
         {
             Guard.ArgumentNotNull( itemValueResult, "itemValueResult" );
 
+            if ( this.Enumeration == null )
+            {
+                return;
+            }
+
             foreach ( EnumItem item in this.Enumeration )
             {
                 // A single null value stops the whole search, even if a later entry would have
