@@ -38,14 +38,15 @@ namespace SOLRELIO.Controls
             {
                 return;
             }
-            // Items are only built when a rememberable item is defined; otherwise the list stays
-            // empty.
+            // Items are built whether or not a rememberable item is defined; when one is, its
+            // value is read first.
+            ItemCollection itemsToRead = new ItemCollection();
             if (!string.IsNullOrEmpty(_EnumerationDefinition.RememberableItem))
             {
-                ItemCollection itemsToRead = new ItemCollection();
                 itemsToRead.Add(new Item(_EnumerationDefinition.RememberableItem));
+            }
 
-                _Device.ReadAsync(new OperationContext { Priority = Core.Priorities.Normal, OperationMode = _Device.OperationMode }, itemsToRead, (ReadResponse readResponse) =>
+            DeviceReadCallback buildItems = (ReadResponse readResponse) =>
                 {
                     if (readResponse != null && readResponse.ResultCollection != null)
                     {
@@ -85,27 +86,31 @@ namespace SOLRELIO.Controls
                                         specialNames.Add(new Item(enumItem.SpecialEnumName));
 
                                         // Display text comes from the values read for the special
-                                        // names; each read adds its items again when it completes.
+                                        // names; each read adds the item it was made for.
                                         _Device.ReadAsync(new Common.OperationContext(), itemsToRead, enumItemCallBack = (ReadResponse readCompleted) =>
                                         {
                                             if (_Device != null && readCompleted != null && readCompleted.ResultCollection != null)
                                             {
                                                 foreach (Item specialName in specialNames)
                                                 {
+                                                    if (specialName.Name != enumItem.SpecialEnumName)
+                                                    {
+                                                        continue;
+                                                    }
                                                     if (_EnumerationDefinition == null)
                                                     {
                                                         _Log.Error("BindableSpecialEnumVariable :: ReadAsync : EnumerationDefinition is Null",LogType.FileOnly);
                                                         return;
                                                     }
-                                                    EnumItemDefinition itemDef = _EnumerationDefinition.GetItemMatchingName(specialName.Name);
+                                                    EnumItemDefinition itemDef = _EnumerationDefinition.GetItemMatchingName(enumItem.Name);
                                                     if (itemDef == null)
                                                     {
                                                         return;
                                                     }
-                                                    if (readResponse.ResultCollection.Contains(itemDef.SpecialEnumName))
+                                                    if (readCompleted.ResultCollection.Contains(itemDef.SpecialEnumName))
                                                     {
-                                                        var value = readResponse.ResultCollection[itemDef.Name].Value;
-                                                        if (readResponse.ResultCollection[itemDef.Name].Value == null)
+                                                        var value = readCompleted.ResultCollection[itemDef.SpecialEnumName].Value;
+                                                        if (readCompleted.ResultCollection[itemDef.SpecialEnumName].Value == null)
                                                         {
                                                             _Log.Error("BindableSpecialEnumVariable :: ReadAsync : Read Response Resultcollection value is Null",LogType.FileOnly);
                                                             return;
@@ -147,7 +152,14 @@ namespace SOLRELIO.Controls
                             }
                         }
                     }
-                });
+                };
+            if (!string.IsNullOrEmpty(_EnumerationDefinition.RememberableItem))
+            {
+                _Device.ReadAsync(new OperationContext { Priority = Core.Priorities.Normal, OperationMode = _Device.OperationMode }, itemsToRead, buildItems);
+            }
+            else
+            {
+                buildItems(null);
             }
             // Runs before the asynchronous reads complete, so it checks the list as it was before
             // this refresh.
