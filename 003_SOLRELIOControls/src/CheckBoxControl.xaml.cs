@@ -410,9 +410,20 @@ namespace SOLRELIO.Controls
                 return;
             }
 
-            // Re-reads only Definition.Label; a label taken from the device variable at
-            // initialisation is not refreshed.
-            this.txtblock.Text = this.Device.ResourceProvider.GetString(Definition.Label);
+            // Re-reads the label from the same source Initialize used: Definition.Label, or the
+            // device variable's label when the definition has none.
+            if (!string.IsNullOrEmpty(Definition.Label))
+            {
+                this.txtblock.Text = this.Device.ResourceProvider.GetString(Definition.Label);
+            }
+            else
+            {
+                SOLRELIO.Common.VariableDefinition devicevariable = this.Device.GetVariableDefinition(Definition.Name);
+                if (devicevariable != null)
+                {
+                    this.txtblock.Text = this.Device.ResourceProvider.GetString(devicevariable.Label);
+                }
+            }
         }
 
         /// <summary>
