@@ -16,8 +16,8 @@ namespace SOLRELIO.Controls
         protected ILogger _Log;
 
         /// <summary>
-        /// The Enabled and Visible getters read these fields. The setters never write them, so the
-        /// getters stay false unless a subclass or caller sets the fields.
+        /// The Enabled and Visible getters read these fields. The setters write them as well as
+        /// updating IsEnabled and Visibility.
         /// </summary>
         public bool _Enabled;
 
@@ -74,6 +74,7 @@ namespace SOLRELIO.Controls
             }
             set
             {
+                _Enabled = value;
                 // Enabled may be set from a device or worker thread. Setting IsEnabled off the UI
                 // thread would throw, so the setter marshals synchronously through the Dispatcher.
                 if (!base.Dispatcher.CheckAccess())
@@ -95,6 +96,7 @@ namespace SOLRELIO.Controls
             }
             set
             {
+                _Visible = value;
                 // False maps to Collapsed, not Hidden, so a hidden control also gives up its
                 // layout space.
                 if (!base.Dispatcher.CheckAccess())
