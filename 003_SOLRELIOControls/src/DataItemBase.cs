@@ -364,14 +364,10 @@ namespace SOLRELIO.Controls
             get { return _Source; }
             set
             {
-                // The assignment is queued on the dispatcher of the calling thread, so the field
-                // and the Source notification change later, not when the setter returns; reading
-                // Source right after a set can still give the old image.
-                Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
-                {
-                    _Source = value;
-                    OnPropertyChanged("Source");
-                }));
+                // Set on the calling thread, like Status; the image is frozen, so bindings on the
+                // UI thread can use it.
+                _Source = value;
+                OnPropertyChanged("Source");
             }
         }
         #endregion
@@ -490,10 +486,9 @@ namespace SOLRELIO.Controls
                 {
                     src = new BitmapImage();
                     // The stream is read during EndInit; Freeze makes the image usable from other
-                    // threads, which matters because Source applies it through a queued dispatcher
-                    // call.
+                    // threads, which matters because Source may be set from a device thread.
                     src.BeginInit();
-                    src.CacheOption = BitmapCacheOption.None;
+                    src.CacheOption = BitmapCacheOption.OnLoad;
                     src.StreamSource = stream;
                     src.EndInit();
                     src.Freeze();
