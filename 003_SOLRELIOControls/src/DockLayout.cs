@@ -172,9 +172,8 @@ namespace SOLRELIO.Controls
             BuildLayout(layout);
             KeyboardNavigation.SetTabNavigation(this, KeyboardNavigationMode.Continue);
             SetMargin(layout);
-            // Takes the enabled state from the definition without updating the Enabled property or
-            // its backing field.
-            IsEnabled = Definition.Enabled;
+            // Takes the enabled state from the definition through the Enabled property.
+            Enabled = Definition.Enabled;
         }
 
         /// <summary>
