@@ -658,15 +658,15 @@ namespace SOLRELIO.Controls
 			// write. The pending flags are cleared only when the write reports a good status.
 			ItemValueCollection itemValues = new ItemValueCollection();
 			itemValues.Add(new ItemValue(this.DataItem.Definition.Name, this.DataItem.Value));
-			// The callback may come from another thread. Nothing here marshals to the dispatcher
-			// before the label background is set.
+			// The callback may come from another thread. The label background is set through the
+			// dispatcher.
 			this.Device.WriteAsync(new OperationContext() { OperationMode = OperationMode.Online }, itemValues, delegate(WriteResponse writeResponse)	
 			{
 				if (StatusCode.IsGood(writeResponse.Status))
 				{
 					bindableDataItem.IsHot = false; //Is For Download Tool
 					this.DataItem.IsHot = false; //Is For Download Tool
-					this.Downloadtxtblock.Background = null;
+					this.Dispatcher.Invoke(() => this.Downloadtxtblock.Background = null);
 					this.DataItem.Status = IOStatus.Good;
 				}
 				else
@@ -845,7 +845,7 @@ namespace SOLRELIO.Controls
 				{
 					bindableDataItem.IsHot = false; //Is For Download Tool
 					this.DataItem.IsHot = false; //Is For Download Tool
-					this.Downloadtxtblock.Background = null;
+					this.Dispatcher.Invoke(() => this.Downloadtxtblock.Background = null);
 					this.DataItem.Status = IOStatus.Good;
 				}
 				else
