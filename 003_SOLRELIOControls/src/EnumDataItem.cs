@@ -131,9 +131,9 @@ namespace SOLRELIO.Controls
             {
                 return;
             }
-            // Matches with ==, which compares references for boxed values, so a Value of equal
-            // content in another box falls back to its plain string.
-            EnumItem dataValue = Enumeration.Where(E => E.Value == Value).FirstOrDefault();
+            // Matches by value equality, so a Value of equal content in another box still finds
+            // its item.
+            EnumItem dataValue = Enumeration.Where(E => object.Equals(E.Value, Value)).FirstOrDefault();
             _Text = dataValue == null ? Value.ToString() : dataValue.Text;
         }
         /// <summary>
@@ -464,10 +464,11 @@ namespace SOLRELIO.Controls
         public void AddEnumItem(string Item)
         {
             EnumItem enumItem = GetEnumItem(Item);
-            if (enumItem == null)
+            if (enumItem != null || Enumeration == null)
             {
                 return;
             }
+            enumItem = new EnumItem(Item, Item, _Log);
             Enumeration.Add(enumItem);
             enumItem.PropertyChanged += new PropertyChangedEventHandler(dataValue_PropertyChanged);
         }
