@@ -368,6 +368,8 @@ namespace SOLRELIO.Controls
         {
             if (disposable)
             {
+                var delInvoker = new Action(() =>
+                {
                 if (Children != null)
                 {
                     // The loop casts each child to IControl, so any other child element type
@@ -385,6 +387,12 @@ namespace SOLRELIO.Controls
                     else
                         Dispatcher.Invoke(new Action(() => Children.Clear()));
                 }
+                });
+
+                if (Dispatcher.CheckAccess())
+                    delInvoker();
+                else
+                    Dispatcher.Invoke(delInvoker);
             }
             // These references are cleared even when disposing is false.
             if (Device != null)
