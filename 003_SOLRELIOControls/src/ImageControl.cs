@@ -178,13 +178,12 @@ namespace SOLRELIO.Controls
                 return;
             }
 
-            // The package stream is closed after BitmapFrame.Create, so a decoder that reads the
-            // stream later would find it closed.
+            // OnLoad decodes the frame before the package stream is closed below.
             using (System.IO.Stream stream = this.Device.Package.GetFileStream(imageSource))
             {
                 if (stream != null)
                 {
-                    this.Source = BitmapFrame.Create(stream);
+                    this.Source = BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                     stream.Close();
                 }
                 else
