@@ -94,7 +94,7 @@ namespace SOLRELIO.Controls
             {
                 if (stream != null)
                 {
-                    _Icon.Source = BitmapFrame.Create(stream);
+                    _Icon.Source = BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                     stream.Close();
                 }
                 else
