@@ -86,7 +86,7 @@ namespace SOLRELIO.Controls
             {
                 if (stream != null)
                 {
-                    this.imgIcon.Source = BitmapFrame.Create(stream);
+                    this.imgIcon.Source = BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                     stream.Close();
                 }
                 else
