@@ -419,10 +419,9 @@ namespace SOLRELIO.Controls
         /// <param name="pageName">The page name</param>
         public void AddFirst(string pageName)
         {
-            // Uses GetPageNode, which only finds nodes already in the list, and not
-            // CreatePageNode. A previous page that is not yet present is therefore logged and not
-            // added.
-            PageNode pageNode = GetPageNode(pageName);
+            // Uses CreatePageNode, so a previous page that is not yet present is added at the
+            // front.
+            PageNode pageNode = CreatePageNode(pageName);
 
             if (pageNode == null)
             {
@@ -465,7 +464,7 @@ namespace SOLRELIO.Controls
         /// <param name="pageName">The page name</param>
         public void AddAfter(string pageName)
         {
-            PageNode pageNode = GetNode(pageName).Value;
+            PageNode pageNode = GetPageNode(pageName);
 
             if (_CurrentPage != null && pageNode != null)
                 _PageList.AddAfter(_CurrentPage, pageNode);
@@ -531,7 +530,7 @@ namespace SOLRELIO.Controls
 
             if (node != null)
             {
-                PageNode pageNode = GetNode(pageName).Value;
+                PageNode pageNode = GetPageNode(pageName);
                 if (pageNode != null)
                     _PageList.AddBefore(node, pageNode);
             }
@@ -543,8 +542,8 @@ namespace SOLRELIO.Controls
         private void AddNextPreviousPage(PageNode pageNode)
         {
             // Nodes are looked up by layout name here but created by definition name, so the two
-            // names are expected to match. The next and previous pages are always created new,
-            // with no duplicate check.
+            // names are expected to match. The next and previous pages are created only when
+            // they are not already in the list.
             LinkedListNode<PageNode> currentPageNode = GetNode(pageNode.PageDefinition.Name);
 
             if (currentPageNode == null)
@@ -553,7 +552,7 @@ namespace SOLRELIO.Controls
                 return;
             }
 
-            if (!string.IsNullOrEmpty(pageNode.PageDefinition.NextPage))
+            if (!string.IsNullOrEmpty(pageNode.PageDefinition.NextPage) && GetNode(pageNode.PageDefinition.NextPage) == null)
             {
                 PageNode next = CreatePageNode(pageNode.PageDefinition.NextPage);
                 if (next == null)
@@ -564,7 +563,7 @@ namespace SOLRELIO.Controls
                 this._PageList.AddAfter(currentPageNode, next);
             }
 
-            if (!string.IsNullOrEmpty(pageNode.PageDefinition.PreviousPage))
+            if (!string.IsNullOrEmpty(pageNode.PageDefinition.PreviousPage) && GetNode(pageNode.PageDefinition.PreviousPage) == null)
             {
                 PageNode previous = CreatePageNode(pageNode.PageDefinition.PreviousPage);
                 if (previous == null)
@@ -1063,14 +1062,16 @@ namespace SOLRELIO.Controls
             if (_CurrentPage != null && _CurrentPage.Value != null && _CurrentPage.Value.Page != null)
                 _CurrentPage.Value.Page.OnBack();
 
-            /// If there is a previous page to load, call add method page
+            /// If there is a previous page to load, insert it before the current page
             /// This is required to load the TV or PV configuration page
             /// based on the customer online/offline settings when we select
             /// the condition page from the Change Primary/Secondary Variable page
             /// and coming back using the back button
             if (_CurrentPage != null && _CurrentPage.Value != null && _CurrentPage.Value.PageDefinition != null && !string.IsNullOrEmpty(_CurrentPage.Value.PageDefinition.PreviousPage))
             {
-                AddMethodPage(_CurrentPage.Value.PageDefinition.PreviousPage);
+                PageNode previous = GetNode(_CurrentPage.Value.PageDefinition.PreviousPage) == null ? CreatePageNode(_CurrentPage.Value.PageDefinition.PreviousPage) : null;
+                if (previous != null && _CurrentPage.List == _PageList && !(_IsMethodCancelled && !_ProcessingAbortMethods))
+                    _PageList.AddBefore(_CurrentPage, previous);
             }
 
             if (_CurrentPage != null && _CurrentPage.Previous != null)
