@@ -70,7 +70,7 @@ namespace SOLRELIO.Controls
             {
                 if (stream != null)
                 {
-                    this.EnabledStatusSufixImage.Source = BitmapFrame.Create(stream);
+                    this.EnabledStatusSufixImage.Source = BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                     stream.Close();
                 }
                 else
