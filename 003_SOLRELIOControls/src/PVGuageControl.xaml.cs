@@ -76,6 +76,7 @@ namespace SOLRELIO.Controls
         private bool _isControlUnloaded;
         private double _CurrenValue;
         private bool _CurrentPvEnum;
+        private bool _IsActive;
 
         private DataItem _DataItemVariable;
 
@@ -89,13 +90,12 @@ namespace SOLRELIO.Controls
         {
             get
             {
-                // This accessor reads and writes the MaximumValue property, which is registered as
-                // float, so the bool cast here fails at run time.
-                return ((bool)GetValue(MaximumValueProperty));
+                return _IsActive;
             }
             set
             {
-                SetValue(MaximumValueProperty, value);
+                _IsActive = value;
+                OnPropertyChanged("IsActive");
             }
         }
         /// <summary>
@@ -303,13 +303,16 @@ namespace SOLRELIO.Controls
             //the same as tbe old value then need to increment
             //the guage value in guagecontrol to 
             //enable the pointer redraw from GuageValueChanged event
-            if (resultValue == this.Guage.CurrentValue || resultValue == 0)
+            // This code also runs through the dispatcher, as above.
+            this.Dispatcher.Invoke(delegate()
             {
-                this.Guage.CurrentValue = this.Guage.CurrentValue + .00001;
-            }
-            
-            // This code runs on the caller's thread, not through the dispatcher as above.
-            this.Guage.UpdateLayout();
+                if (resultValue == this.Guage.CurrentValue || resultValue == 0)
+                {
+                    this.Guage.CurrentValue = this.Guage.CurrentValue + .00001;
+                }
+
+                this.Guage.UpdateLayout();
+            });
         }
 
         /// <summary>
@@ -596,6 +599,11 @@ namespace SOLRELIO.Controls
                                 if (dataItemDef.Unit != null)
                                 {                                   
                                     VariableDefinition unitVariableDefinition = this.Device.GetVariableDefinition(dataItemDef.Unit);
+                                    if (unitVariableDefinition == null)
+                                    {
+                                        PVUnitText = string.Empty;
+                                        return;
+                                    }
                                     Controller.GetOrCreateBindableDataItem(dataItemDef.Unit);
                                     
                                     // Fixed units show a localized label. Any other unit gets a
