@@ -121,7 +121,7 @@ namespace SOLRELIO.Controls
             {
                 if (sourceStream != null)
                 {
-                    EnabledStatusSufixImage.Source = BitmapFrame.Create(sourceStream);
+                    EnabledStatusSufixImage.Source = BitmapFrame.Create(sourceStream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                     sourceStream.Close();
                 }
                 else
