@@ -188,7 +188,7 @@ namespace SOLRELIO.Controls
                         }
                     }
                     // Update Unit.
-                    if (!string.IsNullOrEmpty(_LabelDataItem.Definition.Unit) && readResponse.ResultCollection.Contains(_LabelDataItem.Definition.Unit))
+                    if (!string.IsNullOrEmpty(_LabelDataItem.Definition.Unit) && readResponse != null && readResponse.ResultCollection != null && readResponse.ResultCollection.Contains(_LabelDataItem.Definition.Unit))
                     {
                         var unit = readResponse.ResultCollection[_LabelDataItem.Definition.Unit].Value;
 
@@ -270,7 +270,7 @@ namespace SOLRELIO.Controls
                         dataItem.Value = readResponse.ResultCollection[dataItem.Name].Value;
                     }
                     // Update Unit.
-                    if (!string.IsNullOrEmpty(dataItem.Definition.Name) && readResponse.ResultCollection.Contains(dataItem.Definition.Name))
+                    if (!string.IsNullOrEmpty(dataItem.Definition.Name) && readResponse != null && readResponse.ResultCollection != null && readResponse.ResultCollection.Contains(dataItem.Definition.Name))
                     {
                         object unit = readResponse.ResultCollection[dataItem.Definition.Name].Value;
                         if (unit != null)
@@ -322,7 +322,7 @@ namespace SOLRELIO.Controls
         {
             // Any edit marks the value Overridden only when the variable stores Dynamic data and
             // the control definition is dynamic; every other edit resets the status to Good.
-            if (dataItemDef.StorageType == "Dynamic" && Definition.IsDynamic)
+            if (dataItemDef != null && dataItemDef.StorageType == "Dynamic" && Definition.IsDynamic)
             {
                 this.DataItem.Status = IOStatus.Overridden;
             }
