@@ -551,7 +551,7 @@ namespace SOLRELIO.Controls
                                                 {
                                                     string strInvalidHotItemMsg = invalidHotItemMsg.ToString();
                                                     string Title = "res_CharacterDoesNotMatchInputMask";
-                                                    this.ShowInvalidItemsOne(Title, strInvalidHotItemMsg, _ExceddedValueItemsOfApply);
+                                                    this.ShowInvalidItemsOne(Title, strInvalidHotItemMsg, GetInvalidHotItems(widgets));
                                                 }
                                             }
                                         }
@@ -1053,7 +1053,7 @@ namespace SOLRELIO.Controls
                 {
                     string Title = "res_CharacterDoesNotMatchInputMask";
                     string strInvalidHotItemMsg = invalidHotItemMsg.ToString();
-                    this.ShowInvalidItems(Title, strInvalidHotItemMsg, _ExceddedValueItemsApplyAll);
+                    this.ShowInvalidItems(Title, strInvalidHotItemMsg, GetInvalidHotItems(Widgets));
                 }
             }
 
@@ -1563,6 +1563,19 @@ namespace SOLRELIO.Controls
             }
         }
 
+        private List<IDataItem> GetInvalidHotItems(List<IWidget> widgets)
+        {
+            List<IDataItem> items = new List<IDataItem>();
+            foreach (IWidget widget in widgets)
+            {
+                if (widget != null && widget.Controller != null && widget.Controller.BindableItemCollection != null)
+                {
+                    items.AddRange(widget.Controller.BindableItemCollection.Where(D => D is DataItem && (D as DataItem).IsInvalidData == true).ToList<IDataItem>());
+                }
+            }
+            return items;
+        }
+
         private void AppendedParameters(StringBuilder errorMessage, DataItem EmptyItem)
         {
             var parameter = "res_Parameter";
@@ -1659,8 +1672,6 @@ namespace SOLRELIO.Controls
                     }
                 }
             }
-            // This field is what later write paths hand to ShowInvalidItems, so the last call of
-            // this method decides which items get reset to their device values.
             _ExceddedValueItemsApplyAll = itemsList;
             //For Remove Duplicate items in whole widgets items
             for (int i = 0; i < itemsList.Count; i++)
@@ -2045,6 +2056,10 @@ namespace SOLRELIO.Controls
                 {
                     this._Device.ShowOverlay -= new ShowOverlayDelegate(ShowOverlay);
                     this._Device.ShowMethodOverlay -= new ShowMethodOverlayDelegate(ShowMethodOverlay);
+                    if (this._Device.ResourceProvider != null)
+                    {
+                        this._Device.ResourceProvider.LanguageChanged -= new LanguageChangedDelegate(OnLanguageChanged);
+                    }
                 }
                 if (this._Overlay != null)
                 {
