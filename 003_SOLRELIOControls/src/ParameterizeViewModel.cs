@@ -218,9 +218,9 @@ namespace SOLRELIO.Controls
                 {
                     imageResource = new BitmapImage();
                     imageResource.BeginInit();
-                    // With caching set to None the image keeps reading from the stream, which is
+                    // With caching set to OnLoad the image is read fully before the stream is
                     // closed at the end of the using block.
-                    imageResource.CacheOption = BitmapCacheOption.None;
+                    imageResource.CacheOption = BitmapCacheOption.OnLoad;
                     imageResource.StreamSource = resStream;
                     imageResource.EndInit();
                     // Freezing makes the image usable from threads other than the one that loaded
