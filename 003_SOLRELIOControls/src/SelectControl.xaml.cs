@@ -295,7 +295,7 @@ namespace SOLRELIO.Controls
             this.DataContext = this;
             this.Combo.IsTabStop = true;
             // Labels are rebuilt on every language change of the device resource provider; Dispose
-            // does not remove this handler.
+            // removes this handler.
             if (Device != null && Device.ResourceProvider != null)
                 Device.ResourceProvider.LanguageChanged += new LanguageChangedDelegate(OnLanguageChanged);
         }
@@ -625,8 +625,8 @@ namespace SOLRELIO.Controls
         }
 
         /// <summary>
-        /// The language-changed handler is not removed here, so the resource provider keeps a
-        /// reference to this control.
+        /// Removes the language-changed handler, so the resource provider does not keep this
+        /// control alive.
         /// </summary>
         protected override void Dispose(bool disposable)
         {
@@ -637,6 +637,8 @@ namespace SOLRELIO.Controls
                 Combo.DropDownOpened -= OnComboDropDownOpened;
                 Combo.DataContextChanged -= OnComboDataContextChanged;
                 Combo.SelectionChanged -= OnComboSelectionChanged;
+                if (Device != null && Device.ResourceProvider != null)
+                    Device.ResourceProvider.LanguageChanged -= new LanguageChangedDelegate(OnLanguageChanged);
             }
             base.Dispose(disposable);
         }
