@@ -267,7 +267,7 @@ namespace SOLRELIO.Controls
 
                             // A text longer than the definition's MaxLength fails even when the
                             // validator accepts it.
-                            if (!status || (Text.Text.Length > Definition.MaxLength))
+                            if (!status || (Definition.MaxLength > 0 && Text.Text.Length > Definition.MaxLength))
                             {
                                 DataItem.ValidationError = "Character does not match input mask.";
                                 DataItem.IsInvalidData = true;
@@ -724,7 +724,7 @@ namespace SOLRELIO.Controls
             {
                 // Without an explicit width, the box is narrower when a unit label has to fit
                 // beside it (135 instead of 235).
-                Text.Width = (string.IsNullOrEmpty(DataItem.Definition.Unit)) ? 235 : 135;
+                Text.Width = (DataItem == null || string.IsNullOrEmpty(DataItem.Definition.Unit)) ? 235 : 135;
             }
             
 
