@@ -304,11 +304,11 @@ namespace SOLRELIO.Controls
 
       string[] margins = ctrlDefinition.Margin.Split(new String[] { "," }, StringSplitOptions.RemoveEmptyEntries);
 
-      // With fewer than four parts this only logs; the indexing below then throws
-      // IndexOutOfRangeException.
+      // With fewer than four parts this logs and falls back to the default margin.
       if (margins.Count() < 4)
       {
         Logger.Debug(string.Format("StaticTextBlock::SetMargin: Failed to set Margin for Control Definition {0}. Margin definition is invalid", ctrlDefinition.Name), LogType.FileOnly);
+        return new System.Windows.Thickness(3, 0, 1, 0);
       }
 
       if (!double.TryParse(margins[0].ToString(), out left))
