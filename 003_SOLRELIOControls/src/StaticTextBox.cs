@@ -369,6 +369,10 @@ namespace SOLRELIO.Controls
         {
             if (disposable && Device != null)
             {
+                if (Device.ResourceProvider != null)
+                {
+                    Device.ResourceProvider.LanguageChanged -= ResourceProviderLanguageChanged;
+                }
                 Device = null;
             }
         }
