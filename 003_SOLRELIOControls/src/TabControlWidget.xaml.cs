@@ -264,12 +264,11 @@ namespace SOLRELIO.Controls
         //create Generic widgets
         var widget = Device.ControlFactory.CreateWidget(Device, widgetDefination);
 
-        // One failed child stops the loop; later tabs are not added and the SelectionChanged
-        // handler is never attached.
+        // A failed child is skipped; later tabs are still added.
         if(widget == null)
         {
           this.Logger.Error("TabControlWidget :: BuildWidget : widget is not loading.", LogType.FileOnly);
-          return;
+          continue;
         }
 
         KeyboardNavigation.SetTabNavigation((widget as UIElement),KeyboardNavigationMode.Continue);
