@@ -60,19 +60,21 @@ namespace SOLRELIO.Controls
             }
             set
             {
-                // Enabled only stores the flag and never touches IsEnabled; Initialize sets
+                // Enabled stores the flag and updates IsEnabled; Initialize sets
                 // IsEnabled straight from the definition.
                 if (!Dispatcher.CheckAccess())
                 {
                     Dispatcher.Invoke(new Action(() =>
                     {
                         _Enabled = value;
+                        this.IsEnabled = value;
                     }));
 
                     return;
                 }
 
                 _Enabled = value;
+                this.IsEnabled = value;
 
             }
         }
