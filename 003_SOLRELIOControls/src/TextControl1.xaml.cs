@@ -546,6 +546,9 @@ namespace SOLRELIO.Controls
                 case ControlStyle.TextUnit:
                     SetTextUnitStyle();
                     break;
+                case ControlStyle.Wave:
+                    SetWaveStyle();
+                    break;
             }
         }
 
@@ -634,7 +637,7 @@ namespace SOLRELIO.Controls
             {
                 // When no width is configured (-1), the field is made narrower if a unit is
                 // defined, leaving room for it.
-                Text.Width = !string.IsNullOrEmpty(DataItem.Definition.Unit) ? 135 : 235;
+                Text.Width = (DataItem != null && DataItem.Definition != null && !string.IsNullOrEmpty(DataItem.Definition.Unit)) ? 135 : 235;
             }
             SetMargin(Definition);
 
