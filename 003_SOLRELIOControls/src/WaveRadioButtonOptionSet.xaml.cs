@@ -286,7 +286,7 @@ namespace SOLRELIO.Controls
         /// <param name="e">Routed event args.</param>
         private void RadioButtonUnchecked(object sender, RoutedEventArgs e)
         {
-            RadioButton nameofButton = sender as RadioButton;
+            System.Windows.Controls.RadioButton nameofButton = sender as System.Windows.Controls.RadioButton;
             if (nameofButton != null)
             {
                 IControl control = Controller.GetControl(nameofButton.Name);
@@ -309,7 +309,7 @@ namespace SOLRELIO.Controls
         /// <param name="e">Routed event args.</param>
         private void RadioButtonChecked(object sender, RoutedEventArgs e)
         {
-            RadioButton nameofButton = sender as RadioButton;
+            System.Windows.Controls.RadioButton nameofButton = sender as System.Windows.Controls.RadioButton;
             if (nameofButton == null || Definition == null)
             {
                 Logger.Error("WaveRadioButtonOptionSet :: RadioButtonChecked: Radiobutton_Checked event failed. RadioButton or Defintiion is Null", SOLRELIO.Util.LogType.System);
@@ -331,7 +331,7 @@ namespace SOLRELIO.Controls
                 enumvalue = EnumdataItem.GetItemValue(waveRadioButton.Definition.Name);
                 int SelectedIndex = -1;
 
-                if (!int.TryParse(DataItem.DeviceValue.ToString(), out SelectedIndex))
+                if (DataItem.DeviceValue != null && !int.TryParse(DataItem.DeviceValue.ToString(), out SelectedIndex))
                 {
                     _Log.Error(String.Format("WaveRadioButtonOptionSet :: RadioButtonChecked : Radiobutton_Checked event failed. Value {0} is not able to convert to integer type", DataItem.DeviceValue), SOLRELIO.Util.LogType.System);
                     return;
