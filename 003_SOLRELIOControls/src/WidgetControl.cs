@@ -41,7 +41,7 @@ namespace SOLRELIO.Controls
         }
 
         // Annunciators
-        public bool IsDirty                                                                     { get { return this.Controller.IsDirty; }}
+        public bool IsDirty                                                                     { get { return this.Controller != null && this.Controller.IsDirty; }}
 
         public UIWidgetCollection   Widgets                                 { get; set; }
 
