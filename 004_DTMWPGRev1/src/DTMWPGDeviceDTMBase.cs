@@ -196,7 +196,7 @@ namespace DTMWPGRev1
                                         });
                                         res.AsyncWaitHandle.WaitOne();
 
-                                        if (StatusCode.IsGood(status))
+                                        if (onlineItem != null && StatusCode.IsGood(status))
                                         {
                                             string device_value = string.Empty;
                                             string dtm_value = string.Empty;
@@ -216,8 +216,8 @@ namespace DTMWPGRev1
 
                                             // Each mismatch adds a status entry with the next
                                             // index, starting at 0. Despite its name, the
-                                            // CommunicationFailed flag marks "values differ", and
-                                            // it suppresses the "equal" flag.
+                                            // CommunicationFailed flag marks "values differ" (or a
+                                            // failed read), and it suppresses the "equal" flag.
                                             if (!device_value.Equals(dtm_value))
                                             {
                                                 //Status Entry node
@@ -233,6 +233,7 @@ namespace DTMWPGRev1
                                             // The first failed single read records a communication
                                             // error and stops comparing the remaining items.
                                             statusResult.SetCommunicationError("unknownError", "communication error data exchange not possible");
+                                            CommunicationFailed = true;
                                             break;
                                         }
                                     }
