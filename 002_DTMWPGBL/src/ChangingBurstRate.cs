@@ -50,7 +50,8 @@ namespace DTMWPGBL
         public override void Enter()
         {
             Wizard.IsWidgetEnabled = true;
-            Wizard.SetActionButtonState(MethodPageButtonState.Next);
+            // Next is enabled once the outcome of the write is known.
+            Wizard.SetActionButtonState(MethodPageButtonState.Load);
             Wizard.SetActionButtonState(MethodPageButtonState.Cancel);
             ConfigureChangingBurstRate();
         }
@@ -97,10 +98,10 @@ namespace DTMWPGBL
                //Write to maximum update rate for a burst message
                new ItemValue("compat_max_update_per_1",updateRateLocal)
             };
-            // The write and the read below are both started at once. The read callback relies on
-            // _isDisplayError and _isDisplay, so it assumes the controller finishes this write
-            // callback first.
-            Controller.WriteAsync(new OperationContext(), itemvalues, delegate(WriteResponse writeResponse)
+            // The read below starts only after this callback has set _isDisplayError or
+            // _isDisplay.
+            Action readBack = null;
+            Action startWrite = () => Controller.WriteAsync(new OperationContext(), itemvalues, delegate(WriteResponse writeResponse)
             {
                 if (writeResponse == null || writeResponse.ResultCollection == null)
                 {
@@ -115,6 +116,7 @@ namespace DTMWPGBL
                     if (writeResponse.Status == 8u)
                     {
                         _isDisplayError = true;
+                        readBack();
                         return;
                     }
                     else
@@ -188,10 +190,12 @@ namespace DTMWPGBL
                     }
                     staticTextBlock.SetLabelText(errorMessage);
                     _errorMessage = 1;
+                    Wizard.SetActionButtonState(MethodPageButtonState.Enter);
                     return;
                 }
                 }
                 _isDisplay = true;
+                readBack();
                 return;
             });
 
@@ -219,7 +223,7 @@ namespace DTMWPGBL
                 new Item("compat_burst_vars_6_0"),
                 new Item("event_notification_control_n")
             };
-            Controller.ReadAsync(new OperationContext(), itemsToRead, delegate(ReadResponse readResponse)
+            readBack = () => Controller.ReadAsync(new OperationContext(), itemsToRead, delegate(ReadResponse readResponse)
             {
                 if (readResponse == null || readResponse.ResultCollection == null)
                 {
@@ -236,6 +240,7 @@ namespace DTMWPGBL
                     Wizard.ProcessAbortMethod("OperationCancelled", true, abortCallback => { });
                     return;
                 }
+                Wizard.SetActionButtonState(MethodPageButtonState.Enter);
                 if (_isDisplayError)
                 {
                     Wizard.SetActionButtonState(MethodPageButtonState.OK);
@@ -278,6 +283,7 @@ namespace DTMWPGBL
                     controlEnable.Visible = true;
                 }
             });
+            startWrite();
         }
         #endregion
     }

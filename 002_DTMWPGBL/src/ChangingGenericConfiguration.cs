@@ -56,15 +56,15 @@ namespace DTMWPGBL
         /// </summary>
         public override void Enter()
         {
-            // Both button-state calls run before the write is started, so the page shows Next and
-            // Cancel while the device operation is pending.
+            // Cancel is enabled before the asynchronous write starts; Next stays disabled while
+            // the device operation is pending.
             Wizard.IsWidgetEnabled = true;
 
             // Disabling finish button
             Wizard.SetActionButtonState(MethodPageButtonState.FinishDisabled);
 
-            // Enabling Next and Cancel button
-            Wizard.SetActionButtonState(MethodPageButtonState.NextCancelEnabled);
+            // Enabling Cancel button; Next is enabled once the outcome of the write is known
+            Wizard.SetActionButtonState(MethodPageButtonState.Load);
 
             // Write burst mode parameters
             ConfigureGenericOptimization();
@@ -130,10 +130,9 @@ namespace DTMWPGBL
             // come last in the write collection.
             valuesToWrite.Add(new ItemValue("compat_burst_mode_0", ConfigureUpdateRate.WIRELESS_HART_ENABLED));
             valuesToWrite.Add(new ItemValue("compat_burst_mode_1", ConfigureUpdateRate.WIRELESS_HART_ENABLED));
-            // The write and the read below are both started without waiting. The read callback
-            // relies on flags set in this callback, so those flags take effect only if this
-            // callback has run first.
-            Controller.WriteAsync(new OperationContext(), valuesToWrite, (writeResponse) =>
+            // The read below starts only after this callback has set its flags.
+            Action readBack = null;
+            Action startWrite = () => Controller.WriteAsync(new OperationContext(), valuesToWrite, (writeResponse) =>
             {
                 if ((writeResponse == null) || (writeResponse.ResultCollection == null))
                 {
@@ -150,6 +149,7 @@ namespace DTMWPGBL
                     if (writeResponse.Status == OperationBlockedStatus)
                     {
                         this._isDisplayError = true;
+                        readBack();
                     }
                     else
                     {
@@ -229,11 +229,13 @@ namespace DTMWPGBL
                         }
                         staticTextBlock.SetLabelText(displayMessage);
                         _errorMessage = 1;
+                        Wizard.SetActionButtonState(MethodPageButtonState.Enter);
                     }
                     return;
                 }
                 // Reached only on a good write status.
                 _isDisplay = true;
+                readBack();
             });
 
             // read after configured
@@ -259,7 +261,7 @@ namespace DTMWPGBL
             readItemCollection.Add(new Item("compat_burst_vars_5_0"));
             readItemCollection.Add(new Item("compat_burst_vars_6_0"));
             readItemCollection.Add(new Item("event_notification_control_n"));
-            Controller.ReadAsync(new OperationContext(), readItemCollection, (readResponse) =>
+            readBack = () => Controller.ReadAsync(new OperationContext(), readItemCollection, (readResponse) =>
             {
                 if ((readResponse == null) || (readResponse.ResultCollection == null))
                 {
@@ -276,6 +278,7 @@ namespace DTMWPGBL
                     Wizard.ProcessAbortMethods((abortmethodcallback) => { return; });
                     return;
                 }
+                Wizard.SetActionButtonState(MethodPageButtonState.Enter);
                 // Both checks below are independent ifs. Only one flag is set per write, so at
                 // most one section is shown.
                 if (this._isDisplayError)
@@ -319,6 +322,7 @@ namespace DTMWPGBL
                     burstrateOne.Visible = true;
                 }
             });
+            startWrite();
         }
 
         #endregion
