@@ -93,7 +93,7 @@ namespace DTMWPGBL
                 // Failure is reported only when the read fails with ERR_XMTR_SPECIFIC or ERR_BUSY
                 // on join_status. Any other failure, including a missing item, still reports
                 // success.
-                if (StatusCode.IsGood(readResponse.Status) == false && readResponse.ResultCollection.Contains("join_status"))
+                if (StatusCode.IsGood(readResponse.Status) == false && readResponse.ResultCollection != null && readResponse.ResultCollection.Contains("join_status"))
                 {
                     if (readResponse.ResultCollection["join_status"].StatusCode.SpecErrorCode == CommErrorCode.ERR_XMTR_SPECIFIC
                         || readResponse.ResultCollection["join_status"].StatusCode.SpecErrorCode == CommErrorCode.ERR_BUSY)
