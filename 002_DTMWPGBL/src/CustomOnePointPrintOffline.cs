@@ -18,8 +18,8 @@ namespace DTMWPGBL
         private string customScaleUnitString = string.Empty;
         private string customOnePoint = string.Empty;
         /// <summary>
-        /// Offline read of the one point and unit. Any null or empty result returns without
-        /// invoking the callback.
+        /// Offline read of the one point and unit. Any null or empty result calls the callback
+        /// with the item's Bad status.
         /// </summary>
         public override void Read(PrintItemReadDelegate callback)
         {
@@ -36,11 +36,13 @@ namespace DTMWPGBL
                 if (readResponse == null || readResponse.ResultCollection == null)
                 {
                     _Log.Error("CustomOnePointPrintOffline :: Read :  readResponse or readResponse.ResultCollection is Null", LogType.Log);
+                    callback(_Status);
                     return;
                 }
                 if (readResponse.ResultCollection["custom_scale_unit_string_with_star"].Value == null)
                 {
                     _Log.Error("CustomOnePointPrintOffline :: Read : custom_scale_unit_string_with_star value is Null", LogType.Log);
+                    callback(_Status);
                     return;
                 }
                 // The unit is checked before the point value. A missing unit drops the whole item
@@ -49,17 +51,20 @@ namespace DTMWPGBL
                 if (string.IsNullOrEmpty(customScaleUnitString))
                 {
                     _Log.Error("CustomOnePointPrintOffline :: Read : custom_scale_unit_string_with_star value is Null", LogType.Log);
+                    callback(_Status);
                     return;
                 }
                 if (readResponse.ResultCollection["custom_point_1_y"].Value == null)
                 {
                     _Log.Error("CustomOnePointPrintOffline :: Read : custom_point_1_y value is Null", LogType.Log);
+                    callback(_Status);
                     return;
                 }
                 customOnePoint = readResponse.ResultCollection["custom_point_1_y"].Value.ToString();
                 if (string.IsNullOrEmpty(customOnePoint))
                 {
                     _Log.Error("CustomOnePointPrintOffline :: Read : custom_point_1_y  is Null", LogType.Log);
+                    callback(_Status);
                     return;
                 }
                 // Value, unit and status are assigned together, and only after both strings pass

@@ -19,8 +19,7 @@ namespace DTMWPGBL
         private string customscalevalue = string.Empty;
         /// <summary>
         /// Reads the value and unit in one online request. On any null response, null value or
-        /// empty string, the method returns without calling the callback, so the report caller gets
-        /// no completion for that item.
+        /// empty string, the callback gets the item's Bad status.
         /// </summary>
         public override void Read(PrintItemReadDelegate callback)
         {
@@ -35,11 +34,13 @@ namespace DTMWPGBL
                  if (readResponse == null || readResponse.ResultCollection == null)
                  {
                      _Log.Error("CustomScaleUnitPrint :: Read :  readResponse or readResponse.ResultCollection is Null",LogType.Log);
+                     callback(_Status);
                      return;
                  }
                  if (readResponse.ResultCollection["custom_scale_unit_string_with_star"].Value == null)
                  {
                      _Log.Error("CustomScaleUnitPrint :: Read : custom_scale_unit_string_with_star value is Null", LogType.Log);
+                     callback(_Status);
                      return;
                  }
                  // The unit is checked before the value. A missing unit therefore aborts the item
@@ -48,17 +49,20 @@ namespace DTMWPGBL
                  if (string.IsNullOrEmpty(customScaleUnitString))
                  {
                      _Log.Error("CustomScaleUnitPrint :: Read : custom_scale_unit_string_with_star value is Null", LogType.Log);
+                     callback(_Status);
                      return;
                  }
                  if (readResponse.ResultCollection["custom_scale_value"].Value == null)
                  {
                      _Log.Error("CustomScaleUnitPrint :: Read : custom_scale_value value is Null", LogType.Log);
+                     callback(_Status);
                      return;
                  }
                  customscalevalue = readResponse.ResultCollection["custom_scale_value"].Value.ToString();
                  if (string.IsNullOrEmpty(customscalevalue))
                  {
                      _Log.Error("CustomScaleUnitPrint :: Read : custom_scale_value  is Null", LogType.Log);
+                     callback(_Status);
                      return;
                  }
                  // Value, unit and status are set together, and only after both strings pass their

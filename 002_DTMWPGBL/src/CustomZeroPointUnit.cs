@@ -18,8 +18,8 @@ namespace DTMWPGBL
         private string customScaleUnitString = string.Empty;
         private string customscalevalue = string.Empty;
         /// <summary>
-        /// Online read of the zero-point value and unit. Any null or empty result returns without
-        /// invoking the callback.
+        /// Online read of the zero-point value and unit. Any null or empty result calls the callback
+        /// with the item's Bad status.
         /// </summary>
         public override void Read(PrintItemReadDelegate callback)
         {
@@ -34,11 +34,13 @@ namespace DTMWPGBL
                 if (readResponse == null || readResponse.ResultCollection == null)
                 {
                     _Log.Error("CustomZeroPointUnit :: Read :  readResponse or readResponse.ResultCollection is Null", LogType.Log);
+                    callback(_Status);
                     return;
                 }
                 if (readResponse.ResultCollection["custom_scale_unit_string_with_star"].Value == null)
                 {
                     _Log.Error("CustomZeroPointUnit :: Read : custom_scale_unit_string_with_star value is Null", LogType.Log);
+                    callback(_Status);
                     return;
                 }
                 // The unit must be present and non-empty before the point value is examined. A
@@ -47,17 +49,20 @@ namespace DTMWPGBL
                 if (string.IsNullOrEmpty(customScaleUnitString))
                 {
                     _Log.Error("CustomZeroPointUnit :: Read : custom_scale_unit_string_with_star value is Null", LogType.Log);
+                    callback(_Status);
                     return;
                 }
                 if (readResponse.ResultCollection["custom_point_0_y"].Value == null)
                 {
                     _Log.Error("CustomZeroPointUnit :: Read : custom_point_0_y value is Null", LogType.Log);
+                    callback(_Status);
                     return;
                 }
                 customscalevalue = readResponse.ResultCollection["custom_point_0_y"].Value.ToString();
                 if (string.IsNullOrEmpty(customscalevalue))
                 {
                     _Log.Error("CustomZeroPointUnit :: Read : custom_point_0_y  is Null", LogType.Log);
+                    callback(_Status);
                     return;
                 }
                 // Value, unit and status are assigned only after both strings pass validation, so

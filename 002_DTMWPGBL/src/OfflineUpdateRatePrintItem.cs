@@ -55,18 +55,19 @@ namespace DTMWPGBL
             itemCollection.Add(new Item("event_debounce_interval_event"));
          
              // The callback runs only after the read completes; if the response or its result
-             // collection is null, the callback is never invoked.
+             // collection is null, it gets the item's Bad status.
              _Dtm.ReadAsync(new OperationContext() { Priority = SOLRELIO.Core.Priorities.Medium }, itemCollection, readResponse =>
              {
                  if (readResponse == null || readResponse.ResultCollection == null)
                  {
                      this._Log.Error("OfflineUpdateRateMediator :: Read :  readResponse or readResponse.ResultCollection is Null", LogType.FileOnly);
+                     callback(_Status);
                      return;
                  }
                  double updatePeriod0 = 0,maxUpdatePeriod0=0,updatePeriod1=0,maxUpdatePeriod1=0,updatePeriod2=0,maxUpdatePeriod2=0,debounceInterval=0,notificationRetryTime=0,maxUpdateTime=0;
 
                  // Every listed item must be present and non-null before any value is printed; if
-                 // any check fails, nothing is printed and the callback is not invoked.
+                 // any check fails, nothing is printed and the callback gets the item's Bad status.
                  if ((readResponse.ResultCollection.Contains("compat_update_per_0") && readResponse.ResultCollection["compat_update_per_0"].Value != null) && (readResponse.ResultCollection.Contains("compat_max_update_per_0") && readResponse.ResultCollection["compat_max_update_per_0"].Value != null) && (readResponse.ResultCollection.Contains("compat_update_per_1") && readResponse.ResultCollection["compat_update_per_1"].Value != null) &&
                                 (readResponse.ResultCollection.Contains("compat_max_update_per_1") && readResponse.ResultCollection["compat_max_update_per_1"].Value != null) && (readResponse.ResultCollection.Contains("compat_update_per_2") && readResponse.ResultCollection["compat_update_per_2"].Value != null) && (readResponse.ResultCollection.Contains("compat_max_update_per_2") && readResponse.ResultCollection["compat_max_update_per_2"].Value != null) &&
                                 (readResponse.ResultCollection.Contains("event_notification_retry_time_event") && readResponse.ResultCollection["event_notification_retry_time_event"].Value != null) && (readResponse.ResultCollection.Contains("max_update_time_event") && readResponse.ResultCollection["max_update_time_event"].Value != null) &&
@@ -144,8 +145,9 @@ namespace DTMWPGBL
                  }
                  else
                  {
-                     // Leaving here also skips setting the unit, the status and the callback.
+                     // Leaving here also skips setting the unit and the status.
                      this._Log.Error("OfflineUpdateRateMediator :: Read : eventArgs does not have max update rate and update rate items", LogType.FileOnly);
+                     callback(_Status);
                      return;
                  }
 
