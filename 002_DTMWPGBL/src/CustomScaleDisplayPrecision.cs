@@ -30,6 +30,8 @@ namespace DTMWPGBL
         /// Empty until a successful read, and readers treat empty as "do not format".
         /// </summary>
         private static string stringFormat = string.Empty;
+        private static readonly object formatLock = new object();
+        private string deviceFormat = string.Empty;
 
         private float custom_point_1_y= -1;
         private float custom_point_0_y = -1;
@@ -112,6 +114,8 @@ namespace DTMWPGBL
                     // The larger magnitude of the two points sets the decimals: within ±1 five,
                     // ±10 four, ±100 three, ±1000 two, ±10000 one, beyond that none. For example,
                     // points -50 and 200 give "{0:0.00}".
+                    lock (formatLock)
+                    {
                     if (custom_point_1_y > 1 || custom_point_0_y > 1 || custom_point_0_y < -1 || custom_point_1_y < -1 ) 
                     {
                         if (custom_point_1_y > 10 || custom_point_0_y > 10 || custom_point_0_y < -10 || custom_point_1_y < -10 ) 
@@ -150,6 +154,8 @@ namespace DTMWPGBL
                     {
                         stringFormat = "{0:0.00000}";
                     }
+                    deviceFormat = stringFormat;
+                    }
 
                     
                 });
@@ -170,7 +176,7 @@ namespace DTMWPGBL
             ReadFormatterValues();
 
             /// Overriding argument’s value  parameter with custom formatter
-            formatString = stringFormat;
+            formatString = deviceFormat;
 
             /// To ensure that the argument's value  parameter with value is not null
             if (value == null)
@@ -183,7 +189,7 @@ namespace DTMWPGBL
             valueToFormat = value.ToString();
 
             /// To determine whether FormatString is empty 
-            if (string.IsNullOrEmpty(stringFormat))
+            if (string.IsNullOrEmpty(formatString))
             {
                 _Log.Debug("CustomScaleDisplayPrecision::Format: Failed to format. FormatString is Empty, Returning a String without Formatting");
                 return valueToFormat;
