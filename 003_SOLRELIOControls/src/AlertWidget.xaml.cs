@@ -469,8 +469,8 @@ namespace SOLRELIO.Controls
                     var imageSourceBitmap = new BitmapImage();
                     imageSourceBitmap.BeginInit();
 
-                    // Do not create a memory store for the image.
-                    imageSourceBitmap.CacheOption = BitmapCacheOption.None;
+                    // Load the whole image now, as the stream is closed below.
+                    imageSourceBitmap.CacheOption = BitmapCacheOption.OnLoad;
                     
                     // Set the stream source to the image bitmap data
                     imageSourceBitmap.StreamSource = stream;

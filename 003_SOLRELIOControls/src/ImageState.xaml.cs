@@ -177,9 +177,8 @@ namespace SOLRELIO.Controls
                         return;
                     }
 
-                    // BitmapFrame.Create here decodes from the stream before the using block
-                    // disposes it.
-                    _Icon.Source = BitmapFrame.Create(stream);
+                    // OnLoad decodes the frame before the using block disposes the stream.
+                    _Icon.Source = BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                     stream.Close();
                 }
             }

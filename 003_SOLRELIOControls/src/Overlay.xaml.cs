@@ -378,7 +378,7 @@ namespace SOLRELIO.Controls
             {
                 if (iconStream != null)
                 {
-                    _Icon = BitmapFrame.Create(iconStream);
+                    _Icon = BitmapFrame.Create(iconStream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                     iconStream.Close();
                 }
                 else
