@@ -367,6 +367,8 @@ namespace SOLRELIO.Controls
         {
             if (disposable)
             {
+                var delInvoker = new Action(() =>
+                {
                 if (Children != null)
                 {
                     // Nested layouts are reached through their scroll viewer wrappers so they are
@@ -404,6 +406,12 @@ namespace SOLRELIO.Controls
                     else
                         Dispatcher.Invoke(new Action(() => Children.Clear()));
                 }
+                });
+
+                if (Dispatcher.CheckAccess())
+                    delInvoker();
+                else
+                    Dispatcher.Invoke(delInvoker);
 
                 if (Device != null)
                 {

@@ -158,7 +158,7 @@ namespace SOLRELIO.Controls
             BuildLayout(grid);
             KeyboardNavigation.SetTabNavigation(this, KeyboardNavigationMode.Continue);
             SetMargin(grid);
-            IsEnabled = Definition.Enabled;
+            Enabled = Definition.Enabled;
         }
 
         /// <summary>

@@ -62,9 +62,9 @@ namespace SOLRELIO.Controls
             SetMargin(ctrl);
 
             BuildLayout(ctrl);
-            // IsEnabled comes from the definition after the build, even when the build stopped
+            // Enabled comes from the definition after the build, even when the build stopped
             // early.
-            this.IsEnabled = Definition.Enabled;
+            this.Enabled = Definition.Enabled;
         }
 
         /// <summary>
@@ -200,6 +200,8 @@ namespace SOLRELIO.Controls
         {
             if (disposable)
             {
+                var delInvoker = new Action(() =>
+                {
                 if (Items != null)
                 {
                     // Every item is assumed to be an IControl; another item type makes the foreach
@@ -222,6 +224,12 @@ namespace SOLRELIO.Controls
                         this.Dispatcher.Invoke(new Action(() => this.Items.Clear()));
                     }
                 }
+                });
+
+                if (Dispatcher.CheckAccess())
+                    delInvoker();
+                else
+                    Dispatcher.Invoke(delInvoker);
                 if (Device != null)
                 {
                     Device = null;
