@@ -658,8 +658,8 @@ namespace SOLRELIO.Controls
                 // from the box.
                 itemValues.Add(new ItemValue(this.DataItem.Definition.Name, this.DataItem.Value));
 
-                // The callback may run off the UI thread; it touches txtblock directly, and a null
-                // response leaves the item marked as pending.
+                // The callback may run off the UI thread, so txtblock and the status image are set
+                // through the dispatcher; a null response leaves the item marked as pending.
                 this.Device.WriteAsync(
                     operationContext,
                     itemValues,
@@ -677,9 +677,9 @@ namespace SOLRELIO.Controls
                             {
                                 bindableDataItem.IsHot = false;
                                 this.DataItem.IsHot = false;
-                                txtblock.Background = null;
+                                this.Dispatcher.Invoke(() => txtblock.Background = null);
                                 this.DataItem.Status = IOStatus.Good_NoData;
-                                this.StatusImage.ToolTip = System.Windows.Visibility.Visible;
+                                this.Dispatcher.Invoke(() => this.StatusImage.ToolTip = System.Windows.Visibility.Visible);
                             }
                             else
                             {
@@ -829,7 +829,7 @@ namespace SOLRELIO.Controls
                             {
                                 bindableDataItem.IsHot = false;
                                 this.DataItem.IsHot = false;
-                                txtblock.Background = null;
+                                this.Dispatcher.Invoke(() => txtblock.Background = null);
                                 this.DataItem.Status = IOStatus.Good_NoData;
                             }
                             else
