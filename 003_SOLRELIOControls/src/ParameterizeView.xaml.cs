@@ -1301,7 +1301,7 @@ namespace SOLRELIO.Controls
                 {
                     string strInvalidHotItemMsg = invalidHotItemMsg.ToString();
                     string Title = "res_CharacterDoesNotMatchInputMask";
-                    this.ShowInvalidItems(Title, strInvalidHotItemMsg, _ExceddedValueItemsOfApply);
+                    this.ShowInvalidItems(Title, strInvalidHotItemMsg, GetInvalidHotItems(widgets));
 
 
                 }
