@@ -1382,6 +1382,8 @@ namespace SOLRELIO.Controls
         {
             if (isDisposable)
             {
+                if (Device != null && Device.ResourceProvider != null)
+                    Device.ResourceProvider.LanguageChanged -= OnLanguageChanged;
                 if (btnBack != null)
                     btnBack.Click -= BackClick;
                 if (btnCancel != null)
