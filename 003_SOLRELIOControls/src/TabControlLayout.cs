@@ -159,12 +159,11 @@ namespace SOLRELIO.Controls
 
                 IControl childControl = this.Device.ControlFactory.CreateControl(Controller, childControlDefinition);
 
-                // A child that fails to build stops the loop, so tabs built so far stay and later
-                // ones are never added.
+                // A child that fails to build is skipped; later tabs are still added.
                 if (childControl == null)
                 {
                     Logger.Error(String.Format("TabControlLayout::AddControl: Failed to create control for the definition {0} ", childControlDefinition.Name));
-                    return;
+                    continue;
                 }
                 this.Items.Add(childControl);
 
