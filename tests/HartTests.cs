@@ -62,6 +62,24 @@ namespace DTMWPG.Tests
         }
 
         [Fact]
+        public void WriteCommandWhoseMissingRequestValuesCannotBeReadSendsNothing()
+        {
+            // a device without command 15: the range units and the lower range cannot be read
+            string dataFile = Path.GetTempFileName();
+            File.WriteAllText(dataFile, File.ReadAllText(Path.Combine(ConfigurationTests.TestPackageFolder, "HartDevice.xml")).Replace("15 35 48", "35 48"));
+            HartConfiguration configuration = new HartConfiguration();
+            Assert.True(configuration.Load(ConfigurationTests.TestPackage().GetFileStream("HartConfiguration.xml")));
+            HeldChannel channel = new HeldChannel(new HartDevice(configuration, dataFile));
+            HartDataSource dataSource = new HartDataSource(configuration, channel, new TypeLoader(null, new NullLogger()), new NullLogger());
+
+            ItemResultCollection results;
+            DiagnosticInfoCollection diagnostics;
+            Assert.True(StatusCode.IsError(dataSource.Write(Online, new ItemValueCollection { new ItemValue("upper_range", 250f) }, out results, out diagnostics)));
+            Assert.DoesNotContain(35, channel.Commands);
+            File.Delete(dataFile);
+        }
+
+        [Fact]
         public void StaticValueWriteChangesOnlyTheCache()
         {
             // the command has no number: anything sent would get "command not implemented"
