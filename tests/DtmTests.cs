@@ -145,6 +145,19 @@ namespace DTMWPG.Tests
         }
 
         [Fact]
+        public void CompareWithADeviceThatStopsAnsweringIsACommunicationErrorAndNotEqual()
+        {
+            HeldChannel channel;
+            FdtFrame frame = StartOnline(out channel);
+            Assert.True(frame.Upload());
+            channel.Silent = true;
+
+            XElement result = XDocument.Parse(frame.Compare()).Root;
+            Assert.NotNull(result.Element("CommunicationError"));
+            Assert.NotEqual("equal", (string)result.Attribute("statusFlag"));
+        }
+
+        [Fact]
         public void DownloadWritesTheSelectedGroupsOfTheDatasetAndFinishes()
         {
             FdtFrame frame = StartDtm();
@@ -360,6 +373,7 @@ namespace DTMWPG.Tests
         public readonly ManualResetEvent Open = new ManualResetEvent(true);
         public readonly ManualResetEvent Entered = new ManualResetEvent(false);
         public readonly List<int> Commands = new List<int>();
+        public bool Silent;
         private readonly IHartChannel _Device;
 
         public HeldChannel(IHartChannel device)
@@ -373,7 +387,7 @@ namespace DTMWPG.Tests
             Open.WaitOne();
             lock (Commands)
                 Commands.Add(command);
-            return _Device.SendCommand(command, request);
+            return Silent ? null : _Device.SendCommand(command, request);
         }
     }
 
