@@ -174,6 +174,18 @@ namespace DTMWPG.Tests
         }
 
         [Fact]
+        public void StatusImageOfADeviceWithNoActiveStateIsGoodWithAGoodStatus()
+        {
+            FdtFrame frame = StartDtm();
+            Assert.True(frame.GoOnline());
+
+            ItemValueResultCollection values;
+            frame.Read(OperationMode.Online, out values, "device_status_image");
+            Assert.Equal("Good", values["device_status_image"].Value);
+            Assert.True(StatusCode.IsGood(values["device_status_image"].StatusCode));
+        }
+
+        [Fact]
         public void UIDeviceReadsAndWritesTheDeviceThroughTheBusinessObject()
         {
             FdtFrame frame = StartDtm();
