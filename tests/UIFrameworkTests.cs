@@ -22,6 +22,7 @@ namespace DTMWPG.Tests
             Assert.True(expression.Evaluate("overpressure And Not simulation_active", results));
             // And binds tighter than Or: (simulation_active And sensor_fail) Or overpressure.
             Assert.True(expression.Evaluate("simulation_active And sensor_fail Or overpressure", results));
+            Assert.False(expression.Evaluate("(overpressure And simulation_active) Or (sensor_fail And simulation_active)", results));
             results["simulation_active"].Value = 1;
             Assert.False(expression.Evaluate("overpressure And Not simulation_active", results));
         }
