@@ -349,7 +349,10 @@ namespace DTMWPG.Tests
             Assert.True(StatusCode.IsGood(frame.Write(OperationMode.Offline, "Long_Tag", "PRINTED TAG")));
             Assert.True(StatusCode.IsGood(frame.Write(OperationMode.Offline, "pressure_units", "7")));
 
+            DateTime start = DateTime.Now;
             XDocument report = XDocument.Parse(frame.Print());
+            // every item answers, also one without a value, so the report does not wait out its time-out
+            Assert.True(DateTime.Now - start < TimeSpan.FromMilliseconds(PrintReport.PrintItemTimeOut));
             Func<string, XElement> line = name => report.Descendants("PrintItem").Single(item => (string)item.Attribute("name") == name);
 
             Assert.Equal(new[] { "Long tag", "PRINTED TAG", "Good" }, new[] { "label", "value", "status" }.Select(name => (string)line("Long_Tag").Attribute(name)));
