@@ -741,7 +741,6 @@ namespace SOLRELIO.Controls
         /// </summary>
         private void OnDataItemPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            //To Resolve the Issue#4171 Thread access error
             if (this.Dispatcher.CheckAccess() == true)
             {
                 ProcessPropertyChanged(sender, e);
