@@ -18,7 +18,7 @@ using Xunit;
 namespace DTMWPG.Tests
 {
     /// <summary>
-    /// The business logic of 002 on the UI device of the package 004_DTMWPGRev1/DTMWPGPackage, built as the UI
+    /// The business logic of 002 on the UI device of the package DTMWPGRev1/DTMWPGPackage, built as the UI
     /// control builds it and online on the frame's business object over the device stand-in (values of the
     /// package's HartDevice.xml): formatters and validators that the variables name, features that the UI
     /// configuration names.

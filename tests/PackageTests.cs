@@ -18,7 +18,7 @@ using Xunit;
 namespace DTMWPG.Tests
 {
     /// <summary>
-    /// The device package 004_DTMWPGRev1/DTMWPGPackage (copied beside the tests) read through the
+    /// The device package DTMWPGRev1/DTMWPGPackage (copied beside the tests) read through the
     /// framework's own classes, and the device stand-in run on its commands and HartDevice.xml.
     /// </summary>
     public class PackageTests

@@ -109,7 +109,7 @@ namespace DTMWPG.Tests
                 name => Assert.Equal("ascii", _Device.GetVariableDefinition(name).Children.OfType<FormatValidatorDefinition>().Single().format));
 
             HashSet<string> texts = new HashSet<string>(XDocument.Load(_Package.GetFileAbsoultePath("_1033.Application.lang")).Root.Elements("Resource").Select(text => (string)text.Attribute("key")));
-            string code = string.Concat(Sources("002_DTMWPGBL").Concat(Sources("003_SOLRELIOControls")).Select(File.ReadAllText));
+            string code = string.Concat(Sources("DTMWPGBL").Concat(Sources("SOLRELIO.Controls")).Select(File.ReadAllText));
             IEnumerable<string> used = Literals(code, @"(?:GetString\(|ShowUserDialog\(|DisplayInavlidMessgae\(\w+,)\s*")
                 .Concat(Regex.Matches(code, @"""(res_\w+)""").Cast<Match>().Select(m => m.Groups[1].Value))
                 .Concat(_UI.FindAll<ConfigurationElement>().Select(element => element.Label).Where(label => label != null))
@@ -288,7 +288,7 @@ namespace DTMWPG.Tests
         private static Dictionary<string, string> ReadClasses()
         {
             Dictionary<string, string> classes = new Dictionary<string, string>();
-            foreach (string text in Sources("002_DTMWPGBL").Select(File.ReadAllText))
+            foreach (string text in Sources("DTMWPGBL").Select(File.ReadAllText))
             {
                 MatchCollection declarations = Regex.Matches(text, @"\bclass\s+(\w+)");
                 for (int i = 0; i < declarations.Count; i++)
