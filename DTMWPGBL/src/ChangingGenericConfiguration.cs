@@ -21,10 +21,10 @@ namespace DTMWPGBL
         /// A write status equal to this value is not treated as an error: it sets _isDisplayError
         /// so the read callback shows the nearest-rate section instead of the error section.
         /// </summary>
-        private const uint OperationBlockedStatus = 8;
+        private const uint NearestValueStatus = 8;
 
         /// <summary>
-        /// Set only by the write callback when the write status equals OperationBlockedStatus. The
+        /// Set only by the write callback when the write status equals NearestValueStatus. The
         /// read callback reads it to decide whether to show BurstRateNearest.
         /// </summary>
         private bool _isDisplayError = false;
@@ -100,7 +100,7 @@ namespace DTMWPGBL
         private void ConfigureGenericOptimization()
         {
             // Captured once so the same value is written to both update periods and their
-            // maximums, and restored to "update_rate" if the write is blocked.
+            // maximums, and restored to "update_rate" after a nearest-value reply.
             object updaterateLocal = Controller.GetValue("update_rate");
 
             // Burst message 2 and event notification are disabled, and triggers are turned off.
@@ -141,12 +141,12 @@ namespace DTMWPGBL
                     return;
                 }
 
-                // A non-good status splits three ways. The blocked status only sets a flag. Any
-                // other status looks for an item classified "error" and shows its message. A good
-                // status falls through and sets _isDisplay.
+                // A non-good status splits three ways. The nearest-value status only sets a flag.
+                // Any other status looks for an item classified "error" and shows its message. A
+                // good status falls through and sets _isDisplay.
                 if (!StatusCode.IsGood(writeResponse.Status))
                 {
-                    if (writeResponse.Status == OperationBlockedStatus)
+                    if (writeResponse.Status == NearestValueStatus)
                     {
                         this._isDisplayError = true;
                         readBack();
@@ -299,7 +299,7 @@ namespace DTMWPGBL
                     }
                     nearestBurstrate.Visible = true;
                     // The value read before the write is stored back into "update_rate" after the
-                    // blocked write.
+                    // nearest-value reply.
                     Controller.SetValue("update_rate", updaterateLocal);
                 }
                 // On success the configuration section is replaced by BurstRateOne.

@@ -21,7 +21,7 @@ namespace DTMWPGBL
         /// A write status equal to this value sets _isDisplayError, so the read callback shows the
         /// nearest-rate section instead of the error section.
         /// </summary>
-        private const uint OperationBlockedStatus = 8;
+        private const uint NearestValueStatus = 8;
 
         private bool _isDisplayError = false;
 
@@ -92,7 +92,7 @@ namespace DTMWPGBL
         private void ConfigureVelledexConfiguration()
         {
             // Read once and used for both period items of burst message 0. It is also written back
-            // to "update_rate" when the write is blocked.
+            // to "update_rate" after a nearest-value reply.
             object updaterateLocal = Controller.GetValue("update_rate");
 
             // Only burst message 0 is configured here: messages 1 and 2 and event notification are
@@ -119,11 +119,11 @@ namespace DTMWPGBL
                     return;
                 }
 
-                // A blocked status only sets a flag. Other failures show the first translatable
-                // error message. A good status sets _isDisplay.
+                // The nearest-value status only sets a flag. Other failures show the first
+                // translatable error message. A good status sets _isDisplay.
                 if (!StatusCode.IsGood(writeResponse.Status))
                 {
-                    if (writeResponse.Status == OperationBlockedStatus)
+                    if (writeResponse.Status == NearestValueStatus)
                     {
                         this._isDisplayError = true;
                         readBack();
@@ -274,7 +274,7 @@ namespace DTMWPGBL
                     }
                     nearestBurstrate.Visible = true;
                     // Restores the rate captured before the write into "update_rate" after a
-                    // blocked write.
+                    // nearest-value reply.
                     Controller.SetValue("update_rate", updaterateLocal);
                 }
                 // Reached together with the block above only if both flags were set. A single

@@ -15,10 +15,10 @@ namespace DTMWPGBL
     public class SensorTemperaturePDQStatus : MethodPage
     {
         /// <summary>
-        /// Status value treated as a user cancel; a write that ends with it skips the error page
-        /// and goes on to the status page.
+        /// HART response code 8, a warning: the device took the nearest possible value. A write
+        /// that ends with it skips the error page and goes on to the status page.
         /// </summary>
-        private const uint OperationCancelledStatus = 8;
+        private const uint NearestValueStatus = 8;
 
         public SensorTemperaturePDQStatus(ILogger Logger)
     : base(Logger)
@@ -211,9 +211,9 @@ namespace DTMWPGBL
                     return;
                 }
 
-                // Any error other than cancel re-enables the buttons and shows the error page
-                // through the callback; a cancel falls through and continues like a success.
-                if (StatusCode.IsError(writeResponse.Status) && writeResponse.Status != OperationCancelledStatus)
+                // Any error other than the nearest-value warning re-enables the buttons and shows
+                // the error page through the callback; the warning continues like a success.
+                if (StatusCode.IsError(writeResponse.Status) && writeResponse.Status != NearestValueStatus)
                 {
                     this.Wizard.SetActionButtonState(MethodPageButtonState.Enabled);
                     _Log.Error(string.Format("SensorTemperaturePDQStatus :: OnNext : Write is Failed, Write Response status code {0}", writeResponse.Status.Code));
