@@ -84,17 +84,12 @@ namespace SOLRELIO.Controls
             Array.Reverse(strArrays);
             Stack<string> strs = new Stack<string>();
             List<string> strs1 = new List<string>();
-            string[] strArrays1 = strArrays;
-            for (int i = 0; i < (int)strArrays1.Length; i++)
+            for (int i = 0; i < strArrays.Length; i++)
             {
-                string str = strArrays1[i];
-                string str1 = str;
-                string str2 = str1;
-                if (str1 != null)
+                string str = strArrays[i];
+                if (str != null)
                 {
-                    string str3 = str2;
-                    string str4 = str3;
-                    switch (str4)
+                    switch (str)
                     {
                         case "(":
                             {
@@ -155,8 +150,7 @@ namespace SOLRELIO.Controls
             }
             while (strs.Count != 0)
             {
-                string str6 = strs.Pop();
-                strs1.Add(str6);
+                strs1.Add(strs.Pop());
             }
         }
 
@@ -169,14 +163,13 @@ namespace SOLRELIO.Controls
         {
             Guard.StringNotNullOrEmpty(expressionString, "expressionString");
             ExpressionParser expressionParser = new ExpressionParser(expressionString);
-            string[] prefixArray = expressionParser.PrefixArray;
+            string[] strArrays = expressionParser.PrefixArray;
             Expression<Func<string, bool>> expression0 = (string name) => IsAlertActive(name);
             Stack<Expression> expressions = new Stack<Expression>();
-            string[] strArrays = prefixArray;
             // Prefix tokens are read right to left, so each operator takes the operands just
             // built for it and nested groups combine in the written order. Too few operands for an
             // operator, or an empty token list, makes Pop throw InvalidOperationException.
-            for (int i = (int)strArrays.Length - 1; i >= 0; i--)
+            for (int i = strArrays.Length - 1; i >= 0; i--)
             {
                 string str = strArrays[i];
                 if (!(str == "And") && !(str == "Or") && !(str == "Not"))
@@ -197,11 +190,8 @@ namespace SOLRELIO.Controls
                     expressions.Push(str == "And" ? Expression.AndAlso(left, right) : Expression.OrElse(left, right));
                 }
             }
-            Expression expression9 = expressions.Pop();
-            Expression expression10 = expression9;
-            Expression<Func<bool>> lambda = Expression.Lambda<Func<bool>>(expression10, new ParameterExpression[0]);
-            bool flag = lambda.Compile()();
-            return flag;
+            Expression<Func<bool>> lambda = Expression.Lambda<Func<bool>>(expressions.Pop(), new ParameterExpression[0]);
+            return lambda.Compile()();
         }
 
         /// <summary>
