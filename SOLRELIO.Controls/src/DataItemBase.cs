@@ -3,7 +3,6 @@
 using System;
 using System.IO;
 using System.Windows.Media;
-using System.Windows.Threading;
 using SOLRELIO.Common;
 using SOLRELIO.Configuration;
 using SOLRELIO.Core;

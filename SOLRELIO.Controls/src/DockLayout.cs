@@ -400,14 +400,11 @@ namespace SOLRELIO.Controls
                         }
                     }
 
-                    // Clearing children must run on the dispatcher thread.
-                    if (Dispatcher.CheckAccess())
-                        Children.Clear();
-                    else
-                        Dispatcher.Invoke(new Action(() => Children.Clear()));
+                    Children.Clear();
                 }
                 });
 
+                // Children are read, disposed and cleared on the dispatcher thread.
                 if (Dispatcher.CheckAccess())
                     delInvoker();
                 else

@@ -382,10 +382,7 @@ namespace SOLRELIO.Controls
                         }
                     }
 
-                    if (Dispatcher.CheckAccess())
-                        Children.Clear();
-                    else
-                        Dispatcher.Invoke(new Action(() => Children.Clear()));
+                    Children.Clear();
                 }
                 });
 

@@ -212,19 +212,12 @@ namespace SOLRELIO.Controls
                             control.Dispose();
                         }
                     }
-                    // Items.Clear must run on the UI thread, so calls from other threads are
-                    // marshalled and block until it is done.
-                    if (Dispatcher.CheckAccess())
-                    {
-                        this.Items.Clear();
-                    }
-                    else
-                    {
-                        this.Dispatcher.Invoke(new Action(() => this.Items.Clear()));
-                    }
+                    this.Items.Clear();
                 }
                 });
 
+                // Items are read, disposed and cleared on the UI thread, so calls from other
+                // threads are marshalled and block until it is done.
                 if (Dispatcher.CheckAccess())
                     delInvoker();
                 else
