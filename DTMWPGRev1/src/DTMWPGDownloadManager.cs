@@ -48,6 +48,7 @@ namespace DTMWPGRev1 {
                 _Log.Error("DTMWPGDownloadManager::Start:Failed to upload the data, Dtm or Device pointer is null", LogType.Diagnosis);
                 base.CloseStatusBar();
                 _Dtm.OnDownloadFinished(_InvokeId, false);
+                base.Dispose();
                 return;
             }
 
