@@ -143,7 +143,7 @@ namespace SOLRELIO.DTM
         /// <summary>The items an upload reads into the offline dataset, in upload order.</summary>
         public abstract ItemCollection GetUploadItemCollection();
 
-        /// <summary>Writes the offline dataset to the device; ends with OnDownloadFinished unless cancelled.</summary>
+        /// <summary>Writes the offline dataset to the device; ends with OnDownloadFinished, false when cancelled.</summary>
         protected abstract void StartDownload(string invokeId, CancellationToken cancelToken);
 
         /// <summary>The compare document of the offline dataset and the device (FDT IDtmOnlineDiagnosis::Compare).</summary>

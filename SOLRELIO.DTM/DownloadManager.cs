@@ -54,7 +54,7 @@ namespace SOLRELIO.DTM
             set { _SystemTag = value; }
         }
 
-        /// <summary>Runs the download; it ends with the DTM's OnDownloadFinished unless it is cancelled.</summary>
+        /// <summary>Runs the download; it ends with the DTM's OnDownloadFinished, false when it is cancelled.</summary>
         public abstract void Start(CancellationToken cancelToken);
 
         /// <summary>Takes the cancel token and prepares the feature wait; false without a DTM or a token.</summary>

@@ -160,8 +160,8 @@ namespace DTMWPG.Tests
         [Fact]
         public void DownloadWritesTheSelectedGroupsOfTheDatasetAndFinishes()
         {
-            FdtFrame frame = StartDtm();
-            Assert.True(frame.GoOnline());
+            HeldChannel channel;
+            FdtFrame frame = StartOnline(out channel);
             Assert.True(frame.Upload());
             Assert.True(StatusCode.IsGood(frame.Write(OperationMode.Offline, "Long_Tag", "NEW TAG")));
             Assert.True(StatusCode.IsGood(frame.Write(OperationMode.Offline, "pressure_units", "7")));
@@ -171,6 +171,18 @@ namespace DTMWPG.Tests
 
             Assert.Equal("NEW TAG", DeviceValue(frame, "Long_Tag"));
             Assert.Equal(6u, DeviceValue(frame, "pressure_units"));
+
+            // a download cancelled on its way (the frame releases the DTM) still tells the frame its end, failed
+            channel.Open.Reset();
+            channel.Entered.Reset();
+            bool cancelled = true;
+            Thread download = new Thread(() => cancelled = frame.Download());
+            download.Start();
+            Assert.True(channel.Entered.WaitOne(5000));
+            ((Jigfdt.Fdt100.IDtm)frame.Dtm).PrepareToRelease();
+            channel.Open.Set();
+            Assert.True(download.Join(10000));
+            Assert.False(cancelled);
         }
 
         [Fact]

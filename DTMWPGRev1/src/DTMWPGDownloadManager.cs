@@ -95,8 +95,8 @@ namespace DTMWPGRev1 {
                     continue;
                 }
                 // Cancellation and disconnection are checked only between batches, never within
-                // one; cancel sets failed, which suppresses OnDownloadFinished at the end, while
-                // disconnection reports false.
+                // one; cancel sets failed and disconnection bDownloadFailed, and both report false
+                // at the end.
                 if (cancelToken.IsCancellationRequested) {
                     failed = true;
                     _Log.Debug("DTMWPGDownloadManager::Start: Download operation cancelled by the user.", LogType.Diagnosis);
@@ -231,6 +231,8 @@ namespace DTMWPGRev1 {
                     eventToReturn = false;
                 }
                 _Dtm.OnDownloadFinished(_InvokeId, eventToReturn);
+            } else {
+                _Dtm.OnDownloadFinished(_InvokeId, false);
             }
         }
 
