@@ -175,14 +175,14 @@ namespace DTMWPG.Tests
             // a download cancelled on its way (the frame releases the DTM) still tells the frame its end, failed
             channel.Open.Reset();
             channel.Entered.Reset();
-            bool cancelled = true;
-            Thread download = new Thread(() => cancelled = frame.Download());
+            bool succeeded = true;
+            Thread download = new Thread(() => succeeded = frame.Download());
             download.Start();
             Assert.True(channel.Entered.WaitOne(5000));
             ((Jigfdt.Fdt100.IDtm)frame.Dtm).PrepareToRelease();
             channel.Open.Set();
             Assert.True(download.Join(10000));
-            Assert.False(cancelled);
+            Assert.False(succeeded);
         }
 
         [Fact]
